@@ -8,7 +8,7 @@ namespace brokerage
     /// Report queries for the brokerage back office. Each call uses the connection and settings
     /// held in the passed Ldcommon object.
     /// </summary>
-    public class brokqry : BLL.BllDisposable
+    public partial class brokqry : BLL.BllDisposable
     {
         private static string lfQuote(string tcValue)
         {
@@ -319,7 +319,7 @@ namespace brokerage
                 {
                     //StackTrace is available (i.e. PDB is present)
                     if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line \b\d+").Index > 0)
-                    { lnlines = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6)); }
+                    { lnlines = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value); }
                 }
                 loLdcommon.gcErrormessage = "### Error:" + ex.Message + System.Environment.NewLine +
                                                            "### Error in method:" +

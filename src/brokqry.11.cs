@@ -10,7 +10,7 @@ namespace brokerage
     /// Query class for brokerage reports. It builds the Oracle SQL dynamically and runs it on the
     /// connection held by the shared ldclasslibrary instance.
     /// </summary>
-    public class brokqry : BLL.BllDisposable
+    public partial class brokqry : BLL.BllDisposable
     {
         /// <summary>
         /// Returns the turnover (angle 1) or brokerage-share (angle 2) rows for trades filled

@@ -5,7 +5,7 @@ using System.Text.RegularExpressions;
 
 namespace brokerage
 {
-    public class brokqry : BLL.BllDisposable
+    public partial class brokqry : BLL.BllDisposable
     {
         public DataTable getClientscripbrok(int tnEntireexchange, string tcExchangecode, int tnEntirebooktype, string tcBooktypecode, int tnStartsettlement, int tnEndsettlement, DateTime tdStartdate, DateTime tdEnddate, int tnIgnorefirmnumber, int tnAngleselection, int tnDatasessionid, string tcBackend, string tcDbfalias, string tcMainstring, string tcSubstring, string tcTransactiontype, int tnEntireZone, string tcZonefilter, int tnEntireregion, string tcRegionfilter, int tnEntirebranch, string tcBranchfilter, string tcFirmFilter, Ldcommon.ldclasslibrary loLdcommon, string tcProductfilter)
         {

@@ -8,7 +8,7 @@ using Oracle.ManagedDataAccess.Client;
 namespace brokerage
 {
 
-    public class brokqry : BLL.BllDisposable
+    public partial class brokqry : BLL.BllDisposable
     {
         public DataTable getBrokeragedetail(int tnEntireexchange, string tcExchangecode, int tnEntirebooktype, string tcBooktypecode, int tnStartsettlement, int tnEndSettlement, DateTime tdStartdate, DateTime tdEnddate, int tnIgnorefirmnumber, int tnAngleselection, int tnDatasessionid, string tcBackend, string tcDbfalias, string tcMainstring, string tcSubstring, string tcTransactiontype, int tnEntireZone, string tcZonefilter, int tnEntireregion, string tcRegionfilter, int tnEntirebranch, string tcBranchfilter, string tcFirmFilter, Ldcommon.ldclasslibrary loLdcommon, LdAddon.ldclasslibrary loLdAddon, int tnEntireproduct, string tcProductfilter, int tnIncludeotherincome, string tcFinalfilter, string tcSortorder, int tnAscdesc)
         {
@@ -1914,7 +1914,7 @@ namespace brokerage
                 {
                     if (Regex.Match(ex.StackTrace, @":line ").Index > 0)
                     {
-                        lnlineno = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@":line ", 0) + 6));
+                        lnlineno = Convert.ToInt32(Regex.Match(ex.StackTrace, @":line (\d+)").Groups[1].Value);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error Occurred while fetching details from Configurator.<br>Please try again later in some time." + ex.Message + Environment.NewLine + "Method Name : " + MethodBase.GetCurrentMethod().Name + ", Line No : " + lnlineno.ToString();

@@ -11,7 +11,7 @@ using Ldcommon;
 
 namespace brokerage
 {
-    public class brokqry : BllDisposable
+    public partial class brokqry : BllDisposable
     {
         /// <summary>
         /// Returns per-client brokerage for the branch and financial year held in loLdcommon, or

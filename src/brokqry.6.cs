@@ -3,7 +3,7 @@ using System.Data;
 using System.Data.SqlClient;
 namespace brokerage
 {
-	public class brokqry : BLL.BllDisposable
+	public partial class brokqry : BLL.BllDisposable
 	{
 public System.Data.DataTable getBooktypeTurn(string tcExchBooktypeFilter, int tnEntiredate, DateTime tdStartdate, DateTime tdEnddate, int tnIgnorefirmnumber, string tcFirmfilter, int tnEntireproduct, int tnProductcode,int tnOptTurn, string tcMainstring, string tcSubstring,Ldcommon.ldclasslibrary loLdcommon)
 {
@@ -358,7 +358,7 @@ catch(Exception er)
 	if(System.Text.RegularExpressions.Regex.IsMatch(er.StackTrace,@":line [0-9]+"))
 	{
 		if(System.Text.RegularExpressions.Regex.Match(er.StackTrace,@":line [0-9]+").Index>0)
-			lnLinenumber = Convert.ToInt32(er.StackTrace.Substring(er.StackTrace.IndexOf(":line ",0)+6));
+			lnLinenumber = Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(er.StackTrace,@":line ([0-9]+)").Groups[1].Value);
 	}
 
 	loLdcommon.gcErrormessage = "Error : " + er.Message + Environment.NewLine + "Function Name : " +  System.Reflection.MethodBase.GetCurrentMethod().Name + " Line No: " + lnLinenumber.ToString();

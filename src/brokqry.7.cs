@@ -9,7 +9,7 @@ using Oracle.ManagedDataAccess.Client;
 
 namespace brokerage
 {
-    public class brokqry : BLL.BllDisposable
+    public partial class brokqry : BLL.BllDisposable
     {
         public DataTable getClientBrokslabdtl(int tnEntireexchange,string tcExchangecode, int tnEntirebooktype, string tcBooktypecode, DateTime tdStartdate, DateTime tdEnddate, string tcTransactiontype, int tnEntireproduct, string tcProductfilter, string tcMainstring, string tcSubstring, Ldcommon.ldclasslibrary loLdcommon, int tnEntireZone, string tcZonefilter, int tnEntireregion, string tcRegionfilter, int tnEntirebranch, string tcBranchfilter, string tcFirmFilter)
         {

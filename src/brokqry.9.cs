@@ -5,17 +5,14 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Dynamic;
 using System.Reflection;
-using Ldmaster;
-using Patterns;
 using System.Windows;
-using Ld.BLL;
 using Oracle.ManagedDataAccess.Client;
 using Ldcommon; 
 using LdAddon; 
 
 namespace brokerage
 {
-    public class brokqry : BLL.BllDisposable
+    public partial class brokqry : BLL.BllDisposable
     {
 
         public System.Data.DataTable getSubbrokerGrossRefundcompare(

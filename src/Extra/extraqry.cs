@@ -1,10 +1,6 @@
 using BLL;
 using Oracle.ManagedDataAccess.Client;
 using System.Net.Mail;
-using Oracle.ManagedDataAccess.Types;
-using static initconnect.My;
-using Model;
-using Model.ViewModel;
 
 namespace Extra
 {
