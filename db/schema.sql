@@ -13,3 +13,19 @@ create table contractmsequotes (
 create table account (accode varchar(20), orgbrcode varchar(20), cd_code varchar(20), scode varchar(20));
 create table customer_view (customercode varchar(20), orgbrcode varchar(20), customername varchar(100), registrationno varchar(30));
 create table employees (emplcode varchar(20), cd_code varchar(20), end_dt oracle.date, empname varchar(100), cm_yr_cd varchar(10));
+
+-- getBooktypeTurn
+create table closeout_uper (firm_name varchar(10), branch_cd varchar(10), excange varchar(10), segment varchar(20),
+  book_type varchar(5), party_code varchar(20), sett_no varchar(20), ment_date oracle.date,
+  brokerage numeric, service_tax numeric, productcode numeric);
+-- read as termin (firm_name, excange, ment_date, branch_cd / branch_code) and as trans_mob (firmname,
+-- exchange, dadd, book_type; booktype when the caller's exchange/book type filter names it)
+create table trans_mob (firm_name varchar(10), ment_date oracle.date, excange varchar(10), sett_no varchar(20),
+  segment varchar(20), party_code varchar(20), menttable_type varchar(2), branch_cd varchar(10), branch_code varchar(10),
+  book_type varchar(5), exchange varchar(10), firmname varchar(10), dadd oracle.date, booktype varchar(5));
+create table closeout_clients (party_code varchar(20), firmname varchar(10), booktype varchar(5), exchange varchar(10),
+  segment varchar(20), branchcode varchar(10));
+create table acc_vnumber (party_code varchar(20), firmname varchar(10), booktype varchar(5), exchange varchar(10),
+  segment varchar(20), aad oracle.date, branch_cd varchar(10));
+create table h_citrus_heading1 (firm_name varchar(10), branch_cd varchar(10), header_1 varchar(200), header_2 varchar(200), header_3 varchar(200));
+create table sub_user_branch (firm_name varchar(10), subuser varchar(20), branch_cd varchar(10));

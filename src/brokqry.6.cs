@@ -48,9 +48,9 @@ Func<string,string> lfSqlvalue = lcValue => lcValue == null ? null : lcValue.Rep
 			int i=1;
 			if((loLdcommon.gaSubbranchho.Length <=75 || loLdcommon.gnIndividuallogin == 1))
 			{
-			lcHoresult= "(";
-			lcHoresult_mob = "(";
-			lcHoresult1 = "(";
+			lcHoresult= "and closeout_clients.branchcode in (";
+			lcHoresult_mob = "and termin.branch_cd in (";
+			lcHoresult1 = "and acc_vnumber.branch_cd in (";
 
 			i=0;
 			for (i=0;i<=loLdcommon.gaSubbranchho.Length-1;i++)
@@ -157,6 +157,7 @@ Func<string,string> lfSqlvalue = lcValue => lcValue == null ? null : lcValue.Rep
 				if(string.IsNullOrWhiteSpace(tcFirmfilter.Trim()))
 				{
 					loLdcommon.gcErrormessage="Defferent Firms are attached! Please Check respective configuration";
+					return null;
 				}
 				else
 				{
@@ -280,7 +281,7 @@ SELECT first60days.party_code as Partycode,
        first60days.firmname as Firmname,
        first60days.branchcode as branchcode
 FROM first60days
-WHERE exists (select 1 from "+lcTranTable+@" closeout_uper where closeout_uper.party_code = first60days.party_code and closeout_uper.ment_date = first60days.dadd and nvl(closeout_uper.productcode,0) = 1)
+WHERE exists (select 1 from "+lcTranTable+@" closeout_uper where closeout_uper.party_code = first60days.party_code and closeout_uper.ment_date = first60days.dadd and nvl(first60days.productcode,0) = 1)
 "+lcTurnCondition+@"
 UNION ALL
 SELECT first60days.party_code as Partycode,
@@ -293,7 +294,7 @@ SELECT first60days.party_code as Partycode,
        first60days.firmname as Firmname,
        first60days.branchcode as branchcode
 FROM first60days
-WHERE exists (select 1 from "+lcTranTable+@" closeout_uper where closeout_uper.party_code = first60days.party_code and closeout_uper.ment_date = first60days.dadd and nvl(closeout_uper.productcode,0) = 2)
+WHERE exists (select 1 from "+lcTranTable+@" closeout_uper where closeout_uper.party_code = first60days.party_code and closeout_uper.ment_date = first60days.dadd and nvl(first60days.productcode,0) = 2)
 "+lcTurnCondition+@"
 UNION ALL
 SELECT first60days.party_code as Partycode,
@@ -306,7 +307,7 @@ SELECT first60days.party_code as Partycode,
        first60days.firmname as Firmname,
        first60days.branchcode as branchcode
 FROM first60days
-WHERE exists (select 1 from "+lcTranTable+@" closeout_uper where closeout_uper.party_code = first60days.party_code and closeout_uper.ment_date = first60days.dadd and nvl(closeout_uper.productcode,0) = 3)
+WHERE exists (select 1 from "+lcTranTable+@" closeout_uper where closeout_uper.party_code = first60days.party_code and closeout_uper.ment_date = first60days.dadd and nvl(first60days.productcode,0) = 3)
 "+lcTurnCondition+@"
 UNION ALL
 SELECT first60days.party_code as Partycode,
@@ -319,7 +320,7 @@ SELECT first60days.party_code as Partycode,
        first60days.firmname as Firmname,
        first60days.branchcode as branchcode
 FROM first60days
-WHERE exists (select 1 from "+lcTranTable+@" closeout_uper where closeout_uper.party_code = first60days.party_code and closeout_uper.ment_date = first60days.dadd and nvl(closeout_uper.productcode,0) = 4)
+WHERE exists (select 1 from "+lcTranTable+@" closeout_uper where closeout_uper.party_code = first60days.party_code and closeout_uper.ment_date = first60days.dadd and nvl(first60days.productcode,0) = 4)
 "+lcTurnCondition+@"
 )a
 ";
