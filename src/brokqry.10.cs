@@ -70,7 +70,7 @@ namespace brokerage
                             // text short.
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcHierarchybranch = " and a.branchcode in ";
+                                lcHierarchybranch = " and a.branchcode in (";
                                 lnI = 0;
                                 // Building stops at the first blank entry after the current one.
                                 // Entries past that blank are ignored.
@@ -104,7 +104,7 @@ namespace brokerage
                                         loLdcommon.gnCrossdealerfilter == 1)
                                 {
                                     lnI = 0;
-                                    lcBranchcodecond += " and a.branchcode in ";
+                                    lcBranchcodecond += " and (";
                                     lnI = 0;
                                     for (; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
                                     {
@@ -280,6 +280,8 @@ namespace brokerage
                 lcSqlstr += " and a.stockcode is not null";
                 lcSqlstr += " and a.buysell is not null";
                 lcSqlstr += " and a.matdate is not null";
+                lcSqlstr = lcSqlstr + " and a.matdate >= to_date(\'" + tdStartdate.ToString("dd/MM/yyyy") + "\',\'dd/mm/yyyy\')";
+                lcSqlstr = lcSqlstr + " and a.matdate <= to_date(\'" + tdEnddate.ToString("dd/MM/yyyy") + "\',\'dd/mm/yyyy\')";
                 lcSqlstr += " and a.qty <> 0";
                 lcSqlstr += " and a.commamt <> 0";
                 lcSqlstr = lcSqlstr + " and a.firmnumber = \'" + lfQuote(loLdcommon.gcFirmnumber) + "\'";
