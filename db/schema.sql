@@ -29,3 +29,29 @@ create table acc_vnumber (party_code varchar(20), firmname varchar(10), booktype
   segment varchar(20), aad oracle.date, branch_cd varchar(10));
 create table h_citrus_heading1 (firm_name varchar(10), branch_cd varchar(10), header_1 varchar(200), header_2 varchar(200), header_3 varchar(200));
 create table sub_user_branch (firm_name varchar(10), subuser varchar(20), branch_cd varchar(10));
+
+-- getCommdelturnover
+create table osecofilesdel (
+  firmnumber varchar(20), datemove oracle.date, custno varchar(20), custname varchar(100),
+  stockcode varchar(20), buysell varchar(4), matdate oracle.date, qty numeric, acccomm numeric,
+  commamt numeric, grosscommval numeric, vat numeric, stampduty numeric,
+  dnotermdue numeric, trstermcommi numeric, env varchar(100),
+  offdesk varchar(20), cdpid varchar(20), filler varchar(20), rmdealreference varchar(30), rmloanreference varchar(30),
+  rminftfee numeric, custrefkey varchar(30), branchcode varchar(20));
+create table osecofilesdelrcv (
+  firmnumber varchar(20), datemove oracle.date, custno varchar(20), custname varchar(100),
+  stockcode varchar(20), buysell varchar(4), matdate oracle.date, qty numeric, acccomm numeric,
+  commamt numeric, grosscommval numeric, vat numeric, stampduty numeric,
+  dnotermdue numeric, trstermcommi numeric, env varchar(100),
+  offdesk varchar(20), cdpid varchar(20), filler varchar(20), rmdealreference varchar(30), rmloanreference varchar(30),
+  rminftfee numeric, custrefkey varchar(30), branchcode varchar(20));
+create table osecofilestrn (
+  firmnumber varchar(20), datemove oracle.date, custno varchar(20), custname varchar(100),
+  stockcode varchar(20), buysell varchar(4), matdate oracle.date, qty numeric, acccomm numeric,
+  commamt numeric, grosscommval numeric, vat numeric, stampduty numeric,
+  dnotermdue numeric, trstermcommi numeric, env varchar(100),
+  offdesk varchar(20), cdpid varchar(20), filler varchar(20), rmdealreference varchar(30), rmloanreference varchar(30),
+  rminftfee numeric, custrefkey varchar(30), branchcode varchar(20),
+  subfam varchar(20), marketingteam varchar(20), currentdealer varchar(20), agenttl varchar(20), introducer varchar(20));
+create table dlmfdealersinfo_vw (dealercode varchar(20), firmnumber varchar(20), userid varchar(20), new_cross_dealer varchar(20));
+create table otemployee (firmnumber varchar(20), userid varchar(20), userprefbr varchar(20));
