@@ -13,3 +13,42 @@ create table contractmsequotes (
 create table account (accode varchar(20), orgbrcode varchar(20), cd_code varchar(20), scode varchar(20));
 create table customer_view (customercode varchar(20), orgbrcode varchar(20), customername varchar(100), registrationno varchar(30));
 create table employees (emplcode varchar(20), cd_code varchar(20), end_dt oracle.date, empname varchar(100), cm_yr_cd varchar(10));
+
+-- getTurnoverbreakup
+create table commodity (commcode varchar(20), commtypcode varchar(20), tradqtymultfact numeric,
+  inscodename varchar(30), segment varchar(20));
+create table trbranch (branchcode varchar(20), branchname varchar(100), mainbranchnumber numeric,
+  accslab varchar(20), accslabname varchar(100), enableslabwisebrokerage varchar(1));
+create table trsubfamily (subfamilycode varchar(20), subfamilyname varchar(100), familygroupname varchar(100));
+create table familytable (familycode varchar(20), familyname varchar(100));
+create table orderdettable (firmnumber varchar(20), ordergeneralidg numeric, transactioncode varchar(4));
+create table getusrbrnchview (firmnumber varchar(20), userid varchar(20));
+create table ordertemplate (
+  firmnumber varchar(20), ordergeneralidg numeric, transactioncode varchar(4), trroundoff varchar(1),
+  fildate oracle.date, commcode varchar(20), branchcode varchar(20), family varchar(20), subfamily varchar(20),
+  branchtodate oracle.date, familytodate oracle.date, branchbrokeragetype varchar(20),
+  fillqty numeric, orderqtymultfact numeric,
+  originaldealercode varchar(20), coriginaldealercode varchar(20), buyoriginaldealer varchar(20),
+  teamleadercode varchar(20), introducercode varchar(20), relationshipmgr varchar(20),
+  directofficebrok numeric, mktdevbrok numeric, introducerbrok numeric, dealerbrok numeric,
+  ownbrshare numeric, rmbrshare numeric, cmdtybrshare1 numeric, cmdtybrshare2 numeric, cmdtybrshare3 numeric,
+  traderbrshare numeric, traderbrshare2 numeric, settlebrshare numeric,
+  directofficebrokamt numeric, mktdevbrokamt numeric, introducerbrokamt numeric, dealerbrokamt numeric,
+  ownbrshareamt numeric, rmbrshareamt numeric, cmdtybrshareamt1 numeric, cmdtybrshareamt2 numeric,
+  cmdtybrshareamt3 numeric, traderbrshareamt numeric, settlebrshareamt numeric);
+create table closingup (
+  firmnumber varchar(20), ordergeneralidg numeric, transactioncode varchar(4), trroundoff varchar(1),
+  fildate oracle.date, commcode varchar(20), branchcode varchar(20), family varchar(20), subfamily varchar(20),
+  branchtodate oracle.date, familytodate oracle.date, branchbrokeragetype varchar(20), fillqty numeric,
+  originaldealercode varchar(20), coriginaldealercode varchar(20), buyoriginaldealer varchar(20),
+  teamleadercode varchar(20), introducercode varchar(20), relationshipmgr varchar(20),
+  directofficebrok numeric, mktdevbrok numeric, introducerbrok numeric, dealerbrok numeric,
+  ownbrshare numeric, rmbrshare numeric, cmdtybrshare1 numeric, cmdtybrshare2 numeric, cmdtybrshare3 numeric,
+  traderbrshare numeric, traderbrshare2 numeric, settlebrshare numeric,
+  directofficebrokamt numeric, mktdevbrokamt numeric, introducerbrokamt numeric, dealerbrokamt numeric,
+  ownbrshareamt numeric, rmbrshareamt numeric, cmdtybrshareamt1 numeric, cmdtybrshareamt2 numeric,
+  cmdtybrshareamt3 numeric, traderbrshareamt numeric, settlebrshareamt numeric);
+-- GETACCESSCONTROLCODE(firm, branch, family, subfamily, dealer, teamleader, introducer, rm, userid) = 1
+-- keeps a row the user may see; the plainest working form lets every row through.
+create function getaccesscontrolcode(varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar)
+  returns numeric language sql immutable as 'select 1';

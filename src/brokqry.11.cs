@@ -184,7 +184,7 @@ namespace brokerage
                         lcSqlcommand = "Select INSCODENAME, SEGMENT, ";
                         lcSqlcommand += "BRANCHTODATE, FAMILYTODATE,";
                         lcSqlcommand += "COMMODITY.COMMTYPCODE, ";
-                        lcSqlcommand += "BRANCHCODE, TRBRANCH.BRANCHNAME, FAMILY, FAMILYTABLE.FAMILYNAME,";
+                        lcSqlcommand += "ORDERTEMPLATE.BRANCHCODE, TRBRANCH.BRANCHNAME, FAMILY, FAMILYTABLE.FAMILYNAME,";
                         lcSqlcommand += "SUBFAMILY, TRSUBFAMILY.SUBFAMILYNAME, ";
                         lcSqlcommand += " AccSlab ,TRSUBFAMILY.FamilyGroupName ,Enableslabwisebrokerage ,AccSlabName ,BRANCHBROKERAGETYPE as  BRANCHBROKERAGEAPPLIED";
                         // Contract quantity is fill × order multiplier × commodity multiplier. For
@@ -210,7 +210,7 @@ namespace brokerage
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILDATE >= :startdate ";
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILDATE <= :enddate ";
                         lcSqlcommand += " GROUP BY INSCODENAME, SEGMENT, BRANCHTODATE, FAMILYTODATE, COMMODITY.COMMTYPCODE";
-                        lcSqlcommand += " ,BRANCHCODE, TRBRANCH.BRANCHNAME, FAMILY, FAMILYTABLE.FAMILYNAME";
+                        lcSqlcommand += " ,ORDERTEMPLATE.BRANCHCODE, TRBRANCH.BRANCHNAME, FAMILY, FAMILYTABLE.FAMILYNAME";
                         lcSqlcommand += " ,SUBFAMILY, TRSUBFAMILY.SUBFAMILYNAME, AccSlab, TRSUBFAMILY.FamilyGroupName, Enableslabwisebrokerage, AccSlabName";
                         lcSqlcommand += " ,BRANCHBROKERAGETYPE";
                         // UNION ALL keeps duplicate rows, so ORDERTEMPLATE and CLOSINGUP totals
@@ -296,7 +296,7 @@ namespace brokerage
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILDATE >= :startdate ";
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILDATE <= :enddate ";
                         lcSqlcommand += " GROUP BY INSCODENAME, SEGMENT, BRANCHTODATE, FAMILYTODATE, COMMODITY.COMMTYPCODE";
-                        lcSqlcommand += " ,BRANCHCODE, TRBRANCH.BRANCHNAME, FAMILY, FAMILYTABLE.FAMILYNAME";
+                        lcSqlcommand += " ,ORDERTEMPLATE.BRANCHCODE, TRBRANCH.BRANCHNAME, FAMILY, FAMILYTABLE.FAMILYNAME";
                         lcSqlcommand += " ,SUBFAMILY, TRSUBFAMILY.SUBFAMILYNAME, AccSlab, TRSUBFAMILY.FamilyGroupName, Enableslabwisebrokerage, AccSlabName";
                         lcSqlcommand += " ,BRANCHBROKERAGETYPE";
                         lcSqlcommand += " ,ORDERTEMPLATE.TRANSACTIONCODE";
@@ -320,7 +320,7 @@ namespace brokerage
                         // For closing-up rows, the subquery accepts any ORDERDETTABLE row of the
                         // firm with the same transaction code. The angle 2 ORDERTEMPLATE half uses
                         // a fixed list of codes instead.
-                        lcSqlcommand = lcSqlcommand + " AND orderdettable.TRANSACTIONCODE = CLOSINGUP.TRANSACTIONCODE) " + lcDealerCode + "";
+                        lcSqlcommand = lcSqlcommand + " AND orderdettable.TRANSACTIONCODE = CLOSINGUP.TRANSACTIONCODE) " + lcDealerCode.Replace("ordertemplate.", "CLOSINGUP.") + "";
                         if (loLdcommon.gnAccessControl == 1)
                         {
                             lcSqlcommand += " AND GETACCESSCONTROLCODE(:firm";
