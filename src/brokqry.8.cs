@@ -44,7 +44,7 @@ namespace brokerage
 
 
                 lcBracfilter = "";
-                string lcSubrocfilterho = string.Empty;
+                string lcSubrocfilterho = "1=1";
                 string lcSubrocfiltersbu = string.Empty;
 
                 if ( loLdcommon.gcBranchid.Substring(0,1) == "U" )
@@ -57,11 +57,11 @@ namespace brokerage
                             int lnCount = 1;
                             if ((loLdcommon.gaSubbranchho.Length <= 75) || (loLdcommon.gnIndividuallogin == 1))
                             {
-                                lcBracfilter = "( ";
+                                lcBracfilter = " and ( ";
                                 lcSubrocfilterho = "( ";
                                 for (lnCount = 0; lnCount <= loLdcommon.gaSubbranchho.Length - 1; lnCount++)
                                 {
-                                    lcBracfilter = lcBracfilter + " orobranch = '" + loLdcommon.gaSubbranchho[lnCount] + "' ";
+                                    lcBracfilter = lcBracfilter + " tro_genrep.orobranch = '" + loLdcommon.gaSubbranchho[lnCount] + "' ";
                                     lcSubrocfilterho = lcSubrocfilterho + " orosubbranch = '" + loLdcommon.gaSubbranchho[lnCount] + "' ";
 
                                     if ((lnCount + 1) <= loLdcommon.gaSubbranchho.Length - 1)
@@ -87,7 +87,7 @@ namespace brokerage
                                     (loLdcommon.gnRelationshipfilter == 1) || (loLdcommon.gnCurDealerfilter == 1) || (loLdcommon.gnCrossdealerfilter == 1))
                                 {
                                     lnCount = 0;
-                                    lcSubrocfiltersbu += "( ";
+                                    lcSubrocfiltersbu += " and ( ";
                                     for (lnCount = 0; lnCount <= loLdcommon.gaSubbranchcode.Length - 1; lnCount++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
@@ -143,13 +143,13 @@ namespace brokerage
                             }
                             else
                             {
-                                lcBracfilter = "( tro_genrep.orobranch = tro_genrep.firmnumber ) ";
+                                lcBracfilter = " and ( tro_genrep.orobranch = tro_genrep.firmnumber ) ";
 
                                 lcBracfilter = lcBracfilter + " AND (( tro_genrep.firmnumber = '" + loLdcommon.gcFirmnumber + "' and tro_genrep.users = '" + loLdcommon.gcUserid + "' ";
                                 lcBracfilter += " ) )";
 
 
-                                lcSubrocfilterho = "( orobranch = firmnumber ) ";
+                                lcSubrocfilterho = "( orobranch = tro_genrep.firmnumber ) ";
 
                                 lcSubrocfilterho = lcSubrocfilterho + " AND (( tro_genrep.firmnumber = '" + loLdcommon.gcFirmnumber + "' and tro_genrep.users = '" + loLdcommon.gcUserid + "' ";
                                 lcSubrocfilterho += " ) )";
@@ -159,7 +159,7 @@ namespace brokerage
                         }
                         else
                         {
-                            lcBracfilter = " orobranch = '" + loLdcommon.gcBranchcode + "' ";
+                            lcBracfilter = " and tro_genrep.orobranch = '" + loLdcommon.gcBranchcode + "' ";
 
                             lcSubrocfilterho = " vw_crgenrep_uqry.orobranch = '" + loLdcommon.gcBranchcode + "' ";
                         }
@@ -243,8 +243,8 @@ namespace brokerage
                 if (tnEntirebranch == 0)
                 {
                     lcSubbranchbracValue  = "vw_crgenrep_uqry.orosubbranch";
-                    lcBracfilter = lcBracfilter + " and (orobranch in (" + tcBranchfilter.Replace("^", "','") + ") )";
-                    lcSubrocfilterho = lcSubrocfilterho + "  ( and vw_crgenrep_uqry.orobranch in (" + tcBranchfilter.Replace("^", "','") + ") )";
+                    lcBracfilter = lcBracfilter + " and (tro_genrep.orobranch in (" + tcBranchfilter.Replace("^", "','") + ") )";
+                    lcSubrocfilterho = lcSubrocfilterho + "  and ( vw_crgenrep_uqry.orobranch in (" + tcBranchfilter.Replace("^", "','") + ") )";
                 }
 
                 switch (tnAngleselection)
@@ -278,14 +278,14 @@ namespace brokerage
                         }
                         lcQuery += " union " ;
                         lcQuery +=    "     select" ;
-                        lcQuery +=                 " pnam orsoname,name orscode,vw_crgenrep_uqry.orosubbranch orosubbranch,vw_crgenrep_uqry.orobranch "  ;
+                        lcQuery +=                 " pnam orsoname,vw_crgenrep_uqry.name orscode,vw_crgenrep_uqry.orosubbranch orosubbranch,vw_crgenrep_uqry.orobranch "  ;
                         lcQuery +=                 " ,vw_crgenrep_uqry.orosubbranch orosubbranchname,vw_crgenrep_uqry.orobranch " ;
                         lcQuery +=                 ",sznam zname ,sz zcode,pz regioncode,prznam regionname,'' SETTLMNT ";
                         lcQuery +=                 ",firmnumber ";
                         lcQuery +=                 ",case when tro_genrep.product in ( 'TBF' , 'TFX' , 'TFF' ) then igcode else tro_genrep.family end family ";
                         lcQuery +=                 ",case when product = 'BLMF' then 'DOLM' else subfamily end  subfamily ";
                         lcQuery +=                 "            ,'' user2  ,'' teamleader,'' USERS,'' root,'' currdealer,'' crossdealer,'' dealer "  ;
-                        lcQuery +=                 "            ,'' name  ,name,' ' dealernam "  ;
+                        lcQuery +=                 "            ,'' name  ,vw_crgenrep_uqry.name,' ' dealernam "  ;
                         lcQuery +=                 "            ,product instrumnt   " ;
                          
                         lcQuery +=                 "                                 ,trim(trim(product)||' '||trim(mass)||' '||trim(seriesno)||' '||trim(ctrctcode)||' '||trim(strikprice) ||' '||optiontyp) syscode " ;
@@ -296,7 +296,7 @@ namespace brokerage
                         lcQuery +=                 "                ,st_date,'' sarasple1,'' SARNAME1,'' SAMOBILE1,'' SAREFNO1,'' SAEMAIL1,'' sarasple2 ,'' SARNAME2,'' SAMOBILE2 ,'' SAREFNO2,'' SAEMAIL2,decjobnum" ;
                         lcQuery +=                     "  from OPL_GENREP tro_genrep,Vw_CRGENREPRATE_uqry vw_crgenrep_uqry,BLMREP_ISINBASE blm left join VW_COMPURE_MASTER blmmass on blm.igcode = blmmass.final_grp"
                                                           + " where tro_genrep.ccode = vw_crgenrep_uqry.name " ;                                                         
-                        lcQuery += "   and blm.name(+) = tro_genrep.family and tro_genrep.product = blm.igproduct and blm.status='A' ";
+                        lcQuery += "   and blm.name = tro_genrep.family and tro_genrep.product = blm.igproduct and blm.status='A' ";
                         lcQuery +=                      "  and tro_genrep.clireftyp = vw_crgenrep_uqry.cliretype " ; 
                         lcQuery +=                      "          and ( tro_genrep.trandate between to_date( '" + tdStartdate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) " ;
                         lcQuery +=                      "          and to_date( '" + tdEnddate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) " ;
@@ -344,14 +344,14 @@ namespace brokerage
                         }
                         lcQuery += " union " ;
                         lcQuery +=    "     select" ;
-                        lcQuery +=                 " pnam orsoname,name orscode,vw_crgenrep_uqry.orosubbranch orosubbranch,vw_crgenrep_uqry.orobranch "  ;
+                        lcQuery +=                 " pnam orsoname,vw_crgenrep_uqry.name orscode,vw_crgenrep_uqry.orosubbranch orosubbranch,vw_crgenrep_uqry.orobranch "  ;
                         lcQuery +=                 " ,vw_crgenrep_uqry.orosubbranch orosubbranchname,vw_crgenrep_uqry.orobranch " ;
                         lcQuery +=                 ",sznam zname ,sz zcode,pz regioncode,prznam regionname,'' SETTLMNT ";
                         lcQuery +=                 ",firmnumber ";
                         lcQuery +=                 ",case when tro_genrep.product in ( 'TBF' , 'TFX' , 'TFF' ) then igcode else tro_genrep.family end family ";
                         lcQuery +=                 ",case when product = 'BLMF' then 'DOLM' else subfamily end  subfamily ";
                         lcQuery +=                 "            ,'' user2  ,'' teamleader,'' USERS,'' root,'' currdealer,'' crossdealer,'' dealer "  ;
-                        lcQuery +=                 "            ,'' name  ,name,' ' dealernam "  ;
+                        lcQuery +=                 "            ,'' name  ,vw_crgenrep_uqry.name,' ' dealernam "  ;
                         lcQuery +=                 "            ,product instrumnt   " ;
                          
                         lcQuery +=                 "                                 ,trim(trim(product)||' '||trim(mass)||' '||trim(seriesno)||' '||trim(ctrctcode)||' '||trim(strikprice) ||' '||optiontyp) syscode " ;
@@ -362,7 +362,7 @@ namespace brokerage
                         lcQuery +=                 "                ,st_date,'' sarasple1,'' SARNAME1,'' SAMOBILE1,'' SAREFNO1,'' SAEMAIL1,'' sarasple2 ,'' SARNAME2,'' SAMOBILE2 ,'' SAREFNO2,'' SAEMAIL2,decjobnum" ;
                         lcQuery +=                     "  from OPL_GENREP tro_genrep,Vw_CRGENREPRATE_uqry vw_crgenrep_uqry,BLMREP_ISINBASE blm left join VW_COMPURE_MASTER blmmass on blm.igcode = blmmass.final_grp"
                                                           + " where tro_genrep.ccode = vw_crgenrep_uqry.name ";                        
-                        lcQuery += "   and blm.name(+) = tro_genrep.family and tro_genrep.product = blm.igproduct and blm.status='A' ";
+                        lcQuery += "   and blm.name = tro_genrep.family and tro_genrep.product = blm.igproduct and blm.status='A' ";
                         lcQuery +=                      "  and tro_genrep.clireftyp = vw_crgenrep_uqry.cliretype " ;
                         lcQuery +=                      "          and ( tro_genrep.trandate between to_date( '" + tdStartdate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) " ;
                         lcQuery +=                      "          and to_date( '" + tdEnddate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) " ;
@@ -412,7 +412,7 @@ namespace brokerage
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose(); loLdcommon.moDataadapter = null; loLdcommon.gcConn.Dispose(); loLdcommon.gcConn = null;
+                loLdcommon.moDataadapter?.Dispose(); loLdcommon.moDataadapter = null; loLdcommon.gcConn.Dispose(); loLdcommon.gcConn = null;
             }
         }
     }

@@ -2,3 +2,17 @@
 
 -- to_char(<text>): getAutojvEntry compares a varchar column with to_char(:financialyear).
 create or replace function public.to_char(text) returns text language sql immutable as 'select $1';
+
+-- getSubbrokerage builds its syscode as ''||instrumnt||' '||...||strikprice||' '||optiontyp and as
+-- trim(trim(product)||...||trim(strikprice)||' '||optiontyp); futures have no strike or option type.
+-- ||: Oracle's concatenation skips NULL operands ('' is NULL there too); PostgreSQL's gives NULL.
+-- These shadow pg_catalog's text || text and text || anynonarray (search_path puts public first).
+create or replace function public.ora_concat(text, text) returns text language sql immutable
+  as 'select case when $1 is null and $2 is null then null else pg_catalog.textcat(coalesce($1, ''''), coalesce($2, '''')) end';
+create or replace function public.ora_concat(text, anynonarray) returns text language sql immutable
+  as 'select public.ora_concat($1, $2::text)';
+create operator public.|| (leftarg = text, rightarg = text, function = public.ora_concat);
+create operator public.|| (leftarg = text, rightarg = anynonarray, function = public.ora_concat);
+-- trim(<number>): Oracle converts the number to text. The grammar turns TRIM(x) into pg_catalog.btrim(x),
+-- so this overload must be in pg_catalog (start.sh loads these files as the superuser).
+create or replace function pg_catalog.btrim(numeric) returns text language sql immutable as 'select $1::text';
