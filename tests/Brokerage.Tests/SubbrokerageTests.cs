@@ -175,7 +175,6 @@ namespace Brokerage.Tests
         [Fact]
         public void SubHoLoginOfOver75SubbranchesSeesItsOwnHeadBranchTrades()
         {
-            SecondBranch();
             Client("U01", "F01");
             Trade("U01", "A9", new DateTime(2024, 5, 12), 1m);
             Deal("K1", "B9", new DateTime(2024, 5, 22), "F01", tcUser: "U01");
