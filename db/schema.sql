@@ -123,3 +123,78 @@ create table vw_crgenreprate_uqry (
   sznam varchar(60), sz varchar(10), pz varchar(10), prznam varchar(60));
 create table blmrep_isinbase (name varchar(20), igproduct varchar(10), igcode varchar(20), status varchar(2));
 create table vw_compure_master (final_grp varchar(20));
+
+-- getClientBrokslabdtl
+create schema if not exists crm;
+create schema if not exists launch;
+create schema if not exists scrips;
+create schema if not exists contract;
+create table scrips.clgdetls (firmnumber varchar(20), firmyear varchar(10), regcode varchar(20), dbacode varchar(20), dba varchar(20),
+    userid varchar(20), branchcode varchar(20), attbranchcode varchar(20), custcode varchar(20), instcode varchar(20), intrefno numeric,
+    clgbasecode varchar(20), parcode varchar(20), excode varchar(20), voucher varchar(20), marginrefno varchar(20), exchangecode varchar(20),
+    details varchar(40), marktype varchar(5), transacttype varchar(10), key varchar(20), tradedate oracle.date, expirydate oracle.date,
+    enddate oracle.date, amt numeric, actamt numeric, cgstamt numeric, sgstamt numeric, igstamt numeric, clgstate varchar(20),
+    usrstate varchar(20), brstate varchar(20), usergst varchar(20), brgst varchar(20), invoicenumber varchar(30), actinvoicenumber varchar(30),
+    instrument varchar(20), successchrg numeric, tenderchrg numeric, serviceprocfee numeric, stockbrkchrg numeric, summationflag varchar(5),
+    referfee numeric, openingfee numeric, rollovercharg numeric, deliverychrg numeric, contractchrg numeric, buysellchrg numeric,
+    cfeeop numeric, cfeefut numeric, traderid varchar(20), dealerid varchar(20), brkbillid numeric, clrbrokbillid numeric,
+    mcxoptexercisechrg numeric, mcxfutexercisechrg numeric, mcxotexercisechrg numeric, mcxgain numeric, ncdxinterest numeric,
+    brokerage numeric, mfbrok numeric, subbrokslabrate numeric, subbrokslabamt numeric, margintype varchar(20));
+create table launch.opentrades (firmnumber varchar(20), firmyear varchar(10), regcode varchar(20), dbacode varchar(20), dba varchar(20),
+    userid varchar(20), branchcode varchar(20), curbranchcode varchar(20), attbranchcode varchar(20), custcode varchar(20),
+    instcode varchar(20), familycode varchar(20), subfamilycode varchar(20), teamleadercode varchar(20), introdcode varchar(20),
+    empcode varchar(20), conversion varchar(20), intrefno numeric, entryno numeric, clgbasecode varchar(20), parcode varchar(20),
+    excode varchar(20), product varchar(20), transacttype varchar(10), tradedate oracle.date, expirydate oracle.date,
+    expirydateorginal oracle.date, amt numeric, premium numeric, splitentry varchar(5), lateentry varchar(5), transferflag varchar(5));
+create table launch.opentradebrokdet (firmnumber varchar(20), financialyear varchar(10), intrefno numeric, clientbkmascode varchar(20));
+create table launch.clientbrokdetail (firmnumber varchar(20), intrefno numeric, clientbkmascode varchar(20), clintbkmascode varchar(20),
+    debit numeric, credit numeric, actamt numeric);
+create table launch.clientbrokmaster (firmnumber varchar(20), financialyear varchar(10), clntbrokcode varchar(20), fromdate oracle.date,
+    todate oracle.date, billingperiodstart oracle.date, brkcollfor varchar(20), subbroktype varchar(20), subbrokstatus varchar(20),
+    paidin varchar(20), basedon varchar(20), servicetax numeric, subbrokcode varchar(20), brokeragepaybasedonfreq varchar(20),
+    groupbrokeragebilling varchar(20));
+create table launch.slabrangedetail (firmnumber varchar(20), financialyear varchar(10), clntbkrhead varchar(20), effectdate oracle.date,
+    effectdateold oracle.date, basedon varchar(20), appliedtype varchar(20), billcategory varchar(20), billname varchar(40));
+create table launch.nonlistedcalltype (entryno numeric, financialyear varchar(10), brokerageperiod varchar(20), brokeragetype numeric,
+    calltype1 varchar(20), appliedtype varchar(20));
+create table launch.nonlistedinstparms (firmnumber varchar(20), regcode varchar(20), dbacode varchar(20), entryno numeric, sno numeric,
+    cmbracket1 numeric, ceeffectdate oracle.date, cebracketpoints numeric, cmbracket2 numeric, cqeffectdate oracle.date,
+    cqbracketpoints numeric, cmbracket3 numeric, coeffectdate oracle.date, cobracketpoints numeric, cmbracket4 numeric,
+    cqffectdate oracle.date, cmbracket5 numeric, cueffectdate oracle.date, cubracketpoints numeric);
+create table launch.clientslabdet (firmnumber varchar(20), firmyear varchar(10), regcode varchar(20), dbacode varchar(20),
+    branchcode varchar(20), callgrp varchar(10), frmcrores numeric, tocrores numeric, fromdate oracle.date, todate oracle.date);
+create table launch.optexercise (firmnumber varchar(20), participantcode varchar(20), expirydate oracle.date);
+create table scrips.clientsparameter1 (firmnumber varchar(20), firmyear varchar(10), excode varchar(20), voucher varchar(20),
+    original numeric, expirydate oracle.date, brkcalloption varchar(5), clgstatecode varchar(20));
+create table scrips.intdef (intrefno numeric, tradedate oracle.date, elapsdays numeric, qty numeric, amt numeric);
+create table scrips.intmargin (product varchar(20), productgrp varchar(20), exchangecode varchar(20));
+create table scrips.product (productgrp varchar(20), booktypecode varchar(20));
+create table scrips.iqsource (firmnumber varchar(20), firmyear varchar(10), iqbasecode varchar(20), regbasecode varchar(20),
+    branchcode varchar(20), branchlongname varchar(100), fromdate oracle.date, todate oracle.date, turnoverpremies numeric);
+create table scrips.trdmydmcx (firmnumber varchar(20), login1 varchar(20), login2 varchar(20), tradedate oracle.date);
+create table brkbillinit (firmnumber varchar(20), financialyear varchar(10), instcode varchar(20), intrefno numeric,
+    productgrp varchar(20), billingdateto oracle.date);
+create table crm.cust (firmnumber varchar(20), regcode varchar(20), dbacode varchar(20), custcode varchar(20), instcode varchar(20),
+    custlongname varchar(100), startdate oracle.date, familycode varchar(20), subfamilycode varchar(20), empcode varchar(20),
+    teamleadercode varchar(20), introdcode varchar(20), status varchar(20));
+create table crm.custbranch (intrefno numeric, introdbranchcode varchar(20), introdregcode varchar(20), introddbacode varchar(20),
+    branchfrmdt oracle.date, branchtodt oracle.date, exittype varchar(10), calltype1 varchar(20), cholidays numeric, rholidays numeric);
+create table crm.custmargin (marginrefno varchar(20));
+create table crm.calltype (firmnumber varchar(20), regcode varchar(20), dbacode varchar(20));
+create table crm.branch (firmnumber varchar(20), firmyear varchar(10), regcode varchar(20), dbacode varchar(20), branchcode varchar(20),
+    branchlongname varchar(100), cbranchcode varchar(20), stategst varchar(20), fromdate oracle.date, todate oracle.date);
+create table crm.region (firmnumber varchar(20), firmyear varchar(10), dbacode varchar(20), regioncode varchar(20),
+    regionlongname varchar(100), zonecode varchar(20), zonelongname varchar(100), fromdate oracle.date, todate oracle.date);
+create table crm.zone (firmnumber varchar(20), firmyear varchar(10), dbacode varchar(20), zonecode varchar(20), zonelongname varchar(100),
+    regioncode varchar(20), subzonecode varchar(20), fromdate oracle.date, todate oracle.date);
+create table crm.subzone (firmnumber varchar(20), dbacode varchar(20), zonecode varchar(20), subzonecode varchar(20));
+create table crm.reg2bas (firmnumber varchar(20), firmyear varchar(10), dbacode varchar(20), regbasecode varchar(20),
+    regioncode varchar(20), retactcode varchar(20), fromdate oracle.date, todate oracle.date);
+create table crm.zon2basrg (firmnumber varchar(20), firmyear varchar(10), dbacode varchar(20), regbasecode varchar(20),
+    zonecode varchar(20), cbasecode varchar(20));
+create table crm.activity (firmnumber varchar(20), firmyear varchar(10), dbacode varchar(20), actcode varchar(20), actity varchar(20),
+    cbranchcode varchar(20), rbsactcode varchar(20), fromdate oracle.date, todate oracle.date);
+create table crm.statemaster (firmnumber varchar(20), dbacode varchar(20), statecode varchar(20), statename varchar(100),
+    actcode varchar(20));
+create table crm.exchange (firmnumber varchar(20), cbasecode varchar(20));
+create table contract.parameter1 (firmnumber varchar(20), parcode varchar(20));

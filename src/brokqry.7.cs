@@ -36,12 +36,12 @@ namespace brokerage
                     }
                 }
 
-                string sqlstring1 = string.IsNullOrEmpty(tcFirmFilter) ? " and a.firmnumber=''" + loLdcommon.gcFirmnumber + "'' " : " and a.firmnumber in (" + tcFirmFilter.Replace("'", "''") + ") ";
+                string sqlstring1 = string.IsNullOrEmpty(tcFirmFilter) ? " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' " : " and a.firmnumber in (" + tcFirmFilter + ") ";
 
                 string hostqlcmd1 = string.Empty;
                 if (tnEntireproduct == 0)
                 {
-                    hostqlcmd1 = hostqlcmd1 + " and b.product in (''" + tcProductfilter.Replace("'", "''''") + "'')    ";
+                    hostqlcmd1 = hostqlcmd1 + " and b.product in ('" + tcProductfilter.Replace("'", "''") + "')    ";
                 }
 
                 string SQLCMD4 = "";
@@ -63,8 +63,8 @@ namespace brokerage
 
                                 for (lnCounter1 = Convert.ToInt32("0"); lnCounter1 <= loLdcommon.gaSubbranchho.Length - 1; lnCounter1 += Convert.ToInt32("1"))
                                 {
-                                    SQLCMD4 = SQLCMD4 + " a.branchcode in (''" + loLdcommon.gaSubbranchho[lnCounter1] + "'') ";
-                                    SQLCMD22 = SQLCMD22 + " a.attbranchcode in (''" + loLdcommon.gaSubbranchho[lnCounter1] + "'') ";
+                                    SQLCMD4 = SQLCMD4 + " a.branchcode in ('" + loLdcommon.gaSubbranchho[lnCounter1] + "') ";
+                                    SQLCMD22 = SQLCMD22 + " a.attbranchcode in ('" + loLdcommon.gaSubbranchho[lnCounter1] + "') ";
 
                                     if ((lnCounter1 + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
@@ -91,35 +91,35 @@ namespace brokerage
                                     {
                                         if (loLdcommon.gnFamilyfilter == Convert.ToInt32("1"))
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.familycode in (''" + loLdcommon.gaSubbranchcode[lnCounter1] + "'') ";
+                                            sqlcmd1 = sqlcmd1 + " a.familycode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == Convert.ToInt32("1"))
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.subFamilycode in (''" + loLdcommon.gaSubbranchcode[lnCounter1] + "'') ";
+                                            sqlcmd1 = sqlcmd1 + " a.subFamilycode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
                                         else if (loLdcommon.gnDealerfilter == Convert.ToInt32("1"))
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.branchcode in (''" + loLdcommon.gaSubbranchcode[lnCounter1] + "'') ";
+                                            sqlcmd1 = sqlcmd1 + " a.branchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == Convert.ToInt32("1"))
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.curbranchcode in (''" + loLdcommon.gaSubbranchcode[lnCounter1] + "'') ";
+                                            sqlcmd1 = sqlcmd1 + " a.curbranchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == Convert.ToInt32("1"))
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.branchcode in (''" + loLdcommon.gaSubbranchcode[lnCounter1] + "'') or a.curbranchcode in (''" + loLdcommon.gaSubbranchcode[lnCounter1] + "'') ";
+                                            sqlcmd1 = sqlcmd1 + " a.branchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') or a.curbranchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == Convert.ToInt32("1"))
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.TeamLeadercode in (''" + loLdcommon.gaSubbranchcode[lnCounter1] + "'') ";
+                                            sqlcmd1 = sqlcmd1 + " a.TeamLeadercode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == Convert.ToInt32("1"))
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.Introdcode in (''" + loLdcommon.gaSubbranchcode[lnCounter1] + "'') ";
+                                            sqlcmd1 = sqlcmd1 + " a.Introdcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
                                         else
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.empcode in (''" + loLdcommon.gaSubbranchcode[lnCounter1] + "'') ";
+                                            sqlcmd1 = sqlcmd1 + " a.empcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
 
                                         if ((lnCounter1 + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
@@ -142,20 +142,20 @@ namespace brokerage
                             else
                             {
                                 SQLCMD4 = " and a.branchcode is not null ";
-                                SQLCMD4 = SQLCMD4 + " and a.firmnumber=''" + loLdcommon.gcFirmnumber + "'' and a.dba||''$''||a.userid=''" + loLdcommon.gcUserid + "'' ";
+                                SQLCMD4 = SQLCMD4 + " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' and a.dba||'$'||a.userid='" + loLdcommon.gcUserid + "' ";
                                 SQLCMD4 += " and 1=1 ";
 
 
                                 SQLCMD22 = " and a.attbranchcode is not null ";
-                                SQLCMD22 = SQLCMD22 + " and a.firmnumber=''" + loLdcommon.gcFirmnumber + "'' and a.dba||''$''||a.userid=''" + loLdcommon.gcUserid + "'' ";
+                                SQLCMD22 = SQLCMD22 + " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' and a.dba||'$'||a.userid='" + loLdcommon.gcUserid + "' ";
                                 SQLCMD22 += " and 1=1 ";
 
                             }
                         }
                         else
                         {
-                            SQLCMD4 = " and a.branchcode=''" + loLdcommon.gcBranchcode + "'' ";
-                            SQLCMD22 = " and a.attbranchcode=''" + loLdcommon.gcBranchcode + "'' ";
+                            SQLCMD4 = " and a.branchcode='" + loLdcommon.gcBranchcode + "' ";
+                            SQLCMD22 = " and a.attbranchcode='" + loLdcommon.gcBranchcode + "' ";
                         }
                     }
                 }
@@ -165,25 +165,25 @@ namespace brokerage
                 string sqlcmd8 = string.Empty;
                 if (tnEntireZone == 0)
                 {
-                    sqlcmd2 = "and g.zonecode in (''" + tcZonefilter.Replace("'", "''''") + "'') ";
+                    sqlcmd2 = "and g.zonecode in ('" + tcZonefilter.Replace("'", "''") + "') ";
                 }
 
                 if (tnEntireregion == 0)
                 {
-                    sqlcmd3 = "and g.regioncode in (''" + tcRegionfilter.Replace("'", "''''") + "'') ";
+                    sqlcmd3 = "and g.regioncode in ('" + tcRegionfilter.Replace("'", "''") + "') ";
                 }
                 if (tnEntirebranch == 0)
                 {
-                    sqlcmd10 = sqlcmd10 + "and a.attbranchcode in (''" + tcBranchfilter.Replace("'", "''''") + "'') ";
-                    sqlcmd8 = sqlcmd8 + "and a.branchcode in (''" + tcBranchfilter.Replace("'", "''''") + "'') ";
+                    sqlcmd10 = sqlcmd10 + "and a.attbranchcode in ('" + tcBranchfilter.Replace("'", "''") + "') ";
+                    sqlcmd8 = sqlcmd8 + "and a.branchcode in ('" + tcBranchfilter.Replace("'", "''") + "') ";
                 }
 
                 SQLCMD = SQLCMD + " select productfilterbase.*,rownum rnum,'opentrades' medium, ";
-                SQLCMD = SQLCMD + " p1.cmbracket1,p1.ceeffectdate,p1.cebracketpoints, ";
-                SQLCMD = SQLCMD + " p2.cmbracket2,p2.cqeffectdate,p2.cqbracketpoints, ";
-                SQLCMD = SQLCMD + " p3.cmbracket3,p3.coeffectdate,p3.cobracketpoints, ";
-                SQLCMD = SQLCMD + " p4.cmbracket4,p4.cqffectdate,p4.cqbracketpoints, ";
-                SQLCMD = SQLCMD + " p5.cmbracket5,p5.cueffectdate,p5.cubracketpoints ";
+                SQLCMD = SQLCMD + " cmbracket1,ceeffectdate,cebracketpoints, ";
+                SQLCMD = SQLCMD + " cmbracket2,cqeffectdate,cqbracketpoints, ";
+                SQLCMD = SQLCMD + " cmbracket3,coeffectdate,cobracketpoints, ";
+                SQLCMD = SQLCMD + " cmbracket4,cqffectdate, ";
+                SQLCMD = SQLCMD + " cmbracket5,cueffectdate,cubracketpoints ";
                 SQLCMD = SQLCMD + " ,customerstatus, ";
                 SQLCMD = SQLCMD + " zonecode,zonelongname,regioncode, ";
                 SQLCMD = SQLCMD + " regionlongname,branchcode,branchlongname, ";
@@ -191,7 +191,7 @@ namespace brokerage
                 SQLCMD = SQLCMD + " attbrancholongname,custcode,instcode, ";
                 SQLCMD = SQLCMD + " custlongname,custstartdate,familycode, ";
                 SQLCMD = SQLCMD + " subfamilycode,empcode,teamleadercode, ";
-                SQLCMD = SQLCMD + " Introdcode,expirydate,replace(calltype1,'''','''('')calltype1, ";
+                SQLCMD = SQLCMD + " Introdcode,expirydate,replace(calltype1,'''')calltype1, ";
                 SQLCMD = SQLCMD + " brkcollfor,tradedate,elapsdays, ";
                 SQLCMD = SQLCMD + " tnqty,tamt,margintype, ";
                 SQLCMD = SQLCMD + " confreq,subbroktype,subbrokstatus, ";
@@ -210,38 +210,38 @@ namespace brokerage
                 SQLCMD = SQLCMD + " CFEEFUT,traderid,dealerid, ";
                 SQLCMD = SQLCMD + " CHOLIDAYS,RHOLIDAYS,BRKBILLID,CLRBROKBILLID , ";
                 SQLCMD = SQLCMD + " MCXOPTEXERCISECHRG ,MCXFUTEXERCISECHRG, MCXOTEXERCISECHRG, MCXGAIN,NCDXINTEREST,MFBROK, ";
-                SQLCMD = SQLCMD + " (case when SUBBROKTYPE=''PERCENT'' then  SUBBROKSLABRATE  else SUBBROKSLABAMT end)SUBBROKSLABRATE ";
+                SQLCMD = SQLCMD + " (case when SUBBROKTYPE='PERCENT' then  SUBBROKSLABRATE  else SUBBROKSLABAMT end)SUBBROKSLABRATE ";
                 SQLCMD = SQLCMD + " from ( ";
-                SQLCMD = SQLCMD + " select a.*, ";
+                SQLCMD = SQLCMD + " select null cmbracket1,null ceeffectdate,null cebracketpoints, ";
+                SQLCMD = SQLCMD + " null cmbracket2,null cqeffectdate,null cqbracketpoints, ";
+                SQLCMD = SQLCMD + " null cmbracket3,null coeffectdate,null cobracketpoints, ";
+                SQLCMD = SQLCMD + " null cmbracket4,null cqffectdate, ";
+                SQLCMD = SQLCMD + " null cmbracket5,null cueffectdate,null cubracketpoints,h.status customerstatus, ";
                 SQLCMD = SQLCMD + " g.zonecode,g.zonelongname zonelongname, ";
                 SQLCMD = SQLCMD + " f.regioncode,f.regionlongname regionlongname, ";
                 SQLCMD = SQLCMD + " d.branchcode,d.branchlongname branchlongname, ";
                 SQLCMD = SQLCMD + " v.branchcode curbranchcode,v.branchlongname curbrancholongname, ";
                 SQLCMD = SQLCMD + " t.branchcode attbranchcode,t.branchlongname attbrancholongname, ";
-                SQLCMD = SQLCMD + " b.product,c.productgrp,c.producticode, ";
-                SQLCMD = SQLCMD + " c.productname,c.underlying,c.productdesc, ";
-                SQLCMD = SQLCMD + " c.productlongname,c.lotsize,c.optdays, ";
-                SQLCMD = SQLCMD + " c.decimals,c.ratetick,c.punitvalue, ";
                 SQLCMD = SQLCMD + " h.custcode,h.instcode, ";
                 SQLCMD = SQLCMD + " h.custlongname custlongname, ";
                 SQLCMD = SQLCMD + " h.startdate custstartdate,h.familycode, ";
                 SQLCMD = SQLCMD + " h.subfamilycode,h.empcode,h.teamleadercode, ";
                 SQLCMD = SQLCMD + " h.introdcode, ";
-                SQLCMD = SQLCMD + " to_char(i.expirydate,''YYYYMMDD'') expirydate, ";
+                SQLCMD = SQLCMD + " to_char(m.fromdate, 'YYYYMMDD') tolastretdate, ";
+                SQLCMD = SQLCMD + " to_char(m.todate, 'YYYYMMDD') toretdate, ";
+                SQLCMD = SQLCMD + " nvl(to_char((select max(tradedate) from scrips.trdmydmcx where firmnumber=a.firmnumber and login1=a.userid and login2=b.exchangecode),'dd-Mon-yyyy'),a.enddate) tomaxtrandate, ";
+                SQLCMD = SQLCMD + " to_char(i.expirydate,'YYYYMMDD') expirydate, ";
                 SQLCMD = SQLCMD + " l.calltype1,j.debit,j.credit,j.actamt, ";
                 SQLCMD = SQLCMD + " m.brkcollfor,k.tradedate,k.elapsdays, ";
                 SQLCMD = SQLCMD + " k.qty tnqty, ";
                 SQLCMD = SQLCMD + " k.amt tamt, ";
-                SQLCMD = SQLCMD + " round(((to_date(k.tradedate,''dd-mon-yy'')-  ";
-                SQLCMD = SQLCMD + " to_date(m.billingperiodstart,''dd-mon-yy''))*  ";
+                SQLCMD = SQLCMD + " round(((to_date(k.tradedate,'dd-mon-yy')-  ";
+                SQLCMD = SQLCMD + " to_date(m.billingperiodstart,'dd-mon-yy'))*  ";
                 SQLCMD = SQLCMD + " (case when trunc(to_date(k.tradedate,  ";
-                SQLCMD = SQLCMD + " ''dd-mon-yy''),''mm'')=trunc(to_date(k.  ";
-                SQLCMD = SQLCMD + " tradedate,''dd-mon-yy''),''month'') then 20  ";
+                SQLCMD = SQLCMD + " 'dd-mon-yy'),'mm')=trunc(to_date(k.  ";
+                SQLCMD = SQLCMD + " tradedate,'dd-mon-yy'),'month') then 20  ";
                 SQLCMD = SQLCMD + " else 12 end)),0) confreq, ";
 
-                SQLCMD = SQLCMD + " to_char(m.fromdate, ''YYYYMMDD'') tolastretdate, ";
-                SQLCMD = SQLCMD + " to_char(m.todate, ''YYYYMMDD'') toretdate, ";
-                SQLCMD = SQLCMD + " nvl(to_char((select max(tradedate) from scrips.trdmydmcx where firmnumber=a.firmnumber and login1=a.userid and login2=b.exchangecode),''dd-Mon-yyyy''),a.enddate) tomaxtrandate, ";
 
                 SQLCMD = SQLCMD + " m.subbroktype,m.subbrokstatus, ";
                 SQLCMD = SQLCMD + " a.actamt subBrokamt, ";
@@ -317,11 +317,12 @@ namespace brokerage
                 SQLCMD = SQLCMD + " a.openingfee,a.rollovercharg,a.deliverychrg, ";
                 SQLCMD = SQLCMD + " a.contractchrg,a.buysellchrg,a.CFEEOP, ";
                 SQLCMD = SQLCMD + " a.CFEEFUT, A.traderid traderid,A.dealerid dealerid, ";
-                SQLCMD = SQLCMD + " sum(L.CHOLIDAYS) CHOLIDAYS, ";
-                SQLCMD = SQLCMD + " sum(L.RHOLIDAYS) RHOLIDAYS, ";
+                SQLCMD = SQLCMD + " L.CHOLIDAYS CHOLIDAYS, ";
+                SQLCMD = SQLCMD + " L.RHOLIDAYS RHOLIDAYS, ";
                 SQLCMD = SQLCMD + " a.BRKBILLID,a.CLRBROKBILLID , ";
                 SQLCMD = SQLCMD + " a.MCXOPTEXERCISECHRG ,a.MCXFUTEXERCISECHRG,a.MCXOTEXERCISECHRG , ";
                 SQLCMD = SQLCMD + " a.MCXGAIN,a.NCDXINTEREST,a.BROKERAGE+a.MFBROK MFBROK ";
+                SQLCMD = SQLCMD + " ,a.SUBBROKSLABRATE,a.SUBBROKSLABAMT,a.margintype ";
                 SQLCMD = SQLCMD + " from scrips.CLGDETLS a, ";
                 SQLCMD = SQLCMD + " launch.CLIENTBROKDETAIL j,crm.custbranch l, ";
                 SQLCMD = SQLCMD + " crm.cust h, ";
@@ -393,9 +394,9 @@ namespace brokerage
                 SQLCMD = SQLCMD + " and trunc(a.expirydate)=i.expirydate (+) ";
                 SQLCMD = SQLCMD + " and a.parcode = i.PARTICIPANTCODE(+) ";
                 SQLCMD = SQLCMD + " and a.firmnumber = i.firmnumber(+) ";
-                SQLCMD = SQLCMD + " and nvl(m.todate,a.tradedate)>=''" + tdStartdate.ToString("dd-MMM-yyyy") + "'' ";
-                SQLCMD = SQLCMD + " and a.marktype in (''P'',''S'')";
-                SQLCMD = SQLCMD + " and nvl(i.expirydate,a.expirydate)>=''" + tdStartdate.ToString("dd-MMM-yyyy") + "'' ";
+                SQLCMD = SQLCMD + " and nvl(m.todate,a.tradedate)>='" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
+                SQLCMD = SQLCMD + " and a.marktype in ('P','S')";
+                SQLCMD = SQLCMD + " and nvl(i.expirydate,a.expirydate)>='" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
 
                 if (tcTransactiontype != "Net")
                 {
@@ -405,36 +406,36 @@ namespace brokerage
                 {
                     SQLCMD = SQLCMD + " and a.amt is not null ";
                 }
-                SQLCMD = SQLCMD + " and ((a.expirydate between l.branchfrmdt and  l.branchtodt) or (nvl(exittype,'''')=''ENTD'' and a.key=''ARCNSE'') or (nvl(exittype,'''')=''EPD'' and a.key=''ARCMCX'') or (a.expirydate>l.branchtodt and a.key= ''ARCMCX''))";
+                SQLCMD = SQLCMD + " and ((a.expirydate between l.branchfrmdt and  l.branchtodt) or (nvl(exittype,'')='ENTD' and a.key='ARCNSE') or (nvl(exittype,'')='EPD' and a.key='ARCMCX') or (a.expirydate>l.branchtodt and a.key= 'ARCMCX'))";
 
                 if (tnEntireexchange == 0)
                 {
-                    SQLCMD = SQLCMD + "and B.EXCHANGECODE in (''" + tcExchangecode.Replace("'", "''''") + "'') ";
+                    SQLCMD = SQLCMD + "and B.EXCHANGECODE in ('" + tcExchangecode.Replace("'", "''") + "') ";
                 }
                 if (tnEntirebooktype == 0)
                 {
-                    SQLCMD = SQLCMD + "and C.BOOKTYPECODE in (''" + tcBooktypecode.Replace("'", "''''") + "'') ";
+                    SQLCMD = SQLCMD + "and C.BOOKTYPECODE in ('" + tcBooktypecode.Replace("'", "''") + "') ";
                 }
 
                 SQLCMD = SQLCMD + " and a.tradedate between n.effectdate and  n.effectdateold" + hostqlcmd1;
                 SQLCMD = SQLCMD + " and s.marginrefno=a.marginrefno" + sqlstring1;
-                SQLCMD = SQLCMD + " and a.details = ''Cash HeadWise''" + SQLCMD22 + sqlcmd10;
+                SQLCMD = SQLCMD + " and a.details = 'Cash HeadWise'" + SQLCMD22 + sqlcmd10;
                 SQLCMD = SQLCMD + " and B.productgrp=W.productgrp";
-                SQLCMD = SQLCMD + " and a.tradedate>=''" + tdStartdate.ToString("dd-MMM-yyyy") + "'' ";
-                SQLCMD = SQLCMD + " and a.tradedate<=''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' ";
-                SQLCMD = SQLCMD + " and a.expirydate>=''" + tdStartdate.ToString("dd-MMM-yyyy") + "'' ";
-                SQLCMD = SQLCMD + " and a.expirydate<=''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' ";
+                SQLCMD = SQLCMD + " and a.tradedate>='" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
+                SQLCMD = SQLCMD + " and a.tradedate<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' ";
+                SQLCMD = SQLCMD + " and a.expirydate>='" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
+                SQLCMD = SQLCMD + " and a.expirydate<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' ";
 
                 if (tcTransactiontype.Trim() == "Net")
                 {
-                    SQLCMD = SQLCMD + " and (a.transacttype=''BUY'' and a.amt>0 or a.transacttype=''SELL'' and  a.amt<0 )  ";
+                    SQLCMD = SQLCMD + " and (a.transacttype='BUY' and a.amt>0 or a.transacttype='SELL' and  a.amt<0 )  ";
                 }
                 else
                 {
-                    SQLCMD = SQLCMD + " and a.transacttype in (''BUY'',''SELL'') ";
+                    SQLCMD = SQLCMD + " and a.transacttype in ('BUY','SELL') ";
                 }
                 SQLCMD = SQLCMD + " and c.productgrp=W.productgrp";
-                SQLCMD = SQLCMD + " and a.firmyear =(''" + loLdcommon.gcFinancialyear + "'') ";
+                SQLCMD = SQLCMD + " and a.firmyear =('" + loLdcommon.gcFinancialyear + "') ";
                 SQLCMD = SQLCMD + " and g.firmyear=a.firmyear ";
                 SQLCMD = SQLCMD + " and f.firmyear=a.firmyear ";
                 SQLCMD = SQLCMD + " and o.firmyear=a.firmyear ";
@@ -448,31 +449,21 @@ namespace brokerage
                 SQLCMD = SQLCMD + sqlcmd3;
                 SQLCMD = SQLCMD + sqlcmd10;
 
-                SQLCMD = SQLCMD + " and ''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' between f.fromdate(+) and f.todate(+) ";
-                SQLCMD = SQLCMD + " and ''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' between g.fromdate(+) and g.todate(+) ";
-                SQLCMD = SQLCMD + " and ''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' between d.fromdate(+) and d.todate(+) ";
-                SQLCMD = SQLCMD + " and ''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' between v.fromdate(+) and v.todate(+) ";
-                SQLCMD = SQLCMD + " and ''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' between t.fromdate(+) and t.todate(+) ";
+                SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between f.fromdate(+) and f.todate(+) ";
+                SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between g.fromdate(+) and g.todate(+) ";
+                SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between d.fromdate(+) and d.todate(+) ";
+                SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between v.fromdate(+) and v.todate(+) ";
+                SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between t.fromdate(+) and t.todate(+) ";
 
                 // open intentries
                 SQLCMD = SQLCMD + " union all ";
 
-                SQLCMD = SQLCMD + " select e.intrefno,";
-                SQLCMD = SQLCMD + " e.clintbkmascode accdivcode,  '' voucher, ";
-                SQLCMD = SQLCMD + " 'ARC' || to_char(a.expirydate, 'dd-mm-yyyy') entrydate, ";
-                SQLCMD = SQLCMD + " nonlistedcalltype entrycalltype ,e.expirydate, '' remarks, '' formname,  '' radioname,  '' vouchertype, 1  amount_of_noofsides,";
-                SQLCMD = SQLCMD + " '' enteredbranch, '' reftranno, 0 cldebitordhenry ,a.exchangecode exchangecode, 0 cldebitorpause, ";
-                SQLCMD = SQLCMD + " 0 entrydefaultselection, ";
-                SQLCMD = SQLCMD + " '' narration, a.exchangecode exchangecode,a.premiumturnover-(t.turnoverpremies) premiumturnover, ";
-                SQLCMD = SQLCMD + " 'TO' calctype,e.mktpriceorqty  brkcollfor,";
-                SQLCMD = SQLCMD + " 0.00 servicetax ,'' postedby,  ";
-                SQLCMD = SQLCMD + " to_char(a.tradedate,'YYYYMMDD') tradedate ";
+                SQLCMD = SQLCMD + " select ";
 
-                SQLCMD = SQLCMD + " , 'Open' medium  ";
-                SQLCMD = SQLCMD + " , p1.cmbracket1,p1.ceeffectdate,p1.cebracketpoints	";
+                SQLCMD = SQLCMD + "  p1.cmbracket1,p1.ceeffectdate,p1.cebracketpoints	";
                 SQLCMD = SQLCMD + " , p2.cmbracket2, p2.cqeffectdate,p2.cqbracketpoints ";
                 SQLCMD = SQLCMD + " , p3.cmbracket3,p3.coeffectdate,p3.cobracketpoints ";
-                SQLCMD = SQLCMD + " , p4.cmbracket4,p4.cqffectdate,p4.cqbracketpoints ";
+                SQLCMD = SQLCMD + " , p4.cmbracket4,p4.cqffectdate ";
                 SQLCMD = SQLCMD + " , p5.cmbracket5,p5.cueffectdate,p5.cubracketpoints,h.status customerstatus ";
                 SQLCMD = SQLCMD + " , tomz.zonecode zonecode, tomz.zonelongname zonelongname ";
                 SQLCMD = SQLCMD + " , tomz.regioncode regioncode, tomz.regionlongname regionlongname ";
@@ -482,13 +473,13 @@ namespace brokerage
 
                 SQLCMD = SQLCMD + " , a.CONVERSION  instcode, '' custlongname, '' custstartdate, '' familycode ";
 
-                SQLCMD = SQLCMD + " , '' subfamilycode, '' empcode, '' teamleadercode, '' introdcode, '' tolastretdate, '' toretdate, '' tomaxtrandate, e.expirydate expirydate ";
+                SQLCMD = SQLCMD + " , '' subfamilycode, '' empcode, '' teamleadercode, '' introdcode, '' tolastretdate, '' toretdate, '' tomaxtrandate, to_char(e.expirydate,'YYYYMMDD') expirydate ";
 
-                SQLCMD = SQLCMD + " , n.calltype1, 0 debit, 0 credit, T.GROSSTURNOVER, T.turnoverpremies actamt, '' brkcollfor  ";
-                SQLCMD = SQLCMD + " , to_char(a.tradedate,'DD-MM-YYYY') tradedate, 	to_char(e.expirydate,'DD-MM-YYYY')-to_char(a.tradedate,'DD-MM-YYYY') elapsdays ";
+                SQLCMD = SQLCMD + " , n.calltype1, 0 debit, 0 credit, T.turnoverpremies actamt, '' brkcollfor  ";
+                SQLCMD = SQLCMD + " , a.tradedate tradedate, 	e.expirydate-a.tradedate elapsdays ";
                 SQLCMD = SQLCMD + " , 0 tnqty, 0 tamt ";
                 SQLCMD = SQLCMD + " , 0 confreq, '' subbroktype, '' subbrokstatus, 0 subBrokamt, ";
-                SQLCMD = SQLCMD + " 0  subBrokamtaftertax , 0 subbrokexechargeamt, m.paidin paidin, m.basedon basedon, w.billingdateto subbroksaudate, m.servicetax servicetax ";
+                SQLCMD = SQLCMD + " 0  subBrokamtaftertax , 0 subbrokexechargeamt, m.paidin paidin, m.basedon basedon, null subbroksaudate, m.servicetax servicetax ";
                 SQLCMD = SQLCMD + " , m.subbrokcode subbrokcode, ltrim(n.appliedtype) appliedtype, tomabs.statecode clgstate, tomabs.statename clgstatename ";
                 SQLCMD = SQLCMD + " , '' clggstin, '' invoicenumber, '' brstate, '' brstatename, '' brgstin, '' sbstate, '' sbstatename ";
                 SQLCMD = SQLCMD + " , '' sbgstin, '' brkbillcategory ";
@@ -499,7 +490,7 @@ namespace brokerage
                 SQLCMD = SQLCMD + " , 0 deliverychrg, 0 contractchrg, 0 buysellchrg,0 CFEEOP ";
 
                 SQLCMD = SQLCMD + " , 0 CFEEFUT, '' traderid, '' dealerid, 0 CHOLIDAYS, 0 RHOLIDAYS ";
-                SQLCMD = SQLCMD + " , X.BRKBILLID, '' CLRBROKBILLID,0 MCXOPTEXERCISECHRG ,0 MCXFUTEXERCISECHRG ,0 MCXOTEXERCISECHRG , 0 MCXGAIN,0 NCDXINTEREST , 0 MFBROK, 0 SUBBROKSLABRATE ";
+                SQLCMD = SQLCMD + " , null BRKBILLID, '' CLRBROKBILLID,0 MCXOPTEXERCISECHRG ,0 MCXFUTEXERCISECHRG ,0 MCXOTEXERCISECHRG , 0 MCXGAIN,0 NCDXINTEREST , 0 MFBROK, 0 SUBBROKSLABRATE, 0 SUBBROKSLABAMT, '' margintype ";
 
                 SQLCMD = SQLCMD + " from launch.opentrades a, ";
                 SQLCMD = SQLCMD + " crm.cust h, ";
@@ -513,15 +504,15 @@ namespace brokerage
                 SQLCMD = SQLCMD + " crm.zone g,crm.zon2basrg r, ";
                 SQLCMD = SQLCMD + " scrips.product c,contract.parameter1 d1, ";
                 SQLCMD = SQLCMD + " crm.calltype p,scrips.CLIENTSPARAMETER1 e, ";
-                SQLCMD = SQLCMD + " scrips.intmargin b,launch.opentradebrokdet j,launch.nonlistedcalltype n,launch.slabrangedetail o1, ";
-                SQLCMD = SQLCMD + " launch.CLIENTBROKDETAIL j1,crm.custbranch l,crm.exchange c1, ";
+                SQLCMD = SQLCMD + " scrips.intmargin b,launch.opentradebrokdet j,launch.nonlistedcalltype n, ";
+                SQLCMD = SQLCMD + " crm.custbranch l,crm.exchange c1, ";
 
                 SQLCMD = SQLCMD + " LAUNCH.OPTEXERCISE i,";
 
                 SQLCMD = SQLCMD + " launch.nonlistedinstparms p1,	launch.nonlistedinstparms p2,	launch.nonlistedinstparms p3,   launch.nonlistedinstparms p4, ";
                 SQLCMD = SQLCMD + " launch.nonlistedinstparms p5	, crm.branch tomb ,crm.activity tomact";
-                SQLCMD = SQLCMD + " ,crm.reg2bas tomrg,crm.activity torgact,crm.zon2basrg tmzrg, ";
-                SQLCMD = SQLCMD + " crm.activity tomzact,crm.region tomz ";
+                SQLCMD = SQLCMD + " ,crm.reg2bas tomrg,crm.activity torgact, ";
+                SQLCMD = SQLCMD + " crm.region tomz ";
                 SQLCMD = SQLCMD + " ,crm.zone tomzone,crm.subzone tmzsz ";
 
                 SQLCMD = SQLCMD + " , crm.activity tomrbs,contract.parameter1 tpmdb,launch.clientslabdet tmslab ";
@@ -574,20 +565,18 @@ namespace brokerage
                 SQLCMD = SQLCMD + " and r.cbasecode=c1.cbasecode(+) ";
 
                 SQLCMD = SQLCMD + " and nvl(e.original,a.entryno)=n.entryno(+) ";
-                SQLCMD = SQLCMD + " and j1.clintbkmascode=o1.clntbkrhead(+) ";
-                SQLCMD = SQLCMD + " and j1.intrefno=l.intrefno(+) ";
 
                 SQLCMD = SQLCMD + " and a.firmnumber=i.firmnumber(+) ";
                 SQLCMD = SQLCMD + " and a.parcode=i.participantcode(+) ";
                 SQLCMD = SQLCMD + " and trunc(a.expirydate)=i.expirydate(+) ";
-                SQLCMD = SQLCMD + " and nvl(m.todate,a.tradedate)>=''" + tdStartdate.ToString("dd-MMM-yyyy") + "'' ";
+                SQLCMD = SQLCMD + " and nvl(m.todate,a.tradedate)>='" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
 
                 SQLCMD = SQLCMD + " and a.firmnumber=p1.firmnumber(+) ";
                 SQLCMD = SQLCMD + " and a.regcode=p1.regcode(+) ";
                 SQLCMD = SQLCMD + " and a.dbacode=p1.dbacode(+) ";
                 SQLCMD = SQLCMD + " and nvl(e.original,a.entryno)=p1.entryno(+) ";
                 SQLCMD = SQLCMD + " and 1=p1.sno(+) ";
-                SQLCMD = SQLCMD + " and nvl(i.expirydate,a.expirydate)>=''" + tdStartdate.ToString("dd-MMM-yyyy") + "'' ";
+                SQLCMD = SQLCMD + " and nvl(i.expirydate,a.expirydate)>='" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
 
                 if (tcTransactiontype.Trim() != "Net")
                 {
@@ -606,11 +595,11 @@ namespace brokerage
 
                 if (tnEntireexchange == 0)
                 {
-                    SQLCMD = SQLCMD + "and B.EXCHANGECODE in (''" + tcExchangecode.Replace("'", "''''") + "'') ";
+                    SQLCMD = SQLCMD + "and B.EXCHANGECODE in ('" + tcExchangecode.Replace("'", "''") + "') ";
                 }
                 if (tnEntirebooktype == 0)
                 {
-                    SQLCMD = SQLCMD + "and C.BOOKTYPECODE in (''" + tcBooktypecode.Replace("'", "''''") + "'') ";
+                    SQLCMD = SQLCMD + "and C.BOOKTYPECODE in ('" + tcBooktypecode.Replace("'", "''") + "') ";
                 }
 
                 SQLCMD = SQLCMD + " and a.firmnumber=p3.firmnumber(+) ";
@@ -620,33 +609,33 @@ namespace brokerage
                 SQLCMD = SQLCMD + " and '3'=p3.sno(+) ";
                 SQLCMD = SQLCMD + " and nvl(a.premium,0)>=";
 
-                sqlstring1 = string.IsNullOrEmpty(tcFirmFilter) ? " and a.firmnumber=''" + loLdcommon.gcFirmnumber + "'' " : " and a.firmnumber in (" + tcFirmFilter.Replace("'", "''") + ") ";
+                sqlstring1 = string.IsNullOrEmpty(tcFirmFilter) ? " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' " : " and a.firmnumber in (" + tcFirmFilter + ") ";
                 hostqlcmd1 = string.Empty;
                 if (tnEntireproduct == 0)
                 {
-                    hostqlcmd1 = hostqlcmd1 + " and a.product in (''" + tcProductfilter.Replace("'", "''''") + "'')    ";
+                    hostqlcmd1 = hostqlcmd1 + " and a.product in ('" + tcProductfilter.Replace("'", "''") + "')    ";
                 }
 
                 SQLCMD = SQLCMD + "0" + hostqlcmd1;
                 SQLCMD = SQLCMD + " and a.expirydateorginal is not null " + sqlstring1;
-                SQLCMD = SQLCMD + " and n.brokerageperiod=''ONE TIME'' " + SQLCMD4 + sqlcmd1;
-                SQLCMD = SQLCMD + " and nvl(splitentry,'N') != ''Y'' ";
-                SQLCMD = SQLCMD + " and a.tradedate>=''" + tdStartdate.ToString("dd-MMM-yyyy") + "'' ";
-                SQLCMD = SQLCMD + " and a.tradedate<=''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' ";
-                SQLCMD = SQLCMD + " and a.expirydate>=''" + tdStartdate.ToString("dd-MMM-yyyy") + "'' ";
-                SQLCMD = SQLCMD + " and a.expirydate<=''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' ";
+                SQLCMD = SQLCMD + " and n.brokerageperiod='ONE TIME' " + SQLCMD4 + sqlcmd1;
+                SQLCMD = SQLCMD + " and nvl(splitentry,'N') != 'Y' ";
+                SQLCMD = SQLCMD + " and a.tradedate>='" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
+                SQLCMD = SQLCMD + " and a.tradedate<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' ";
+                SQLCMD = SQLCMD + " and a.expirydate>='" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
+                SQLCMD = SQLCMD + " and a.expirydate<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' ";
 
                 if (tcTransactiontype == "Net")
                 {
-                    SQLCMD = SQLCMD + " and (a.transacttype=''BUY'' and a.amt>0 or a.transacttype=''SELL'' and  a.amt<0 ) ";
+                    SQLCMD = SQLCMD + " and (a.transacttype='BUY' and a.amt>0 or a.transacttype='SELL' and  a.amt<0 ) ";
                 }
                 else
                 {
-                    SQLCMD = SQLCMD + " and (nvl(lateentry,'N') != ''Y'') ";
+                    SQLCMD = SQLCMD + " and (nvl(lateentry,'N') != 'Y') ";
                 }
 
-                SQLCMD = SQLCMD + " and nvl(transferflag,'N') != ''Y'' ";
-                SQLCMD = SQLCMD + " and a.firmyear =(''" + loLdcommon.gcFinancialyear + "'') ";
+                SQLCMD = SQLCMD + " and nvl(transferflag,'N') != 'Y' ";
+                SQLCMD = SQLCMD + " and a.firmyear =('" + loLdcommon.gcFinancialyear + "') ";
                 SQLCMD = SQLCMD + " and n.financialyear = a.firmyear ";
                 SQLCMD = SQLCMD + " and j.financialyear = a.firmyear ";
                 SQLCMD = SQLCMD + " and tomb.firmyear = a.firmyear ";
@@ -673,14 +662,14 @@ namespace brokerage
                 SQLCMD = SQLCMD + " and tomz.zonecode=r.zonecode ";
                 SQLCMD = SQLCMD + " and tomz.firmnumber=r.firmnumber ";
                 SQLCMD = SQLCMD + " and tomz.dbacode=r.dbacode ";
-                SQLCMD = SQLCMD + " and ''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' between tomz.fromdate and tomz.todate ";
+                SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between tomz.fromdate and tomz.todate ";
                 SQLCMD = SQLCMD + " and tmzsz.zonecode=tomz.zonecode ";
                 SQLCMD = SQLCMD + " and tmzsz.firmnumber=tomz.firmnumber ";
                 SQLCMD = SQLCMD + " and tmzsz.dbacode=tomz.dbacode ";
                 SQLCMD = SQLCMD + " and tmzsz.subzonecode=tomzone.subzonecode ";
                 SQLCMD = SQLCMD + " and tmzsz.firmnumber=tomzone.firmnumber ";
                 SQLCMD = SQLCMD + " and tmzsz.dbacode=tomzone.dbacode ";
-                SQLCMD = SQLCMD + " and ''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' between tomzone.fromdate and tomzone.todate ";
+                SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between tomzone.fromdate and tomzone.todate ";
                 SQLCMD = SQLCMD + " and tomrg.regioncode = tomz.regioncode ";
                 SQLCMD = SQLCMD + " and tomrg.firmnumber = tomz.firmnumber ";
                 SQLCMD = SQLCMD + " and tomrg.dbacode = tomz.dbacode ";
@@ -726,11 +715,11 @@ namespace brokerage
                 SQLCMD = SQLCMD + " and tomb.firmnumber = tmslab.firmnumber ";
                 SQLCMD = SQLCMD + " and tomab.firmnumber = tmslab.firmnumber ";
                 SQLCMD = SQLCMD + " and tomab.dbacode = tmslab.dbacode ";
-                SQLCMD = SQLCMD + " and ''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' between tmslab.fromdate and tmslab.todate ";
+                SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between tmslab.fromdate and tmslab.todate ";
                 SQLCMD = SQLCMD + " and tmslab.firmyear = a.firmyear ";
-                SQLCMD = SQLCMD + " and ''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' between tomb.fromdate and tomb.todate ";
+                SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between tomb.fromdate and tomb.todate ";
                 SQLCMD = SQLCMD + " and n.brokeragetype in (1,2,3,4,101,102,103,104) ";
-                SQLCMD = SQLCMD + " and ''" + tdEnddate.ToString("dd-MMM-yyyy") + "'' between tomcb.fromdate and tomcb.todate ";
+                SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between tomcb.fromdate and tomcb.todate ";
 
                 SQLCMD = SQLCMD + ") productfilterbase";
 
