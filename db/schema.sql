@@ -13,3 +13,12 @@ create table contractmsequotes (
 create table account (accode varchar(20), orgbrcode varchar(20), cd_code varchar(20), scode varchar(20));
 create table customer_view (customercode varchar(20), orgbrcode varchar(20), customername varchar(100), registrationno varchar(30));
 create table employees (emplcode varchar(20), cd_code varchar(20), end_dt oracle.date, empname varchar(100), cm_yr_cd varchar(10));
+
+-- getSubbrokerGrossRefundcompare
+create table accountcursor (clientid varchar(20), drcr varchar(1), amount numeric, trantype varchar(10), transtype numeric,
+  branchdate oracle.date, exchange varchar(10), booktype varchar(10), settlementperiod numeric, firmnumber varchar(10),
+  product varchar(10), subbranchname varchar(20));
+create table marginsubbroker (tradecode varchar(20), subbrokerupline varchar(20), subbrokergroupcode varchar(20), subbrokerlongname varchar(100));
+create table subbroker (subbrokerid varchar(20), subbrokername varchar(20), subbrokerlongname varchar(100), subbrokerfirm varchar(10),
+  subbrokerfamily varchar(20), subbrokersubfamily varchar(20), subbrokerupline varchar(20), subbrokercurdealerfilter varchar(20),
+  subbrokerteamleader varchar(20), subbrokerintroducer varchar(20), subbrokerrelationshipmgr varchar(20));

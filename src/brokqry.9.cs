@@ -50,18 +50,18 @@ namespace brokerage
                 string lcWherefirm = string.Empty;
                 System.Data.DataTable loDatatable = new System.Data.DataTable();
 
-                string lcbranchname = "system.subbranchname";
+                string lcbranchname = "t.subbranchname";
                 bool lcUplineFilter = false;
                 string lcWhereproduct;
 
                 if (!string.IsNullOrWhiteSpace(tcExchangecode))
                 {
-                    lcWhereexc = tnEntireexchange == 0 ? " where t.exchange " + tcExchangecode.Replace("','", "' or t.exchange='") + " " : "";
+                    lcWhereexc = tnEntireexchange == 0 ? " and (t.exchange=" + tcExchangecode.Replace("','", "' or t.exchange='") + ") " : "";
                 }
 
                 if (!string.IsNullOrWhiteSpace(tcBooktypecode))
                 {
-                    lcWherebooktype = ((tnEntireexchange == 0) && (tnEntirebooktype == 0)) ? " and t.booktype " + tcBooktypecode.Replace("','", "' or t.booktype='") + " " : "";
+                    lcWherebooktype = ((tnEntireexchange == 0) && (tnEntirebooktype == 0)) ? " and (t.booktype=" + tcBooktypecode.Replace("','", "' or t.booktype='") + ") " : "";
                 }
                 lcWheresettle = "";
 
@@ -98,7 +98,7 @@ namespace brokerage
                     }
                 }
 
-                lcWherefirm = tnIgnorefirmnumber == 0 ? " and t.firmnumber = " + loLdcommon.gcFirmnumber + " " : " " + tcFirmFilter.Replace("','", "' or t.firmnumber='") + " ";
+                lcWherefirm = tnIgnorefirmnumber == 0 ? " and t.firmnumber = '" + loLdcommon.gcFirmnumber + "' " : " and (t.firmnumber=" + tcFirmFilter.Replace("','", "' or t.firmnumber='") + ") ";
 
                 string lcWherebranch = "";
                 // Direct user filters
@@ -111,7 +111,7 @@ namespace brokerage
                         {
                             if ((loLdcommon.gaSubbranchho.Length <= 75) || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcWherebranch = " (";
+                                lcWherebranch = " and (";
                                 for (int ln = 0; ln <= loLdcommon.gaSubbranchho.Length - 1; ln++)
                                 {
                                     lcWherebranch = lcWherebranch + lcbranchname + " = '" + loLdcommon.gaSubbranchho[ln] + "'";
@@ -137,35 +137,35 @@ namespace brokerage
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcWherebranchd = lcWherebranchd + "u.subbrokerfamily = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                            lcWherebranchd = lcWherebranchd + "u1.subbrokerfamily = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcWherebranchd = lcWherebranchd + " u.subbrokersubfamily  = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                            lcWherebranchd = lcWherebranchd + " u1.subbrokersubfamily  = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcWherebranchd = lcWherebranchd + " u.subbrokerupline = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                            lcWherebranchd = lcWherebranchd + " u1.subbrokerupline = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcWherebranchd = lcWherebranchd + " u.subbrokercurdealerfilter = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                            lcWherebranchd = lcWherebranchd + " u1.subbrokercurdealerfilter = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            lcWherebranchd = lcWherebranchd + " u.subbrokerupline = '" + loLdcommon.gaSubbranchcode[ln] + "' and  u.subbrokercurdealerfilter = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                            lcWherebranchd = lcWherebranchd + " u1.subbrokerupline = '" + loLdcommon.gaSubbranchcode[ln] + "' and  u1.subbrokercurdealerfilter = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcWherebranchd = lcWherebranchd + " u.subbrokerteamleader = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                            lcWherebranchd = lcWherebranchd + " u1.subbrokerteamleader = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcWherebranchd = lcWherebranchd + " u.subbrokerintroducer = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                            lcWherebranchd = lcWherebranchd + " u1.subbrokerintroducer = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                         }
                                         else
                                         {
-                                            lcWherebranchd = lcWherebranchd + " u.subbrokerrelationshipmgr = '" + loLdcommon.gaSubbranchcode[ln] + "'";
+                                            lcWherebranchd = lcWherebranchd + " u1.subbrokerrelationshipmgr = '" + loLdcommon.gaSubbranchcode[ln] + "'";
                                         }
 
                                         if ((ln + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
@@ -185,13 +185,13 @@ namespace brokerage
                             }
                             else
                             {
-                                lcWherebranch = "u.subbrokerfirm=";
-                                lcWherebranch = lcWherebranch + "'" + loLdcommon.gcFirmnumber + "' and u.subbrokername='" + loLdcommon.gcUserid + "' and";
+                                lcWherebranch = " and u1.subbrokerfirm=";
+                                lcWherebranch = lcWherebranch + "'" + loLdcommon.gcFirmnumber + "' and u1.subbrokername='" + loLdcommon.gcUserid + "'";
                             }
                         }
                         else
                         {
-                            lcWherebranch = "(" + lcbranchname + " = '" + loLdcommon.gcBranchcode + "') ";
+                            lcWherebranch = " and (" + lcbranchname + " = '" + loLdcommon.gcBranchcode + "') ";
                         }
                     }
                 }
@@ -208,16 +208,16 @@ namespace brokerage
                 switch (tcTransactiontype)
                 {
                     case "Net Brokerage Report":
-                        lcRepWhere = " t.transtype in (3,4)";
+                        lcRepWhere = " and t.transtype in (3,4)";
                         break;
                     case "LP Brokerage Report":
-                        lcRepWhere = " t.transtype in (3)";
+                        lcRepWhere = " and t.transtype in (3)";
                         break;
                     case "SP Brokerage Report":
-                        lcRepWhere = " t.transtype in (4)";
+                        lcRepWhere = " and t.transtype in (4)";
                         break;
                     case "Waiver Brokerage Report":
-                        lcRepWhere = " t.transtype in (5)";
+                        lcRepWhere = " and t.transtype in (5)";
                         break;
                     default:
                         break;
@@ -230,7 +230,7 @@ namespace brokerage
                 lcSql += "sum(decode(trantype,'CASH',decode(drcr,'D',-t.amount,t.amount), 0)) cash,";
                 lcSql += " sum(decode(trantype,'FO',decode(drcr,'D',-t.amount,t.amount),0)) fno,";
                 lcSql += " sum(decode(trantype,'CURR',decode(drcr,'D',-t.amount,t.amount),0)) curr,";
-                lcSql += " sum(decode(trantype not in ('CASH','FO','CURR'),decode(drcr,'D',-t.amount,t.amount),0)) divident,";
+                lcSql += " sum(decode(trantype,'CASH',0,'FO',0,'CURR',0,decode(drcr,'D',-t.amount,t.amount))) divident,";
                 lcSql += " sum(decode(drcr,'D',-t.amount,t.amount)) alltransactiontypes,";
                 lcSql += " h.subbrokername subbroker, ";
                 lcSql += " h.subbrokerlongname subbrokername, ";        
@@ -246,14 +246,14 @@ namespace brokerage
                 lcSql = lcSql + lcWherebooktype + lcWheresettle + lcWherefirm + lcWherebranch + lcRepWhere;
                 if (tnEntirebranch == 0)
                 {
-                    lcSql = lcSql + " and " + lcbranchname + " " + tcBranchfilter.Replace("','", "' or " + lcbranchname + "='") + " ";
+                    lcSql = lcSql + " and (" + lcbranchname + "=" + tcBranchfilter.Replace("','", "' or " + lcbranchname + "='") + ") ";
                 }
                 lcSql += " " + lcWhereproduct;
                 if (lcUplineFilter)
                 {
                     lcSql = lcSql + " and" + lcWherebranchd;
                 }
-                lcSql += " group by R1.subbrokerupline,h.subbrokerlongname,h1.subbrokername,h1.subbrokerlongname,u1.subbrokername,R1.subbrokerlongname";
+                lcSql += " group by R1.subbrokerupline,h.subbrokername,h.subbrokerlongname,h1.subbrokername,h1.subbrokerlongname,u1.subbrokername,R1.subbrokerlongname";
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSql, loLdcommon.gcConn);
                 loLdcommon.moDataadapter.Fill(loDatatable);
