@@ -55,6 +55,7 @@ create table osecofilestrn (
   subfam varchar(20), marketingteam varchar(20), currentdealer varchar(20), agenttl varchar(20), introducer varchar(20));
 create table dlmfdealersinfo_vw (dealercode varchar(20), firmnumber varchar(20), userid varchar(20), new_cross_dealer varchar(20));
 create table otemployee (firmnumber varchar(20), userid varchar(20), userprefbr varchar(20));
+
 -- getTurnoverbreakup
 create table commodity (commcode varchar(20), commtypcode varchar(20), tradqtymultfact numeric,
   inscodename varchar(30), segment varchar(20));
@@ -93,6 +94,7 @@ create table closingup (
 -- keeps a row the user may see; the plainest working form lets every row through.
 create function getaccesscontrolcode(varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar)
   returns numeric language sql immutable as 'select 1';
+
 -- getSubbrokerage
 create table tro_genrep (
   firmnumber varchar(10), users varchar(20), settlmnt varchar(20),

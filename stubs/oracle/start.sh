@@ -15,7 +15,7 @@ if ! dpkg -s postgresql-15 postgresql-15-orafce >/dev/null 2>&1; then
     DEBIAN_FRONTEND=noninteractive apt-get install -y -qq postgresql-15 postgresql-15-orafce >/dev/null
 fi
 pg_lsclusters -h | grep -q '^15 *main' || pg_createcluster 15 main >/dev/null
-pg_ctlcluster 15 main start 2>/dev/null || pg_ctlcluster 15 main status >/dev/null
+pg_ctlcluster 15 main status >/dev/null 2>&1 || pg_ctlcluster 15 main start
 
 pgsu() { PGOPTIONS="-c client_min_messages=warning" runuser -u postgres -- psql -v ON_ERROR_STOP=1 -q -p "$port" "$@"; }
 pgsu -c "select 1" >/dev/null
@@ -27,7 +27,5 @@ pgsu -d "$db" -c "create extension orafce"
 pgsu -d "$db" -c "alter database \"$db\" set search_path = public, oracle, pg_catalog"
 pgsu -d "$db" -c "alter database \"$db\" set join_collapse_limit = 64" -c "alter database \"$db\" set from_collapse_limit = 64"
 for f in "$here"/*.sql; do pgsu -d "$db" <"$f"; done   # as the superuser: compat SQL may add to pg_catalog
-for f in "$top/db/schema.sql"; do
-    [ -f "$f" ] && PGOPTIONS="-c client_min_messages=warning" PGPASSWORD=$pass psql -v ON_ERROR_STOP=1 -q -h "$host" -p "$port" -U "$user" -d "$db" -f "$f"
-done
+PGOPTIONS="-c client_min_messages=warning" PGPASSWORD=$pass psql -v ON_ERROR_STOP=1 -q -h "$host" -p "$port" -U "$user" -d "$db" -f "$top/db/schema.sql"
 echo "oracle stand-in ready: database $db on $host:$port"
