@@ -91,9 +91,11 @@ create table closingup (
   ownbrshareamt numeric, rmbrshareamt numeric, cmdtybrshareamt1 numeric, cmdtybrshareamt2 numeric,
   cmdtybrshareamt3 numeric, traderbrshareamt numeric, settlebrshareamt numeric);
 -- GETACCESSCONTROLCODE(firm, branch, family, subfamily, dealer, teamleader, introducer, rm, userid) = 1
--- keeps a row the user may see; the plainest working form lets every row through.
+-- keeps a row the user may see: one of its hierarchy codes is linked to the user in dlmfdealersinfo_vw.
 create function getaccesscontrolcode(varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar)
-  returns numeric language sql immutable as 'select 1';
+  returns numeric language sql stable as
+  'select case when exists (select 1 from dlmfdealersinfo_vw d where d.firmnumber = $1 and d.userid = $9
+     and d.dealercode in ($2, $3, $4, $5, $6, $7, $8)) then 1 else 0 end';
 
 -- getSubbrokerage
 create table tro_genrep (

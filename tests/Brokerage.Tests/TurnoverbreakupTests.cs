@@ -123,15 +123,17 @@ namespace Brokerage.Tests
         }
 
         [Fact]
-        public void AccessControlKeepsTheRowsTheFunctionAllows()
+        public void AccessControlKeepsTheRowsOfCodesLinkedToTheUser()
         {
+            moDatabase.Clear("dlmfdealersinfo_vw");
+            moDatabase.Insert("dlmfdealersinfo_vw", "dealercode,firmnumber,userid", "B1", "F01", "U01");
+            moDatabase.Insert("dlmfdealersinfo_vw", "dealercode,firmnumber,userid", "B2", "F01", "U02");
             ldclasslibrary loLdcommon = moDatabase.Session();
             loLdcommon.gnAccessControl = 1;
-
-            Assert.Equal(4, Run(loLdcommon, 1).Rows.Count);
+            Assert.Equal(new[] { "B1", "B1" }, Rows(Run(loLdcommon, 1), "branchcode"));
             loLdcommon = moDatabase.Session();
             loLdcommon.gnAccessControl = 1;
-            Assert.Equal(4, Run(loLdcommon, 2).Rows.Count);
+            Assert.Equal(new[] { "B1", "B1" }, Rows(Run(loLdcommon, 2), "branchcode"));
         }
 
         [Fact]
