@@ -14,6 +14,14 @@ create table account (accode varchar(20), orgbrcode varchar(20), cd_code varchar
 create table customer_view (customercode varchar(20), orgbrcode varchar(20), customername varchar(100), registrationno varchar(30));
 create table employees (emplcode varchar(20), cd_code varchar(20), end_dt oracle.date, empname varchar(100), cm_yr_cd varchar(10));
 
+-- getSubbrokerGrossRefundcompare
+create table accountcursor (clientid varchar(20), drcr varchar(1), amount numeric, trantype varchar(10), transtype numeric,
+  branchdate oracle.date, exchange varchar(10), booktype varchar(10), settlementperiod numeric, firmnumber varchar(10),
+  product varchar(10), subbranchname varchar(20));
+create table marginsubbroker (tradecode varchar(20), subbrokerupline varchar(20), subbrokergroupcode varchar(20), subbrokerlongname varchar(100));
+create table subbroker (subbrokerid varchar(20), subbrokername varchar(20), subbrokerlongname varchar(100), subbrokerfirm varchar(10),
+  subbrokerfamily varchar(20), subbrokersubfamily varchar(20), subbrokerupline varchar(20), subbrokercurdealerfilter varchar(20),
+  subbrokerteamleader varchar(20), subbrokerintroducer varchar(20), subbrokerrelationshipmgr varchar(20));
 -- getBooktypeTurn
 create table closeout_uper (firm_name varchar(10), branch_cd varchar(10), excange varchar(10), segment varchar(20),
   book_type varchar(5), party_code varchar(20), sett_no varchar(20), ment_date oracle.date,
@@ -55,6 +63,7 @@ create table osecofilestrn (
   subfam varchar(20), marketingteam varchar(20), currentdealer varchar(20), agenttl varchar(20), introducer varchar(20));
 create table dlmfdealersinfo_vw (dealercode varchar(20), firmnumber varchar(20), userid varchar(20), new_cross_dealer varchar(20));
 create table otemployee (firmnumber varchar(20), userid varchar(20), userprefbr varchar(20));
+
 -- getTurnoverbreakup
 create table commodity (commcode varchar(20), commtypcode varchar(20), tradqtymultfact numeric,
   inscodename varchar(30), segment varchar(20));
@@ -90,9 +99,12 @@ create table closingup (
   ownbrshareamt numeric, rmbrshareamt numeric, cmdtybrshareamt1 numeric, cmdtybrshareamt2 numeric,
   cmdtybrshareamt3 numeric, traderbrshareamt numeric, settlebrshareamt numeric);
 -- GETACCESSCONTROLCODE(firm, branch, family, subfamily, dealer, teamleader, introducer, rm, userid) = 1
--- keeps a row the user may see; the plainest working form lets every row through.
+-- keeps a row the user may see: one of its hierarchy codes is linked to the user in dlmfdealersinfo_vw.
 create function getaccesscontrolcode(varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar)
-  returns numeric language sql immutable as 'select 1';
+  returns numeric language sql stable as
+  'select case when exists (select 1 from dlmfdealersinfo_vw d where d.firmnumber = $1 and d.userid = $9
+     and d.dealercode in ($2, $3, $4, $5, $6, $7, $8)) then 1 else 0 end';
+
 -- getSubbrokerage
 create table tro_genrep (
   firmnumber varchar(10), users varchar(20), settlmnt varchar(20),
