@@ -560,6 +560,7 @@ namespace brokerage
 
                 SQLCMD = SQLCMD + " and a.firmnumber=e.firmnumber ";
                 SQLCMD = SQLCMD + " and a.excode=e.excode ";
+                SQLCMD = SQLCMD + " and a.product=b.product and b.productgrp=c.productgrp ";
 
                 SQLCMD = SQLCMD + " and a.firmnumber=c1.firmnumber(+) ";
                 SQLCMD = SQLCMD + " and r.cbasecode=c1.cbasecode(+) ";
