@@ -23,29 +23,29 @@ namespace Brokerage.Tests
                 "crm.cust", "crm.custbranch", "crm.custmargin", "crm.calltype", "crm.branch", "crm.region", "crm.zone", "crm.subzone", "crm.reg2bas",
                 "crm.zon2basrg", "crm.activity", "crm.statemaster", "crm.exchange", "contract.parameter1");
             // hierarchy: branch B1 in region RG1 of zone Z1, one state, the activities branch 2 reads
-            moDatabase.Insert("crm.branch", mcKey + ",firmyear,branchcode,branchlongname,cbranchcode,stategst,fromdate,todate", "F01", "R1", "D1", "2024", "B1", "Branch One", "BRS1", "ST1", mdFrom, mdTo);
+            moDatabase.Insert("crm.branch", mcKey + ",firmyear,branchcode,branchlongname,cbranchcode,fromdate,todate", "F01", "R1", "D1", "2024", "B1", "Branch One", "BRS1", mdFrom, mdTo);
             moDatabase.Insert("crm.region", "firmnumber,dbacode,firmyear,regioncode,regionlongname,zonecode,zonelongname,fromdate,todate", "F01", "D1", "2024", "RG1", "Region One", "Z1", "Zone One", mdFrom, mdTo);
-            moDatabase.Insert("crm.zone", "firmnumber,dbacode,firmyear,zonecode,zonelongname,regioncode,subzonecode,fromdate,todate", "F01", "D1", "2024", "Z1", "Zone One", "RG1", "SZ1", mdFrom, mdTo);
+            moDatabase.Insert("crm.zone", "firmnumber,dbacode,firmyear,zonecode,zonelongname,subzonecode,fromdate,todate", "F01", "D1", "2024", "Z1", "Zone One", "SZ1", mdFrom, mdTo);
             moDatabase.Insert("crm.subzone", "firmnumber,dbacode,zonecode,subzonecode", "F01", "D1", "Z1", "SZ1");
             moDatabase.Insert("crm.reg2bas", "firmnumber,dbacode,firmyear,regbasecode,regioncode,retactcode,fromdate,todate", "F01", "D1", "2024", "RB1", "RG1", "RET1", mdFrom, mdTo);
             moDatabase.Insert("crm.zon2basrg", "firmnumber,dbacode,firmyear,regbasecode,zonecode", "F01", "D1", "2024", "RB1", "Z1");
-            moDatabase.Insert("scrips.iqsource", "firmnumber,firmyear,iqbasecode,regbasecode,branchcode,branchlongname,fromdate,todate,turnoverpremies", "F01", "2024", "IQ1", "RB1", "B1", "Branch One", mdFrom, mdTo, 250m);
+            moDatabase.Insert("scrips.iqsource", "firmnumber,firmyear,iqbasecode,regbasecode,fromdate,todate,turnoverpremies", "F01", "2024", "IQ1", "RB1", mdFrom, mdTo, 250m);
             moDatabase.Insert("crm.statemaster", "firmnumber,dbacode,statecode,statename,actcode", "F01", "D1", "ST1", "State One", "RBS1");
             foreach (string[] laActivity in new[] { new[] { "RET1", "RETACT" }, new[] { "BRS1", "BRSTAX" }, new[] { "X", "RBSACT" } })
             {
                 moDatabase.Insert("crm.activity", "firmnumber,dbacode,firmyear,actcode,actity,rbsactcode,fromdate,todate", "F01", "D1", "2024", laActivity[0], laActivity[1], "RBS1", mdFrom, mdTo);
             }
-            moDatabase.Insert("crm.cust", mcKey + ",custcode,instcode,custlongname,status", "F01", "R1", "D1", "C1", "I1", "Client One", "ACTIVE");
+            moDatabase.Insert("crm.cust", mcKey + ",custcode,instcode,status", "F01", "R1", "D1", "C1", "I1", "ACTIVE");
             moDatabase.Insert("crm.custmargin", "marginrefno", "M1");
             moDatabase.Insert("scrips.intmargin", "product,productgrp,exchangecode", "P1", "PG1", "NSE");
             moDatabase.Insert("scrips.product", "productgrp,booktypecode", "PG1", "BK1");
             // the client's brokerage master (sub-broker type PERCENT) and slab
-            moDatabase.Insert("launch.clientbrokmaster", "firmnumber,financialyear,clntbrokcode,billingperiodstart,subbroktype,brkcollfor", "F01", "2024", "CB1", new DateTime(2024, 5, 1), "PERCENT", "BOTH");
-            moDatabase.Insert("launch.slabrangedetail", "firmnumber,financialyear,clntbkrhead,effectdate,effectdateold,billname,billcategory", "F01", "2024", "CB1", mdFrom, mdTo, "MEMBER BILL", "CAT1");
+            moDatabase.Insert("launch.clientbrokmaster", "firmnumber,financialyear,clntbrokcode,billingperiodstart,subbroktype", "F01", "2024", "CB1", new DateTime(2024, 5, 1), "PERCENT");
+            moDatabase.Insert("launch.slabrangedetail", "firmnumber,financialyear,clntbkrhead,effectdate,effectdateold", "F01", "2024", "CB1", mdFrom, mdTo);
             moDatabase.Insert("scrips.clientsparameter1", "firmnumber,firmyear,excode,voucher,clgstatecode,brkcalloption", "F01", "2024", "X1", "V1", "ST1", "B");
             moDatabase.Insert("scrips.clientsparameter1", "firmnumber,firmyear,excode,clgstatecode,brkcalloption,expirydate", "F01", "2024", "X2", "ST1", "B", new DateTime(2024, 6, 30));
             // open trades: one-time non-listed call type 7 with its five brackets and the branch's client slab
-            moDatabase.Insert("launch.nonlistedcalltype", "entryno,financialyear,brokerageperiod,brokeragetype,calltype1", 7m, "2024", "ONE TIME", 1m, "NL");
+            moDatabase.Insert("launch.nonlistedcalltype", "entryno,financialyear,brokerageperiod,brokeragetype", 7m, "2024", "ONE TIME", 1m);
             for (int lnBracket = 1; lnBracket <= 5; lnBracket++)
             {
                 moDatabase.Insert("launch.nonlistedinstparms", mcKey + ",entryno,sno,cmbracket" + lnBracket.ToString(), "F01", "R1", "D1", 7m, (decimal)lnBracket, 10m * lnBracket);
@@ -63,7 +63,7 @@ namespace Brokerage.Tests
                 new DateTime(2024, 5, 10), new DateTime(2024, 6, 27), tnAmt, 100m, 9m, 9m, 0.25m, 40m);
             moDatabase.Insert("launch.clientbrokdetail", "firmnumber,intrefno,clientbkmascode,clintbkmascode,actamt", "F01", (decimal)tnIntrefno, "CB1", "CB1", 100m);
             moDatabase.Insert("brkbillinit", "firmnumber,financialyear,instcode,intrefno,productgrp", "F01", "2024", "I1", (decimal)tnIntrefno, "PG1");
-            moDatabase.Insert("crm.custbranch", "intrefno,branchfrmdt,branchtodt,calltype1", (decimal)tnIntrefno, mdFrom, mdTo, "CE");
+            moDatabase.Insert("crm.custbranch", "intrefno,branchfrmdt,branchtodt", (decimal)tnIntrefno, mdFrom, mdTo);
             moDatabase.Insert("scrips.intdef", "intrefno,tradedate,qty,amt", (decimal)tnIntrefno, new DateTime(2024, 5, 10), 5m, tnAmt);
         }
 
@@ -132,6 +132,7 @@ namespace Brokerage.Tests
             Assert.Equal(118m, Convert.ToDecimal(loBilled["subBrokamtaftertax"]));
             Assert.Equal(180m, Convert.ToDecimal(loBilled["confreq"]));
             Assert.Equal("Zone One", loBilled["zonelongname"]);
+            Assert.Equal("ACTIVE", loBilled["customerstatus"]);
             Assert.Equal(0.25m, Convert.ToDecimal(loBilled["SUBBROKSLABRATE1"]));
             DataRow loOpen = loTable.Select("custcode = 'O201'").Single();
             Assert.Equal(250m, Convert.ToDecimal(loOpen["actamt"]));
