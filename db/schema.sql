@@ -46,20 +46,8 @@ create table osecofilesdel (
   dnotermdue numeric, trstermcommi numeric, env varchar(100),
   offdesk varchar(20), cdpid varchar(20), filler varchar(20), rmdealreference varchar(30), rmloanreference varchar(30),
   rminftfee numeric, custrefkey varchar(30), branchcode varchar(20));
-create table osecofilesdelrcv (
-  firmnumber varchar(20), datemove oracle.date, custno varchar(20), custname varchar(100),
-  stockcode varchar(20), buysell varchar(4), matdate oracle.date, qty numeric, acccomm numeric,
-  commamt numeric, grosscommval numeric, vat numeric, stampduty numeric,
-  dnotermdue numeric, trstermcommi numeric, env varchar(100),
-  offdesk varchar(20), cdpid varchar(20), filler varchar(20), rmdealreference varchar(30), rmloanreference varchar(30),
-  rminftfee numeric, custrefkey varchar(30), branchcode varchar(20));
-create table osecofilestrn (
-  firmnumber varchar(20), datemove oracle.date, custno varchar(20), custname varchar(100),
-  stockcode varchar(20), buysell varchar(4), matdate oracle.date, qty numeric, acccomm numeric,
-  commamt numeric, grosscommval numeric, vat numeric, stampduty numeric,
-  dnotermdue numeric, trstermcommi numeric, env varchar(100),
-  offdesk varchar(20), cdpid varchar(20), filler varchar(20), rmdealreference varchar(30), rmloanreference varchar(30),
-  rminftfee numeric, custrefkey varchar(30), branchcode varchar(20),
+create table osecofilesdelrcv (like osecofilesdel);
+create table osecofilestrn (like osecofilesdel,
   subfam varchar(20), marketingteam varchar(20), currentdealer varchar(20), agenttl varchar(20), introducer varchar(20));
 create table dlmfdealersinfo_vw (dealercode varchar(20), firmnumber varchar(20), userid varchar(20), new_cross_dealer varchar(20));
 create table otemployee (firmnumber varchar(20), userid varchar(20), userprefbr varchar(20));
