@@ -74,18 +74,7 @@ create table ordertemplate (
   directofficebrokamt numeric, mktdevbrokamt numeric, introducerbrokamt numeric, dealerbrokamt numeric,
   ownbrshareamt numeric, rmbrshareamt numeric, cmdtybrshareamt1 numeric, cmdtybrshareamt2 numeric,
   cmdtybrshareamt3 numeric, traderbrshareamt numeric, settlebrshareamt numeric);
-create table closingup (
-  firmnumber varchar(20), ordergeneralidg numeric, transactioncode varchar(4), trroundoff varchar(1),
-  fildate oracle.date, commcode varchar(20), branchcode varchar(20), family varchar(20), subfamily varchar(20),
-  branchtodate oracle.date, familytodate oracle.date, branchbrokeragetype varchar(20), fillqty numeric,
-  originaldealercode varchar(20), coriginaldealercode varchar(20), buyoriginaldealer varchar(20),
-  teamleadercode varchar(20), introducercode varchar(20), relationshipmgr varchar(20),
-  directofficebrok numeric, mktdevbrok numeric, introducerbrok numeric, dealerbrok numeric,
-  ownbrshare numeric, rmbrshare numeric, cmdtybrshare1 numeric, cmdtybrshare2 numeric, cmdtybrshare3 numeric,
-  traderbrshare numeric, traderbrshare2 numeric, settlebrshare numeric,
-  directofficebrokamt numeric, mktdevbrokamt numeric, introducerbrokamt numeric, dealerbrokamt numeric,
-  ownbrshareamt numeric, rmbrshareamt numeric, cmdtybrshareamt1 numeric, cmdtybrshareamt2 numeric,
-  cmdtybrshareamt3 numeric, traderbrshareamt numeric, settlebrshareamt numeric);
+create table closingup (like ordertemplate);
 -- GETACCESSCONTROLCODE(firm, branch, family, subfamily, dealer, teamleader, introducer, rm, userid) = 1
 -- keeps a row the user may see: one of its hierarchy codes is linked to the user in dlmfdealersinfo_vw.
 create function getaccesscontrolcode(varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar)
