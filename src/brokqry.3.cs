@@ -49,12 +49,12 @@ namespace brokerage
 
                 if (string.IsNullOrWhiteSpace(tcExchangecode) == false)
                 {
-                    lcExchangestring = tnEntireexchange == 0 ? " And brokexchange.exchangecode In (" + tcExchangecode.Replace("'", "''") + ")" : "";
+                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode + ")" : "";
                 }
 
                 if (string.IsNullOrWhiteSpace(tcBooktypecode) == false)
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode.Replace("'", "''") + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -81,7 +81,7 @@ namespace brokerage
                     {
                         if (tdStartdate == tdEnddate)
                         {
-                            lcDatestring = " and brokmove.transactiondate >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')";
+                            lcDatestring = " and brokmove.transactiondate = To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')";
                         }
                         else
                         {
@@ -90,7 +90,7 @@ namespace brokerage
                     }
                 }
 
-                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokmove.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokmove.firmnumber in (" + tcFirmFilter.Replace("'", "''") + ")";
+                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokmove.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokmove.firmnumber in (" + tcFirmFilter + ")";
                 lcBranchstring = "";
                 lcPartystring = "";
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "0")
@@ -188,7 +188,7 @@ namespace brokerage
                 lcProductfilter = string.Empty;
                 if (tnEntireproduct == 0)
                 {
-                    lcProductfilter = " and brokmove.productcode in (" + tcProductfilter.Replace("'", "''") + ") ";
+                    lcProductfilter = " and brokmove.productcode in (" + tcProductfilter + ") ";
                 }
 
                 lcrecievable = "'Receivable'";
@@ -346,7 +346,7 @@ namespace brokerage
                 loStringbuilder.AppendFormat("{0}", lcBooktypestring + lcSettlementstring + lcFirmNumberstring + lcBranchstring + lcTransstring);
                 if (tnEntirebranch == 0)
                 {
-                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then 0 else brokmove.branchcode end) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then '0' else brokmove.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 loStringbuilder.AppendFormat("{0}", " and brokmove.firmnumber=firm.firmnumber(+) and brokmove.branchcode=firm.branchcode(+) ");
                 loStringbuilder.AppendFormat("{0}", " and brokmove.party_type<>'" + lcFirmidLabel + "'");
@@ -360,7 +360,7 @@ namespace brokerage
                 }
                 if (tnEntirebranch == 0)
                 {
-                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then 0 else brokmove.branchcode end) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then '0' else brokmove.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 switch (tnAngleselection)
                 {
@@ -370,6 +370,7 @@ namespace brokerage
                     case 1044:
                         loStringbuilder.AppendFormat("{0}", " group by ");
                         loStringbuilder.AppendFormat("{0}", "brokuser.dateofbirth");
+                        loStringbuilder.AppendFormat("{0}", ", brokuser.login_id");
                         if (tnAngleselection == 1004 || tnAngleselection == 1044)
                         {
                             loStringbuilder.AppendFormat("{0}", ", drasset");
@@ -427,12 +428,12 @@ namespace brokerage
 
                 if (!string.IsNullOrWhiteSpace(tcExchangecode))
                 {
-                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode.Replace("'", "''") + ")" : "";
+                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode + ")" : "";
                 }
 
                 if (!string.IsNullOrWhiteSpace(tcBooktypecode))
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode.Replace("'", "''") + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -462,7 +463,7 @@ namespace brokerage
                     {
                         if (tdStartdate == tdEnddate)
                         {
-                            lcDatestring = " and brokdetail.brokeragedate >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy') ";
+                            lcDatestring = " and brokdetail.brokeragedate = To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy') ";
                         }
                         else
                         {
@@ -471,7 +472,7 @@ namespace brokerage
                     }
                 }
 
-                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokdetail.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokdetail.firmnumber in (" + tcFirmFilter.Replace("'", "''") + ")";
+                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokdetail.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokdetail.firmnumber in (" + tcFirmFilter + ")";
                 lcrecievable = "'Payable'";
                 lcBranchstring2 = "";
                 lcPartystring = string.Empty;
@@ -569,13 +570,13 @@ namespace brokerage
 
                 if (tnEntireproduct == 0)
                 {
-                    lcProductfilter = " and brokdetail.productcode in (" + tcProductfilter.Replace("'", "''") + ") ";
+                    lcProductfilter = " and brokdetail.productcode in (" + tcProductfilter + ") ";
                 }
 
                 if (tcTransactiontype == "Both")
                 {
                     lcTranstype = "'SALE'";
-                    lcTransstring = " and brokdetail.transactiontype='" + lcTranstype + "'";
+                    lcTransstring = " and brokdetail.transactiontype in (" + lcTranstype + "," + lcTranstype2 + ")";
                 }
                 else if (tcTransactiontype == "Buy")
                 {
@@ -590,7 +591,7 @@ namespace brokerage
                 else if (tcTransactiontype == "Neutral")
                 {
                     var lcneutral = "NEUTRAL";
-                    lcTransstring = " and brokdetail.transactiontype in ('" + lcneutral + "'";
+                    lcTransstring = " and brokdetail.transactiontype in ('" + lcneutral + "')";
                 }
 
                 loStringbuilder.AppendFormat("{0}", "select ");
@@ -750,7 +751,7 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", "max(brokuser.clientname) clientname ");
                         break;
                 }
-                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : ""));
+                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product");
                 loStringbuilder.AppendFormat("{0}", " where brokmove.login_id=brokuser.login_id " + lcDatestring + lcExchangestring + tcMainstring.Replace("brokmove.", "brokdetail.") + tcSubstring);
                 loStringbuilder.AppendFormat("{0}", lcBooktypestring + lcSettlementstring + lcFirmNumberstring + lcBranchstring2 + lcrejectionoutput + lcTransstring);
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.party_type<>'" + lcFirmidLabel + "'");
@@ -764,7 +765,7 @@ namespace brokerage
                 }
                 if (tnEntirebranch == 0)
                 {
-                    loStringbuilder.AppendFormat("{0}", " And (brokdetail.firmnumber,case when brokdetail.branchcode=firm.branchcode then 0 else brokdetail.branchcode end) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                    loStringbuilder.AppendFormat("{0}", " And (brokdetail.firmnumber,case when brokdetail.branchcode=firm.branchcode then '0' else brokdetail.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 switch (tnAngleselection)
                 {
@@ -774,6 +775,7 @@ namespace brokerage
                     case 1044:
                         loStringbuilder.AppendFormat("{0}", " group by ");
                         loStringbuilder.AppendFormat("{0}", "brokuser.dateofbirth");
+                        loStringbuilder.AppendFormat("{0}", ", brokuser.login_id");
                         if (tnAngleselection == 1004 || tnAngleselection == 1044)
                         {
                             loStringbuilder.AppendFormat("{0}", ", drasset");
@@ -831,12 +833,12 @@ namespace brokerage
 
                 if (!string.IsNullOrWhiteSpace(tcExchangecode))
                 {
-                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode.Replace("'", "''") + ")" : "";
+                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode + ")" : "";
                 }
 
                 if (!string.IsNullOrWhiteSpace(tcBooktypecode))
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode.Replace("'", "''") + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -863,7 +865,7 @@ namespace brokerage
                     {
                         if (tdStartdate == tdEnddate)
                         {
-                            lcDatestring = " and brokdetail.brokeragedate >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')";
+                            lcDatestring = " and brokdetail.brokeragedate = To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')";
                         }
                         else
                         {
@@ -872,7 +874,7 @@ namespace brokerage
                     }
                 }
 
-                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokdetail.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokdetail.firmnumber in (" + tcFirmFilter.Replace("'", "''") + ")";
+                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokdetail.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokdetail.firmnumber in (" + tcFirmFilter + ")";
                 if (tcTransactiontype == "Both")
                 {
                     lcTransstring = " and 1=1";
@@ -987,7 +989,7 @@ namespace brokerage
 
                 if (tnEntireproduct == 0)
                 {
-                    lcProductfilter = " and brokdetail.productcode in (" + tcProductfilter.Replace("'", "''") + ") ";
+                    lcProductfilter = " and brokdetail.productcode in (" + tcProductfilter + ") ";
                 }
 
                 loStringbuilder.AppendFormat("{0}", "select ");
@@ -1057,13 +1059,13 @@ namespace brokerage
                 loStringbuilder.AppendFormat("{0}", " else 0 end");
                 loStringbuilder.AppendFormat("{0}", ")), 2) ");
                 loStringbuilder.AppendFormat("{0}", "as brokerage04a ");
-                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : ""));
+                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product");
                 loStringbuilder.AppendFormat("{0}", " where brokdetail.login_id=brokuser.login_id " + lcDatestring + lcExchangestring + lcBooktypestring + lcSettlementstring);
                 loStringbuilder.AppendFormat("{0}", lcFirmNumberstring + tcMainstring.Replace("brokmove.", "brokdetail.") + tcSubstring + lcBranchstring3);
                 loStringbuilder.AppendFormat("{0}", lcProductfilter + lcrejectionoutput + lcTransstring);
                 if (tnEntirebranch == 0)
                 {
-                    loStringbuilder.AppendFormat("{0}", " And (brokdetail.firmnumber,case when brokdetail.branchcode=firm.branchcode then 0 else brokdetail.branchcode end) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                    loStringbuilder.AppendFormat("{0}", " And (brokdetail.firmnumber,case when brokdetail.branchcode=firm.branchcode then '0' else brokdetail.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 if (lcJoinforparty == true)
                 {
@@ -1078,6 +1080,7 @@ namespace brokerage
                     case 1044:
                         loStringbuilder.AppendFormat("{0}", " group by ");
                         loStringbuilder.AppendFormat("{0}", "brokuser.dateofbirth");
+                        loStringbuilder.AppendFormat("{0}", ", brokuser.login_id");
                         if (tnAngleselection == 1004 || tnAngleselection == 1044)
                         {
                             loStringbuilder.AppendFormat("{0}", ", drasset");
@@ -1132,12 +1135,12 @@ namespace brokerage
                 lcrejectionoutput = string.Empty;
                 if (!string.IsNullOrWhiteSpace(tcExchangecode))
                 {
-                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode.Replace("'", "''") + ")" : "";
+                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode + ")" : "";
                 }
 
                 if (!string.IsNullOrWhiteSpace(tcBooktypecode))
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode.Replace("'", "''") + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -1153,7 +1156,7 @@ namespace brokerage
                     }
                 }
 
-                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokmove.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokmove.firmnumber in (" + tcFirmFilter.Replace("'", "''") + ")";
+                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokmove.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokmove.firmnumber in (" + tcFirmFilter + ")";
                 lcBranchstring3 = string.Empty;
                 lcPartystring = string.Empty;
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "0")
@@ -1250,11 +1253,11 @@ namespace brokerage
 
                 if (tnEntireproduct == 0)
                 {
-                    lcProductfilter = " and brokmove.productcode in (" + tcProductfilter.Replace("'", "''") + ") ";
+                    lcProductfilter = " and brokmove.productcode in (" + tcProductfilter + ") ";
                 }
 
                 loStringbuilder.AppendFormat("{0}", "select ");
-                loStringbuilder.AppendFormat("{0}", "brokdetail.firmnumber, brokdetail.branchcode, " + lcColumnlist + "");
+                loStringbuilder.AppendFormat("{0}", "brokmove.firmnumber, brokmove.branchcode, " + lcColumnlist + "");
                 if (tnAngleselection > 1000)
                 {
                     loStringbuilder.AppendFormat("{0}", "MAX(v_smart_profile.Clientname) clientName, ");
@@ -1306,7 +1309,7 @@ namespace brokerage
                 }
                 if (tnEntirebranch == 0)
                 {
-                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then 0 else brokmove.branchcode end) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then '0' else brokmove.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 if (lcJoinforparty == true)
                 {
@@ -1321,6 +1324,7 @@ namespace brokerage
                     case 1044:
                         loStringbuilder.AppendFormat("{0}", " group by ");
                         loStringbuilder.AppendFormat("{0}", "brokuser.dateofbirth");
+                        loStringbuilder.AppendFormat("{0}", ", brokuser.login_id");
                         if (tnAngleselection == 1004 || tnAngleselection == 1044)
                         {
                             loStringbuilder.AppendFormat("{0}", ", drasset");
@@ -1460,8 +1464,8 @@ namespace brokerage
                     case 1004:
                     case 1005:
                     case 1044:
-                        loStringbuilder.AppendFormat("{0}", "minc= trunc(months_between(sysdate, max(brokuser.dateofbirth)) / 12), ");
-                        loStringbuilder.AppendFormat("{0}", "mday=trunc(sysdate - (add_months (max(brokuser.dateofbirth), trunc(months_between(sysdate, max(brokuser.dateofbirth)) / 12) * 12))), ");
+                        loStringbuilder.AppendFormat("{0}", "trunc(months_between(sysdate, max(brokuser.dateofbirth)) / 12) minc, ");
+                        loStringbuilder.AppendFormat("{0}", "trunc(sysdate - (add_months (max(brokuser.dateofbirth), trunc(months_between(sysdate, max(brokuser.dateofbirth)) / 12) * 12))) mday, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(otbfunc(brokuser.otb)) OTB, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(ndb) NDB, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(capital) CAPITAL, ");
@@ -1663,15 +1667,15 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", " and 1=1 " + tcFinalfilter);
                         if (tnEntireZone == 0)
                         {
-                            loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter.Replace("'", "''") + ")");
+                            loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter + ")");
                         }
                         if (tnEntireregion == 0)
                         {
-                            loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter.Replace("'", "''") + ")");
+                            loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter + ")");
                         }
                         if (tnEntirebranch == 0)
                         {
-                            loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                            loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter + ")");
                         }
                         if (loLdcommon.glEnablesecurity)
                         {
@@ -1731,15 +1735,15 @@ namespace brokerage
                             loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                             if (tnEntireZone == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter + ")");
                             }
                             if (tnEntireregion == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter + ")");
                             }
                             if (tnEntirebranch == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter + ")");
                             }
                             loStringbuilder.AppendFormat("{0}", " group by ");
                             loStringbuilder.AppendFormat("{0}", "brokdata.login_id, brokuser.clientname");
@@ -1795,15 +1799,15 @@ namespace brokerage
                             loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                             if (tnEntireZone == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter + ")");
                             }
                             if (tnEntireregion == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter + ")");
                             }
                             if (tnEntirebranch == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter + ")");
                             }
                             loStringbuilder.AppendFormat("{0}", " group by ");
                             loStringbuilder.AppendFormat("{0}", "brokdata.premisesno");
@@ -1830,15 +1834,15 @@ namespace brokerage
                             loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                             if (tnEntireZone == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter + ")");
                             }
                             if (tnEntireregion == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter + ")");
                             }
                             if (tnEntirebranch == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter + ")");
                             }
                             if (tnAngleselection == 3 || tnAngleselection == 1003)
                             {
