@@ -1436,7 +1436,7 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", "trunc(sysdate - (add_months (max(brokuser.dateofbirth), trunc(months_between(sysdate, max(brokuser.dateofbirth)) / 12) * 12))) mday, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(otbfunc(brokuser.otb)) OTB, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(ndb) NDB, ");
-                        loStringbuilder.AppendFormat("{0}", "MAX(capital) CAPITAL, ");
+                        loStringbuilder.AppendFormat("{0}", "MAX(brokuser.capital) CAPITAL, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(nextotbreviewdate) nextotbreviewdate, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(v_smart_profile.Org_Division) division,");
                         loStringbuilder.AppendFormat("{0}", "MAX(v_smart_profile.Org_Region) region,");
@@ -1693,7 +1693,9 @@ namespace brokerage
                             loStringbuilder.AppendFormat("{0}", "max(brokuser.capital) capital, ");
                             loStringbuilder.AppendFormat("{0}", "max(brokuser.clientname) clientname ");
                             loStringbuilder.AppendFormat("{0}", " from brokdata, brokuser, brok_user_level, systemfirmbranch firm, systemfirmbranch branch ");
+                            loStringbuilder.AppendFormat("{0}", ", v_smart_profile ");
                             loStringbuilder.AppendFormat("{0}", " where brokdata.login_id = brokuser.login_id ");
+                            loStringbuilder.AppendFormat("{0}", " and brokdata.login_id = v_smart_profile.login_id(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = brok_user_level.firmnumber ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = firm.firmnumber(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.branchcode = firm.branchcode(+) ");
@@ -1757,7 +1759,9 @@ namespace brokerage
                             loStringbuilder.AppendFormat("{0}", "max(brokdata.bungalowname) bungalowname, ");
                             loStringbuilder.AppendFormat("{0}", "max(brokuser.clientname) clientname ");
                             loStringbuilder.AppendFormat("{0}", " from brokdata, brokuser, brok_user_level, systemfirmbranch firm, systemfirmbranch branch ");
+                            loStringbuilder.AppendFormat("{0}", ", v_smart_profile ");
                             loStringbuilder.AppendFormat("{0}", " where brokdata.login_id = brokuser.login_id ");
+                            loStringbuilder.AppendFormat("{0}", " and brokdata.login_id = v_smart_profile.login_id(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = brok_user_level.firmnumber ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = firm.firmnumber(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.branchcode = firm.branchcode(+) ");
@@ -1792,7 +1796,9 @@ namespace brokerage
                         else if (tnAngleselection == 3 || tnAngleselection == 2 || tnAngleselection == 1003 || tnAngleselection == 1002)
                         {
                             loStringbuilder.AppendFormat("{0}", " from brokdata, brokuser, brok_user_level, systemfirmbranch firm, systemfirmbranch branch ");
+                            loStringbuilder.AppendFormat("{0}", ", v_smart_profile ");
                             loStringbuilder.AppendFormat("{0}", " where brokdata.login_id = brokuser.login_id ");
+                            loStringbuilder.AppendFormat("{0}", " and brokdata.login_id = v_smart_profile.login_id(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = brok_user_level.firmnumber ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = firm.firmnumber(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.branchcode = firm.branchcode(+) ");
@@ -1830,6 +1836,7 @@ namespace brokerage
                             else
                             {
                                 loStringbuilder.AppendFormat("{0}", " group by ");
+                                loStringbuilder.AppendFormat("{0}", "brokdata.login_id");
                                 loStringbuilder.AppendFormat("{0}", ", brokuser.clientname");
                                 if (tnAngleselection > 1000)
                                 {
@@ -1839,7 +1846,7 @@ namespace brokerage
                                 lcSortorder = tcSortorder.Trim();
                                 if (lcSortorder == "Date")
                                 {
-                                    loStringbuilder.AppendFormat("{0}", " keydate" + (tnAscdesc == 0 ? " desc" : ""));
+                                    loStringbuilder.AppendFormat("{0}", " Registrationdate1" + (tnAscdesc == 0 ? " desc" : ""));
                                 }
                                 else if (lcSortorder == "Brokerage")
                                 {
@@ -1855,7 +1862,7 @@ namespace brokerage
                                 }
                                 else
                                 {
-                                    loStringbuilder.AppendFormat("{0}", " keydate, brokerage desc");
+                                    loStringbuilder.AppendFormat("{0}", " Registrationdate1, brokerage desc");
                                 }
                                 if (tnAngleselection > 1000)
                                 {

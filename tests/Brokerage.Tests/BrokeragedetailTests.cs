@@ -63,6 +63,20 @@ namespace Brokerage.Tests
         }
 
         [Fact]
+        public void Scratch()
+        {
+            foreach (int lnAngle in new[] { 44, 5, 3, 2, 1, 1004, 1044, 1005, 1003, 1002 })
+            {
+                ldclasslibrary loLdcommon = moDatabase.Session();
+                DataTable loTable = Run(loLdcommon, lnAngle, "Both", new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), "", "", 0);
+                Console.WriteLine("ANGLE " + lnAngle + ": " + (loTable == null ? loLdcommon.gcErrormessage : loTable.Rows.Count.ToString()));
+                if (loTable != null) foreach (DataRow loRow in loTable.Rows)
+                    Console.WriteLine(string.Join(" | ", loTable.Columns.Cast<DataColumn>().Select(c => c.ColumnName + "=" + loRow[c])));
+                System.IO.File.Copy("/tmp/brokdetail_out.sql", "/tmp/bd_" + lnAngle + ".sql", true);
+            }
+        }
+
+        [Fact]
         public void BrokeragePerClientWithTheDateOfBirth()
         {
             ldclasslibrary loLdcommon = moDatabase.Session();
