@@ -76,6 +76,7 @@ namespace Oracle.ManagedDataAccess.Client
             List<Token> laTokens = RewriteNested(taTokens);
             int lnSelect = Sig(laTokens, -1, 1);
             lnSelect = WordAt(laTokens, lnSelect) is "all" or "distinct" ? Sig(laTokens, lnSelect, 1) : lnSelect;   // after UNION
+            lnSelect = WordAt(laTokens, lnSelect) == "with" ? TopIndex(laTokens, lnSelect + 1, "select") : lnSelect;   // after WITH x AS (..)
             if (WordAt(laTokens, lnSelect) != "select")
             {
                 return laTokens;
