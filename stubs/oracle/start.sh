@@ -26,6 +26,8 @@ pgsu -c "create database \"$db\" owner \"$user\""
 pgsu -d "$db" -c "create extension orafce"
 pgsu -d "$db" -c "alter database \"$db\" set search_path = public, oracle, pg_catalog"
 pgsu -d "$db" -c "alter database \"$db\" set join_collapse_limit = 64" -c "alter database \"$db\" set from_collapse_limit = 64"
+# JIT compiling the large report queries (planned before the small tables are analysed) takes seconds.
+pgsu -d "$db" -c "alter database \"$db\" set jit = off"
 for f in "$here"/*.sql; do pgsu -d "$db" <"$f"; done   # as the superuser: compat SQL may add to pg_catalog
 PGOPTIONS="-c client_min_messages=warning" PGPASSWORD=$pass psql -v ON_ERROR_STOP=1 -q -h "$host" -p "$port" -U "$user" -d "$db" -f "$top/db/schema.sql"
 echo "oracle stand-in ready: database $db on $host:$port"

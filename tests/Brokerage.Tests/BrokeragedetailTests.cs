@@ -11,6 +11,7 @@ namespace Brokerage.Tests
     public class BrokeragedetailTests
     {
         private const string ONE = "000000000000001", TWO = "000000000000002", SUSPENDED = "000000000000003", NOPROFILE = "000000000000004";
+        private static readonly DateTime mdStart = new DateTime(2024, 4, 1), mdEnd = new DateTime(2024, 4, 30);
         private readonly Database moDatabase;
 
         public BrokeragedetailTests(Database toDatabase)
@@ -22,70 +23,137 @@ namespace Brokerage.Tests
             moDatabase.Insert("exchange", "exchangecode", "NSE");
             moDatabase.Insert("product", "productcode", "EQ");
             moDatabase.Insert("susp_trade", "login_id,active", SUSPENDED, 1);
-            Client(ONE, "Client One", new DateTime(1980, 3, 5), new DateTime(2005, 6, 1), 500m);
-            Client(TWO, "Client Two", new DateTime(1975, 7, 20), new DateTime(2008, 2, 1), 900m);
-            Client(SUSPENDED, "Client Three", new DateTime(1970, 1, 1), new DateTime(2001, 1, 1), 100m);
-            Client(NOPROFILE, "Client Four", new DateTime(1990, 11, 30), new DateTime(2012, 9, 9), 300m);
-            moDatabase.Execute("delete from v_smart_profile where login_id = @p0", NOPROFILE);
-            Move(1, ONE, new DateTime(2024, 4, 10), "BUY", "03", 100m);
-            Move(2, ONE, new DateTime(2024, 4, 12), "SALE", "04", 10m);
-            Move(3, ONE, new DateTime(2024, 5, 20), "BUY", "03", 1000m);
-            Move(4, TWO, new DateTime(2024, 4, 10), "SALE", "03", 50m);
-            Move(5, SUSPENDED, new DateTime(2024, 4, 10), "BUY", "03", 70m);
-            Move(6, NOPROFILE, new DateTime(2024, 4, 15), "BUY", "03", 30m);
-            Detail(1, ONE, new DateTime(2024, 4, 10), "BUY", "03", 20m);
-            Detail(4, TWO, new DateTime(2024, 4, 11), "SALE", "04", 5m);
+            Client(ONE, new DateTime(1980, 3, 5), new DateTime(2005, 6, 1), new DateTime(1999, 1, 15), true);
+            Client(TWO, new DateTime(1975, 7, 20), new DateTime(2008, 2, 1), new DateTime(2002, 8, 9), true);
+            Client(SUSPENDED, new DateTime(1970, 1, 1), new DateTime(2001, 1, 1), new DateTime(2000, 1, 1), true);
+            Client(NOPROFILE, new DateTime(1990, 11, 30), new DateTime(2012, 9, 9), new DateTime(2011, 2, 3), false);
+            Entry("brokmove", "transactiondate", 1, ONE, new DateTime(2024, 4, 10), "BUY", "03", 100m);
+            Entry("brokmove", "transactiondate", 2, ONE, new DateTime(2024, 4, 12), "SALE", "04", 10m);
+            Entry("brokmove", "transactiondate", 3, ONE, new DateTime(2024, 5, 20), "BUY", "03", 1000m);
+            Entry("brokmove", "transactiondate", 4, TWO, new DateTime(2024, 4, 10), "SALE", "03", 50m);
+            Entry("brokmove", "transactiondate", 5, SUSPENDED, new DateTime(2024, 4, 10), "BUY", "03", 70m);
+            Entry("brokmove", "transactiondate", 6, NOPROFILE, new DateTime(2024, 4, 15), "BUY", "03", 30m);
+            Entry("brokdetail", "brokeragedate", 1, ONE, new DateTime(2024, 4, 10), "BUY", "03", 20m);
+            Entry("brokdetail", "brokeragedate", 4, TWO, new DateTime(2024, 4, 11), "SALE", "04", 5m);
         }
 
-        private void Client(string tcLogin, string tcName, DateTime tdBirth, DateTime tdRegistration, decimal tnCapital)
+        private void Client(string tcLogin, DateTime tdBirth, DateTime tdRegistration, DateTime tdIncorporation, bool tlProfile)
         {
-            moDatabase.Insert("brokuser", "login_id,clientname,firmnumber,branchcode,custodiancode,usertype,status,clienttype,pancard,state,dateofbirth,birthdate,signupdate,registrationdate,dateofincorporation,capital",
-                tcLogin, tcName, "F01", "B01", "CU1", "IND", "A", "CLI", "PAN" + tcLogin, "MH", tdBirth, tdBirth, new DateTime(2001, 1, 1), tdRegistration, tdRegistration, tnCapital);
+            moDatabase.Insert("brokuser", "login_id,clientname,firmnumber,branchcode,custodiancode,usertype,status,clienttype,pancard,state,dateofbirth,signupdate,registrationdate,dateofincorporation",
+                tcLogin, "Client " + tcLogin.Substring(14), "F01", "B01", "CU1", "IND", "A", "CLI", "PAN" + tcLogin, "MH", tdBirth, new DateTime(2001, 1, 1), tdRegistration, tdIncorporation);
             moDatabase.Insert("brok_user_level", "login_id,firmnumber,custodiancode,companycode,usertype,active,start_date", tcLogin, "F01", "CU1", "C01", "IND", 1, new DateTime(2001, 1, 1));
-            moDatabase.Insert("v_smart_profile", "login_id,clientname,org_zone", tcLogin, tcName, "WEST");
-        }
-
-        private void Move(int tnBrokid, string tcLogin, DateTime tdDate, string tcType, string tcEntry, decimal tnValue)
-        {
-            moDatabase.Insert("brokmove", "brokid,login_id,firmnumber,branchcode,transactiondate,transactiontype,entry_type,party_code,party_type,brokmove_party_type,brokeragetype,brokeragevalue,custodiancode",
-                tnBrokid, tcLogin, "F01", "B01", tdDate, tcType, tcEntry, "P1", "Client", "Client", "Brokerage", tnValue, "CU1");
-        }
-
-        private void Detail(int tnBrokid, string tcLogin, DateTime tdDate, string tcType, string tcEntry, decimal tnValue)
-        {
-            moDatabase.Insert("brokdetail", "brokid,login_id,firmnumber,branchcode,brokeragedate,transactiontype,entry_type,party_code,party_type,brokmove_party_type,brokeragetype,brokeragevalue,custodiancode",
-                tnBrokid, tcLogin, "F01", "B01", tdDate, tcType, tcEntry, "P1", "Client", "Client", "Brokerage", tnValue, "CU1");
-        }
-
-        private DataTable Run(ldclasslibrary toLdcommon, int tnAngle, string tcTransactiontype, DateTime tdStart, DateTime tdEnd, string tcFinalfilter = "", string tcSortorder = "Brokerage", int tnAscdesc = 0)
-        {
-            return new brokqry().getBrokeragedetail(1, "", 1, "", 0, 0, tdStart, tdEnd, 0, tnAngle, 0, "", "", "", "", tcTransactiontype, 1, "", 1, "", 1, "", "", toLdcommon, new LdAddon.ldclasslibrary(), 1, "", 0, tcFinalfilter, tcSortorder, tnAscdesc);
-        }
-
-        [Fact]
-        public void Scratch()
-        {
-            foreach (int lnAngle in new[] { 44, 5, 3, 2, 1, 1004, 1044, 1005, 1003, 1002 })
+            if (tlProfile)
             {
-                ldclasslibrary loLdcommon = moDatabase.Session();
-                DataTable loTable = Run(loLdcommon, lnAngle, "Both", new DateTime(2024, 4, 1), new DateTime(2024, 4, 30), "", "", 0);
-                Console.WriteLine("ANGLE " + lnAngle + ": " + (loTable == null ? loLdcommon.gcErrormessage : loTable.Rows.Count.ToString()));
-                if (loTable != null) foreach (DataRow loRow in loTable.Rows)
-                    Console.WriteLine(string.Join(" | ", loTable.Columns.Cast<DataColumn>().Select(c => c.ColumnName + "=" + loRow[c])));
-                System.IO.File.Copy("/tmp/brokdetail_out.sql", "/tmp/bd_" + lnAngle + ".sql", true);
+                moDatabase.Insert("v_smart_profile", "login_id,clientname,org_zone", tcLogin, "Client " + tcLogin.Substring(14), "WEST");
             }
         }
 
+        private void Entry(string tcTable, string tcDatecolumn, int tnBrokid, string tcLogin, DateTime tdDate, string tcType, string tcEntrytype, decimal tnValue)
+        {
+            moDatabase.Insert(tcTable, "brokid,login_id,firmnumber,branchcode," + tcDatecolumn + ",transactiontype,entry_type,party_code,party_type,brokmove_party_type,brokeragetype,brokeragevalue,custodiancode",
+                tnBrokid, tcLogin, "F01", "B01", tdDate, tcType, tcEntrytype, "P1", "Client", "Client", "Brokerage", tnValue, "CU1");
+        }
+
+        private DataTable Run(ldclasslibrary toLdcommon, int tnAngle, string tcTransactiontype, DateTime tdStart, DateTime tdEnd, string tcMainstring = "", string tcFinalfilter = "", string tcSortorder = "Brokerage", int tnAscdesc = 0)
+        {
+            return new brokqry().getBrokeragedetail(1, "", 1, "", 0, 0, tdStart, tdEnd, 0, tnAngle, 0, "", "", tcMainstring, "", tcTransactiontype, 1, "", 1, "", 1, "", "",
+                toLdcommon, new LdAddon.ldclasslibrary(), 1, "", 0, tcFinalfilter, tcSortorder, tnAscdesc);
+        }
+
+        private static string[] Logins(DataTable toTable) => toTable.Rows.Cast<DataRow>().Select(loRow => loRow["login_id"].ToString()).ToArray();
+
+        private static DataRow Row(DataTable toTable, string tcLogin) => toTable.Select("login_id = '" + tcLogin + "'").Single();
+
         [Fact]
-        public void BrokeragePerClientWithTheDateOfBirth()
+        public void BrokerageAndDateOfBirthPerEligibleClientWithinTheDates()
         {
             ldclasslibrary loLdcommon = moDatabase.Session();
-            DataTable loTable = Run(loLdcommon, 4, "Both", new DateTime(2024, 4, 1), new DateTime(2024, 4, 30));
-            Assert.True(loTable != null, loLdcommon.gcErrormessage);
-            foreach (DataRow loRow in loTable.Rows)
-            {
-                Console.WriteLine(string.Join(" | ", loTable.Columns.Cast<DataColumn>().Select(c => c.ColumnName + "=" + loRow[c])));
-            }
+            DataTable loTable = Run(loLdcommon, 4, "Both", mdStart, mdEnd);
+
+            Assert.NotNull(loTable);
+            Assert.Equal(new[] { ONE, TWO, NOPROFILE }, Logins(loTable));
+            DataRow loOne = Row(loTable, ONE);
+            Assert.Equal(140m, Convert.ToDecimal(loOne["brokerage"]));
+            Assert.Equal(10m, Convert.ToDecimal(loOne["brokerage04"]));
+            Assert.Equal(new DateTime(1980, 3, 5), loOne["keydate"]);
+            Assert.Equal("05 Mar 1980", loOne["keydatetext"]);
+            DataRow loTwo = Row(loTable, TWO);
+            Assert.Equal(50m, Convert.ToDecimal(loTwo["brokerage"]));
+            Assert.Equal(10m, Convert.ToDecimal(loTwo["brokerage04"]));
+            Assert.Equal(new DateTime(1975, 7, 20), loTwo["keydate"]);
+            DataRow loNoprofile = Row(loTable, NOPROFILE);
+            Assert.Equal(30m, Convert.ToDecimal(loNoprofile["brokerage"]));
+            Assert.Equal(DBNull.Value, loNoprofile["zone"]);
+            Assert.Null(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void IncorporationAndRegistrationAnglesTakeTheirOwnKeyDate()
+        {
+            DataTable loTable = Run(moDatabase.Session(), 5, "Both", mdStart, mdEnd);
+            Assert.Equal(4, loTable.Rows.Count);
+            Assert.Equal(new DateTime(1999, 1, 15), Row(loTable, ONE)["keydate"]);
+            Assert.Equal("15 Jan 1999", Row(loTable, ONE)["dateofincorporation"]);
+            Assert.Equal(70m, Convert.ToDecimal(Row(loTable, SUSPENDED)["brokerage"]));
+
+            loTable = Run(moDatabase.Session(), 2, "Both", mdStart, mdEnd, tcSortorder: "");
+            Assert.Equal(new[] { SUSPENDED, ONE, TWO, NOPROFILE }, Logins(loTable));
+            Assert.Equal("01 Feb 2008", Row(loTable, TWO)["registrationdatetext"]);
+            Assert.Equal(50m, Convert.ToDecimal(Row(loTable, TWO)["brokerage"]));
+        }
+
+        [Fact]
+        public void BuyAndSaleKeepTheirOwnTransactions()
+        {
+            DataTable loTable = Run(moDatabase.Session(), 4, "Buy", mdStart, mdEnd);
+            Assert.Equal(new[] { ONE, NOPROFILE }, Logins(loTable));
+            Assert.Equal(120m, Convert.ToDecimal(Row(loTable, ONE)["brokerage"]));
+            Assert.Equal(0m, Convert.ToDecimal(Row(loTable, ONE)["brokerage04"]));
+
+            loTable = Run(moDatabase.Session(), 4, "Sale", mdStart, mdEnd);
+            Assert.Equal(new[] { TWO, ONE }, Logins(loTable));
+            Assert.Equal(0m, Convert.ToDecimal(Row(loTable, ONE)["brokerage"]));
+            Assert.Equal(10m, Convert.ToDecimal(Row(loTable, ONE)["brokerage04"]));
+            Assert.Equal(5m, Convert.ToDecimal(Row(loTable, TWO)["brokerage04"]));
+        }
+
+        [Fact]
+        public void FinalFilterAppliesToTheOuterTables()
+        {
+            DataTable loTable = Run(moDatabase.Session(), 4, "Both", mdStart, mdEnd, tcFinalfilter: " and v_smart_profile.org_zone = 'WEST'");
+            Assert.Equal(new[] { ONE, TWO }, Logins(loTable));
+        }
+
+        [Fact]
+        public void SortOrderIsDescendingForAscdescZero()
+        {
+            Assert.Equal(new[] { NOPROFILE, ONE, TWO }, Logins(Run(moDatabase.Session(), 4, "Both", mdStart, mdEnd, tcSortorder: "Age", tnAscdesc: 0)));
+            Assert.Equal(new[] { TWO, ONE, NOPROFILE }, Logins(Run(moDatabase.Session(), 4, "Both", mdStart, mdEnd, tcSortorder: "Age", tnAscdesc: 1)));
+        }
+
+        [Fact]
+        public void SingleDayRangeTakesThatDayOnly()
+        {
+            DataTable loTable = Run(moDatabase.Session(), 4, "Both", new DateTime(2024, 4, 10), new DateTime(2024, 4, 10));
+            Assert.Equal(new[] { ONE, TWO }, Logins(loTable));
+            Assert.Equal(140m, Convert.ToDecimal(Row(loTable, ONE)["brokerage"]));
+            Assert.Equal(0m, Convert.ToDecimal(Row(loTable, ONE)["brokerage04"]));
+            Assert.Equal(0m, Convert.ToDecimal(Row(loTable, TWO)["brokerage04"]));
+        }
+
+        [Fact]
+        public void ClosedConnectionOrFailingQueryGiveNullAndTheMessage()
+        {
+            ldclasslibrary loLdcommon = moDatabase.Session();
+            loLdcommon.gcConn.Close();
+            Assert.Null(Run(loLdcommon, 4, "Both", mdStart, mdEnd));
+            Assert.Equal("Connection not open!", loLdcommon.gcErrormessage);
+
+            loLdcommon = moDatabase.Session();
+            Assert.Null(Run(loLdcommon, 4, "Both", mdStart, mdEnd, tcMainstring: " and brokmove.nosuchcolumn = 1"));
+            Assert.StartsWith("Error Occurred while fetching details", loLdcommon.gcErrormessage);
+            Assert.Contains("nosuchcolumn", loLdcommon.gcErrormessage);
+            Assert.Null(loLdcommon.gcConn);
         }
     }
 }
