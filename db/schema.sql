@@ -60,6 +60,14 @@ create table premises (premisesno varchar(20), buildingno varchar(20), premisesn
 create table premises_committee (committeename varchar(100));
 -- otbfunc(otb): a database function of the real server; here it hands the OTB date back as it is.
 create or replace function otbfunc(tdOtb oracle.date) returns oracle.date language sql immutable as 'select tdOtb';
+-- getSubbrokerGrossRefundcompare
+create table accountcursor (clientid varchar(20), drcr varchar(1), amount numeric, trantype varchar(10), transtype numeric,
+  branchdate oracle.date, exchange varchar(10), booktype varchar(10), settlementperiod numeric, firmnumber varchar(10),
+  product varchar(10), subbranchname varchar(20));
+create table marginsubbroker (tradecode varchar(20), subbrokerupline varchar(20), subbrokergroupcode varchar(20), subbrokerlongname varchar(100));
+create table subbroker (subbrokerid varchar(20), subbrokername varchar(20), subbrokerlongname varchar(100), subbrokerfirm varchar(10),
+  subbrokerfamily varchar(20), subbrokersubfamily varchar(20), subbrokerupline varchar(20), subbrokercurdealerfilter varchar(20),
+  subbrokerteamleader varchar(20), subbrokerintroducer varchar(20), subbrokerrelationshipmgr varchar(20));
 -- getBooktypeTurn
 create table closeout_uper (firm_name varchar(10), branch_cd varchar(10), excange varchar(10), segment varchar(20),
   book_type varchar(5), party_code varchar(20), sett_no varchar(20), ment_date oracle.date,
@@ -84,20 +92,8 @@ create table osecofilesdel (
   dnotermdue numeric, trstermcommi numeric, env varchar(100),
   offdesk varchar(20), cdpid varchar(20), filler varchar(20), rmdealreference varchar(30), rmloanreference varchar(30),
   rminftfee numeric, custrefkey varchar(30), branchcode varchar(20));
-create table osecofilesdelrcv (
-  firmnumber varchar(20), datemove oracle.date, custno varchar(20), custname varchar(100),
-  stockcode varchar(20), buysell varchar(4), matdate oracle.date, qty numeric, acccomm numeric,
-  commamt numeric, grosscommval numeric, vat numeric, stampduty numeric,
-  dnotermdue numeric, trstermcommi numeric, env varchar(100),
-  offdesk varchar(20), cdpid varchar(20), filler varchar(20), rmdealreference varchar(30), rmloanreference varchar(30),
-  rminftfee numeric, custrefkey varchar(30), branchcode varchar(20));
-create table osecofilestrn (
-  firmnumber varchar(20), datemove oracle.date, custno varchar(20), custname varchar(100),
-  stockcode varchar(20), buysell varchar(4), matdate oracle.date, qty numeric, acccomm numeric,
-  commamt numeric, grosscommval numeric, vat numeric, stampduty numeric,
-  dnotermdue numeric, trstermcommi numeric, env varchar(100),
-  offdesk varchar(20), cdpid varchar(20), filler varchar(20), rmdealreference varchar(30), rmloanreference varchar(30),
-  rminftfee numeric, custrefkey varchar(30), branchcode varchar(20),
+create table osecofilesdelrcv (like osecofilesdel);
+create table osecofilestrn (like osecofilesdel,
   subfam varchar(20), marketingteam varchar(20), currentdealer varchar(20), agenttl varchar(20), introducer varchar(20));
 create table dlmfdealersinfo_vw (dealercode varchar(20), firmnumber varchar(20), userid varchar(20), new_cross_dealer varchar(20));
 create table otemployee (firmnumber varchar(20), userid varchar(20), userprefbr varchar(20));
@@ -137,9 +133,11 @@ create table closingup (
   ownbrshareamt numeric, rmbrshareamt numeric, cmdtybrshareamt1 numeric, cmdtybrshareamt2 numeric,
   cmdtybrshareamt3 numeric, traderbrshareamt numeric, settlebrshareamt numeric);
 -- GETACCESSCONTROLCODE(firm, branch, family, subfamily, dealer, teamleader, introducer, rm, userid) = 1
--- keeps a row the user may see; the plainest working form lets every row through.
+-- keeps a row the user may see: one of its hierarchy codes is linked to the user in dlmfdealersinfo_vw.
 create function getaccesscontrolcode(varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar, varchar)
-  returns numeric language sql immutable as 'select 1';
+  returns numeric language sql stable as
+  'select case when exists (select 1 from dlmfdealersinfo_vw d where d.firmnumber = $1 and d.userid = $9
+     and d.dealercode in ($2, $3, $4, $5, $6, $7, $8)) then 1 else 0 end';
 
 -- getSubbrokerage
 create table tro_genrep (
@@ -171,3 +169,78 @@ create table vw_crgenreprate_uqry (
   sznam varchar(60), sz varchar(10), pz varchar(10), prznam varchar(60));
 create table blmrep_isinbase (name varchar(20), igproduct varchar(10), igcode varchar(20), status varchar(2));
 create table vw_compure_master (final_grp varchar(20));
+
+-- getClientBrokslabdtl
+create schema if not exists crm;
+create schema if not exists launch;
+create schema if not exists scrips;
+create schema if not exists contract;
+create table scrips.clgdetls (firmnumber varchar(20), firmyear varchar(10), regcode varchar(20), dbacode varchar(20), dba varchar(20),
+    userid varchar(20), branchcode varchar(20), attbranchcode varchar(20), custcode varchar(20), instcode varchar(20), intrefno numeric,
+    clgbasecode varchar(20), parcode varchar(20), excode varchar(20), voucher varchar(20), marginrefno varchar(20), exchangecode varchar(20),
+    details varchar(40), marktype varchar(5), transacttype varchar(10), key varchar(20), tradedate oracle.date, expirydate oracle.date,
+    enddate oracle.date, amt numeric, actamt numeric, cgstamt numeric, sgstamt numeric, igstamt numeric, clgstate varchar(20),
+    usrstate varchar(20), brstate varchar(20), usergst varchar(20), brgst varchar(20), invoicenumber varchar(30), actinvoicenumber varchar(30),
+    instrument varchar(20), successchrg numeric, tenderchrg numeric, serviceprocfee numeric, stockbrkchrg numeric, summationflag varchar(5),
+    referfee numeric, openingfee numeric, rollovercharg numeric, deliverychrg numeric, contractchrg numeric, buysellchrg numeric,
+    cfeeop numeric, cfeefut numeric, traderid varchar(20), dealerid varchar(20), brkbillid numeric, clrbrokbillid numeric,
+    mcxoptexercisechrg numeric, mcxfutexercisechrg numeric, mcxotexercisechrg numeric, mcxgain numeric, ncdxinterest numeric,
+    brokerage numeric, mfbrok numeric, subbrokslabrate numeric, subbrokslabamt numeric, margintype varchar(20));
+create table launch.opentrades (firmnumber varchar(20), firmyear varchar(10), regcode varchar(20), dbacode varchar(20), dba varchar(20),
+    userid varchar(20), branchcode varchar(20), curbranchcode varchar(20), attbranchcode varchar(20), custcode varchar(20),
+    instcode varchar(20), familycode varchar(20), subfamilycode varchar(20), teamleadercode varchar(20), introdcode varchar(20),
+    empcode varchar(20), conversion varchar(20), intrefno numeric, entryno numeric, clgbasecode varchar(20), parcode varchar(20),
+    excode varchar(20), product varchar(20), transacttype varchar(10), tradedate oracle.date, expirydate oracle.date,
+    expirydateorginal oracle.date, amt numeric, premium numeric, splitentry varchar(5), lateentry varchar(5), transferflag varchar(5));
+create table launch.opentradebrokdet (firmnumber varchar(20), financialyear varchar(10), intrefno numeric, clientbkmascode varchar(20));
+create table launch.clientbrokdetail (firmnumber varchar(20), intrefno numeric, clientbkmascode varchar(20), clintbkmascode varchar(20),
+    debit numeric, credit numeric, actamt numeric);
+create table launch.clientbrokmaster (firmnumber varchar(20), financialyear varchar(10), clntbrokcode varchar(20), fromdate oracle.date,
+    todate oracle.date, billingperiodstart oracle.date, brkcollfor varchar(20), subbroktype varchar(20), subbrokstatus varchar(20),
+    paidin varchar(20), basedon varchar(20), servicetax numeric, subbrokcode varchar(20), brokeragepaybasedonfreq varchar(20),
+    groupbrokeragebilling varchar(20));
+create table launch.slabrangedetail (firmnumber varchar(20), financialyear varchar(10), clntbkrhead varchar(20), effectdate oracle.date,
+    effectdateold oracle.date, basedon varchar(20), appliedtype varchar(20), billcategory varchar(20), billname varchar(40));
+create table launch.nonlistedcalltype (entryno numeric, financialyear varchar(10), brokerageperiod varchar(20), brokeragetype numeric,
+    calltype1 varchar(20), appliedtype varchar(20));
+create table launch.nonlistedinstparms (firmnumber varchar(20), regcode varchar(20), dbacode varchar(20), entryno numeric, sno numeric,
+    cmbracket1 numeric, ceeffectdate oracle.date, cebracketpoints numeric, cmbracket2 numeric, cqeffectdate oracle.date,
+    cqbracketpoints numeric, cmbracket3 numeric, coeffectdate oracle.date, cobracketpoints numeric, cmbracket4 numeric,
+    cqffectdate oracle.date, cmbracket5 numeric, cueffectdate oracle.date, cubracketpoints numeric);
+create table launch.clientslabdet (firmnumber varchar(20), firmyear varchar(10), regcode varchar(20), dbacode varchar(20),
+    branchcode varchar(20), callgrp varchar(10), frmcrores numeric, tocrores numeric, fromdate oracle.date, todate oracle.date);
+create table launch.optexercise (firmnumber varchar(20), participantcode varchar(20), expirydate oracle.date);
+create table scrips.clientsparameter1 (firmnumber varchar(20), firmyear varchar(10), excode varchar(20), voucher varchar(20),
+    original numeric, expirydate oracle.date, brkcalloption varchar(5), clgstatecode varchar(20));
+create table scrips.intdef (intrefno numeric, tradedate oracle.date, elapsdays numeric, qty numeric, amt numeric);
+create table scrips.intmargin (product varchar(20), productgrp varchar(20), exchangecode varchar(20));
+create table scrips.product (productgrp varchar(20), booktypecode varchar(20));
+create table scrips.iqsource (firmnumber varchar(20), firmyear varchar(10), iqbasecode varchar(20), regbasecode varchar(20),
+    branchcode varchar(20), branchlongname varchar(100), fromdate oracle.date, todate oracle.date, turnoverpremies numeric);
+create table scrips.trdmydmcx (firmnumber varchar(20), login1 varchar(20), login2 varchar(20), tradedate oracle.date);
+create table brkbillinit (firmnumber varchar(20), financialyear varchar(10), instcode varchar(20), intrefno numeric,
+    productgrp varchar(20), billingdateto oracle.date);
+create table crm.cust (firmnumber varchar(20), regcode varchar(20), dbacode varchar(20), custcode varchar(20), instcode varchar(20),
+    custlongname varchar(100), startdate oracle.date, familycode varchar(20), subfamilycode varchar(20), empcode varchar(20),
+    teamleadercode varchar(20), introdcode varchar(20), status varchar(20));
+create table crm.custbranch (intrefno numeric, introdbranchcode varchar(20), introdregcode varchar(20), introddbacode varchar(20),
+    branchfrmdt oracle.date, branchtodt oracle.date, exittype varchar(10), calltype1 varchar(20), cholidays numeric, rholidays numeric);
+create table crm.custmargin (marginrefno varchar(20));
+create table crm.calltype (firmnumber varchar(20), regcode varchar(20), dbacode varchar(20));
+create table crm.branch (firmnumber varchar(20), firmyear varchar(10), regcode varchar(20), dbacode varchar(20), branchcode varchar(20),
+    branchlongname varchar(100), cbranchcode varchar(20), stategst varchar(20), fromdate oracle.date, todate oracle.date);
+create table crm.region (firmnumber varchar(20), firmyear varchar(10), dbacode varchar(20), regioncode varchar(20),
+    regionlongname varchar(100), zonecode varchar(20), zonelongname varchar(100), fromdate oracle.date, todate oracle.date);
+create table crm.zone (firmnumber varchar(20), firmyear varchar(10), dbacode varchar(20), zonecode varchar(20), zonelongname varchar(100),
+    regioncode varchar(20), subzonecode varchar(20), fromdate oracle.date, todate oracle.date);
+create table crm.subzone (firmnumber varchar(20), dbacode varchar(20), zonecode varchar(20), subzonecode varchar(20));
+create table crm.reg2bas (firmnumber varchar(20), firmyear varchar(10), dbacode varchar(20), regbasecode varchar(20),
+    regioncode varchar(20), retactcode varchar(20), fromdate oracle.date, todate oracle.date);
+create table crm.zon2basrg (firmnumber varchar(20), firmyear varchar(10), dbacode varchar(20), regbasecode varchar(20),
+    zonecode varchar(20), cbasecode varchar(20));
+create table crm.activity (firmnumber varchar(20), firmyear varchar(10), dbacode varchar(20), actcode varchar(20), actity varchar(20),
+    cbranchcode varchar(20), rbsactcode varchar(20), fromdate oracle.date, todate oracle.date);
+create table crm.statemaster (firmnumber varchar(20), dbacode varchar(20), statecode varchar(20), statename varchar(100),
+    actcode varchar(20));
+create table crm.exchange (firmnumber varchar(20), cbasecode varchar(20));
+create table contract.parameter1 (firmnumber varchar(20), parcode varchar(20));
