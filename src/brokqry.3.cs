@@ -49,12 +49,12 @@ namespace brokerage
 
                 if (string.IsNullOrWhiteSpace(tcExchangecode) == false)
                 {
-                    lcExchangestring = tnEntireexchange == 0 ? " And brokexchange.exchangecode In (" + tcExchangecode.Replace("'", "''") + ")" : "";
+                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode + ")" : "";
                 }
 
                 if (string.IsNullOrWhiteSpace(tcBooktypecode) == false)
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode.Replace("'", "''") + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -81,7 +81,7 @@ namespace brokerage
                     {
                         if (tdStartdate == tdEnddate)
                         {
-                            lcDatestring = " and brokmove.transactiondate >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')";
+                            lcDatestring = " and brokmove.transactiondate = To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')";
                         }
                         else
                         {
@@ -90,7 +90,7 @@ namespace brokerage
                     }
                 }
 
-                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokmove.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokmove.firmnumber in (" + tcFirmFilter.Replace("'", "''") + ")";
+                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokmove.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokmove.firmnumber in (" + tcFirmFilter + ")";
                 lcBranchstring = "";
                 lcPartystring = "";
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "0")
@@ -188,7 +188,7 @@ namespace brokerage
                 lcProductfilter = string.Empty;
                 if (tnEntireproduct == 0)
                 {
-                    lcProductfilter = " and brokmove.productcode in (" + tcProductfilter.Replace("'", "''") + ") ";
+                    lcProductfilter = " and brokmove.productcode in (" + tcProductfilter + ") ";
                 }
 
                 lcrecievable = "'Receivable'";
@@ -299,6 +299,7 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", "case when ");
                         loStringbuilder.AppendFormat("{0}", "brokmove.entry_type");
                         loStringbuilder.AppendFormat("{0}", "='04'");
+                        loStringbuilder.AppendFormat("{0}", " and brokmove.party_code not like '%A%'");
                         loStringbuilder.AppendFormat("{0}", " then ");
                         loStringbuilder.AppendFormat("{0}", "brokmove.brokeragevalue else 0 end");
                         loStringbuilder.AppendFormat("{0}", "))");
@@ -308,6 +309,7 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", "+ ROUND(ABS(SUM(case when ");
                         loStringbuilder.AppendFormat("{0}", "brokmove.entry_type");
                         loStringbuilder.AppendFormat("{0}", "='04'");
+                        loStringbuilder.AppendFormat("{0}", " and brokmove.party_code like '%A%'");
                         loStringbuilder.AppendFormat("{0}", " then ");
                         loStringbuilder.AppendFormat("{0}", "brokmove.brokeragevalue else 0 end");
                         loStringbuilder.AppendFormat("{0}", "))");
@@ -346,11 +348,12 @@ namespace brokerage
                 loStringbuilder.AppendFormat("{0}", lcBooktypestring + lcSettlementstring + lcFirmNumberstring + lcBranchstring + lcTransstring);
                 if (tnEntirebranch == 0)
                 {
-                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then 0 else brokmove.branchcode end) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then '0' else brokmove.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 loStringbuilder.AppendFormat("{0}", " and brokmove.firmnumber=firm.firmnumber(+) and brokmove.branchcode=firm.branchcode(+) ");
                 loStringbuilder.AppendFormat("{0}", " and brokmove.party_type<>'" + lcFirmidLabel + "'");
                 loStringbuilder.AppendFormat("{0}", " and brokmove.custodiancode=brok_custodian_level.custodiancode ");
+                loStringbuilder.AppendFormat("{0}", " and brokuser.login_id=brok_user_level.login_id ");
                 loStringbuilder.AppendFormat("{0}", " and brokmove.brokmove_party_type<>'" + lcKhareedaarnoLabel + "' ");
                 loStringbuilder.AppendFormat("{0}", " and brokmove.brokeragetype<>" + lcrecievable + "" + lcProductfilter);
                 if (lcJoinforparty == true)
@@ -360,7 +363,7 @@ namespace brokerage
                 }
                 if (tnEntirebranch == 0)
                 {
-                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then 0 else brokmove.branchcode end) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then '0' else brokmove.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 switch (tnAngleselection)
                 {
@@ -370,6 +373,7 @@ namespace brokerage
                     case 1044:
                         loStringbuilder.AppendFormat("{0}", " group by ");
                         loStringbuilder.AppendFormat("{0}", "brokuser.dateofbirth");
+                        loStringbuilder.AppendFormat("{0}", ", brokuser.login_id");
                         if (tnAngleselection == 1004 || tnAngleselection == 1044)
                         {
                             loStringbuilder.AppendFormat("{0}", ", drasset");
@@ -427,12 +431,12 @@ namespace brokerage
 
                 if (!string.IsNullOrWhiteSpace(tcExchangecode))
                 {
-                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode.Replace("'", "''") + ")" : "";
+                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode + ")" : "";
                 }
 
                 if (!string.IsNullOrWhiteSpace(tcBooktypecode))
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode.Replace("'", "''") + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -462,7 +466,7 @@ namespace brokerage
                     {
                         if (tdStartdate == tdEnddate)
                         {
-                            lcDatestring = " and brokdetail.brokeragedate >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy') ";
+                            lcDatestring = " and brokdetail.brokeragedate = To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy') ";
                         }
                         else
                         {
@@ -471,7 +475,7 @@ namespace brokerage
                     }
                 }
 
-                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokdetail.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokdetail.firmnumber in (" + tcFirmFilter.Replace("'", "''") + ")";
+                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokdetail.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokdetail.firmnumber in (" + tcFirmFilter + ")";
                 lcrecievable = "'Payable'";
                 lcBranchstring2 = "";
                 lcPartystring = string.Empty;
@@ -569,13 +573,13 @@ namespace brokerage
 
                 if (tnEntireproduct == 0)
                 {
-                    lcProductfilter = " and brokdetail.productcode in (" + tcProductfilter.Replace("'", "''") + ") ";
+                    lcProductfilter = " and brokdetail.productcode in (" + tcProductfilter + ") ";
                 }
 
                 if (tcTransactiontype == "Both")
                 {
                     lcTranstype = "'SALE'";
-                    lcTransstring = " and brokdetail.transactiontype='" + lcTranstype + "'";
+                    lcTransstring = " and brokdetail.transactiontype in (" + lcTranstype + "," + lcTranstype2 + ")";
                 }
                 else if (tcTransactiontype == "Buy")
                 {
@@ -590,7 +594,7 @@ namespace brokerage
                 else if (tcTransactiontype == "Neutral")
                 {
                     var lcneutral = "NEUTRAL";
-                    lcTransstring = " and brokdetail.transactiontype in ('" + lcneutral + "'";
+                    lcTransstring = " and brokdetail.transactiontype in ('" + lcneutral + "')";
                 }
 
                 loStringbuilder.AppendFormat("{0}", "select ");
@@ -648,69 +652,52 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", "case when ");
                         loStringbuilder.AppendFormat("{0}", "brokdetail.entry_type");
                         loStringbuilder.AppendFormat("{0}", "='03'");
+                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code not like 'A%'");
                         loStringbuilder.AppendFormat("{0}", " then ");
                         loStringbuilder.AppendFormat("{0}", "brokdetail.brokeragevalue");
                         loStringbuilder.AppendFormat("{0}", " else 0");
                         loStringbuilder.AppendFormat("{0}", " end");
                         loStringbuilder.AppendFormat("{0}", "))");
+                        loStringbuilder.AppendFormat("{0}", ", 2)");
+                        loStringbuilder.AppendFormat("{0}", " ");
+                        loStringbuilder.AppendFormat("{0}", "+ ROUND(ABS(SUM(case when ");
+                        loStringbuilder.AppendFormat("{0}", "brokdetail.entry_type");
+                        loStringbuilder.AppendFormat("{0}", "='03'");
+                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code like 'A%'");
+                        loStringbuilder.AppendFormat("{0}", " and brokdetail.brokeragevalue<>0");
                         loStringbuilder.AppendFormat("{0}", " then ");
                         loStringbuilder.AppendFormat("{0}", "brokdetail.brokeragevalue");
-                        loStringbuilder.AppendFormat("{0}", "='04'");
+                        loStringbuilder.AppendFormat("{0}", " else 0");
                         loStringbuilder.AppendFormat("{0}", " end");
+                        loStringbuilder.AppendFormat("{0}", "))");
                         loStringbuilder.AppendFormat("{0}", ", 2)");
                         loStringbuilder.AppendFormat("{0}", " ");
                         loStringbuilder.AppendFormat("{0}", "as brokerage, ");
-                        loStringbuilder.AppendFormat("{0}", "+ ROUND(ABS(SUM(case when ");
-                        loStringbuilder.AppendFormat("{0}", "brokdetail.entry_type");
-                        loStringbuilder.AppendFormat("{0}", "='03'");
-                        loStringbuilder.AppendFormat("{0}", " then ");
-                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code like 'A%'");
-                        loStringbuilder.AppendFormat("{0}", " else 0");
-                        loStringbuilder.AppendFormat("{0}", " and brokdetail.brokeragevalue<>0");
-                        loStringbuilder.AppendFormat("{0}", "))");
-                        loStringbuilder.AppendFormat("{0}", " then ");
-                        loStringbuilder.AppendFormat("{0}", "brokdetail.businessvalue");
-                        loStringbuilder.AppendFormat("{0}", "='04'");
-                        loStringbuilder.AppendFormat("{0}", " else null");
-                        loStringbuilder.AppendFormat("{0}", ", 2)");
-                        loStringbuilder.AppendFormat("{0}", " ");
-                        loStringbuilder.AppendFormat("{0}", "as brokerage03, ");
-                        loStringbuilder.AppendFormat("{0}", "as business, ");
                         loStringbuilder.AppendFormat("{0}", "ROUND(ABS(SUM(");
                         loStringbuilder.AppendFormat("{0}", "case when ");
                         loStringbuilder.AppendFormat("{0}", "brokdetail.entry_type");
-                        loStringbuilder.AppendFormat("{0}", "='03'");
-                        loStringbuilder.AppendFormat("{0}", "='06'");
+                        loStringbuilder.AppendFormat("{0}", "='04'");
+                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code not like '%A%'");
+                        loStringbuilder.AppendFormat("{0}", " then ");
                         loStringbuilder.AppendFormat("{0}", "brokdetail.brokeragevalue");
-                        loStringbuilder.AppendFormat("{0}", "='03'");
-                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code not like 'A%'");
+                        loStringbuilder.AppendFormat("{0}", " ELSE ");
+                        loStringbuilder.AppendFormat("{0}", "0");
                         loStringbuilder.AppendFormat("{0}", " end");
                         loStringbuilder.AppendFormat("{0}", "))");
-                        loStringbuilder.AppendFormat("{0}", "='06'");
-                        loStringbuilder.AppendFormat("{0}", "brokdetail.brokeragevalue");
-                        loStringbuilder.AppendFormat("{0}", "))");
-                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code not like 'A%'");
-                        loStringbuilder.AppendFormat("{0}", " end");
+                        loStringbuilder.AppendFormat("{0}", " ");
+                        loStringbuilder.AppendFormat("{0}", " ");
                         loStringbuilder.AppendFormat("{0}", ", 2)");
                         loStringbuilder.AppendFormat("{0}", " ");
-                        loStringbuilder.AppendFormat("{0}", "as mpib, ");
                         loStringbuilder.AppendFormat("{0}", "+ ROUND(ABS(SUM(case when ");
-                        loStringbuilder.AppendFormat("{0}", "brokdetail.entry_type='07'");
-                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code not like '%A%'");
+                        loStringbuilder.AppendFormat("{0}", "brokdetail.entry_type");
+                        loStringbuilder.AppendFormat("{0}", "='04'");
+                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code like '%A%'");
                         loStringbuilder.AppendFormat("{0}", " then brokdetail.brokeragevalue");
                         loStringbuilder.AppendFormat("{0}", " else 0 end");
-                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code not like '%A%'");
-                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code like '%A%'");
-                        loStringbuilder.AppendFormat("{0}", "))) smanage, ");
-                        loStringbuilder.AppendFormat("{0}", "ROUND(ABS(SUM(case when brokdetail.entry_type='07'");
-                        loStringbuilder.AppendFormat("{0}", " then brokdetail.brokeragevalue");
-                        loStringbuilder.AppendFormat("{0}", " else 0 end)), 2) scharge_part, ");
-                        loStringbuilder.AppendFormat("{0}", "ROUND(ABS(SUM(case when brokdetail.entry_type='07'");
-                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code like '%A%'");
-                        loStringbuilder.AppendFormat("{0}", " else 0 end)), 2) ");
+                        loStringbuilder.AppendFormat("{0}", "))");
+                        loStringbuilder.AppendFormat("{0}", ", 2)");
                         loStringbuilder.AppendFormat("{0}", " ");
-                        loStringbuilder.AppendFormat("{0}", " ");
-                        loStringbuilder.AppendFormat("{0}", "as scharge, ");
+                        loStringbuilder.AppendFormat("{0}", "as brokerage04, ");
                         loStringbuilder.AppendFormat("{0}", "ROUND(ABS(SUM(");
                         loStringbuilder.AppendFormat("{0}", "CASE WHEN brokdetail.entry_type='06'");
                         loStringbuilder.AppendFormat("{0}", " AND UPPER(brokdetail.brokmovedesc) LIKE '%PAGE FEES%'");
@@ -718,45 +705,27 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", "brokdetail.brokeragevalue");
                         loStringbuilder.AppendFormat("{0}", " ELSE ");
                         loStringbuilder.AppendFormat("{0}", "0");
-                        loStringbuilder.AppendFormat("{0}", "brokdetail.brokeragevalue");
                         loStringbuilder.AppendFormat("{0}", " END");
-                        loStringbuilder.AppendFormat("{0}", ")))");
+                        loStringbuilder.AppendFormat("{0}", ")), 2)");
                         loStringbuilder.AppendFormat("{0}", " + ");
-                        loStringbuilder.AppendFormat("{0}", " ELSE ");
-                        loStringbuilder.AppendFormat("{0}", "0");
-                        loStringbuilder.AppendFormat("{0}", " + ");
-                        loStringbuilder.AppendFormat("{0}", " END");
-                        loStringbuilder.AppendFormat("{0}", ")))");
-                        loStringbuilder.AppendFormat("{0}", ")");
+                        loStringbuilder.AppendFormat("{0}", "ROUND(ABS(SUM(case when brokdetail.entry_type='07'");
+                        loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code not like '%A%'");
+                        loStringbuilder.AppendFormat("{0}", " then brokdetail.brokeragevalue");
+                        loStringbuilder.AppendFormat("{0}", " else 0 end)), 2) ");
                         loStringbuilder.AppendFormat("{0}", " ");
-                        loStringbuilder.AppendFormat("{0}", "as otherincome, ");
-                        loStringbuilder.AppendFormat("{0}", "ROUND(ABS(SUM(CASE WHEN brokdetail.entry_type='05'");
-                        loStringbuilder.AppendFormat("{0}", " THEN ");
-                        loStringbuilder.AppendFormat("{0}", "brokdetail.brokeragevalue");
-                        loStringbuilder.AppendFormat("{0}", " ELSE ");
-                        loStringbuilder.AppendFormat("{0}", "brokdetail.businessvalue");
-                        loStringbuilder.AppendFormat("{0}", "brokdetail.brokeragevalue");
-                        loStringbuilder.AppendFormat("{0}", " END");
-                        loStringbuilder.AppendFormat("{0}", ")), 3)");
-                        loStringbuilder.AppendFormat("{0}", " + ");
-                        loStringbuilder.AppendFormat("{0}", " ELSE ");
-                        loStringbuilder.AppendFormat("{0}", "0");
-                        loStringbuilder.AppendFormat("{0}", " + ");
-                        loStringbuilder.AppendFormat("{0}", " END");
-                        loStringbuilder.AppendFormat("{0}", "as business, ");
-                        loStringbuilder.AppendFormat("{0}", ")");
-                        loStringbuilder.AppendFormat("{0}", " ");
-                        loStringbuilder.AppendFormat("{0}", "max(brokuser.dateofbirth) dateofbirth, ");
-                        loStringbuilder.AppendFormat("{0}", "max(brokuser.clientname) clientname ");
+                        loStringbuilder.AppendFormat("{0}", "as otherincome ");
                         break;
                 }
-                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : ""));
+                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product");
                 loStringbuilder.AppendFormat("{0}", " where brokmove.login_id=brokuser.login_id " + lcDatestring + lcExchangestring + tcMainstring.Replace("brokmove.", "brokdetail.") + tcSubstring);
                 loStringbuilder.AppendFormat("{0}", lcBooktypestring + lcSettlementstring + lcFirmNumberstring + lcBranchstring2 + lcrejectionoutput + lcTransstring);
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.party_type<>'" + lcFirmidLabel + "'");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.brokmove_party_type<>'" + lcKhareedaarnoLabel + "'");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.brokeragetype<>" + lcrecievable + "");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.brokid = brokmove.brokid " + lcProductfilter + " ");
+                loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=firm.firmnumber(+) and brokdetail.branchcode=firm.branchcode(+) ");
+                loStringbuilder.AppendFormat("{0}", " and brokdetail.custodiancode=brok_custodian_level.custodiancode ");
+                loStringbuilder.AppendFormat("{0}", " and brokuser.login_id=brok_user_level.login_id ");
                 if (lcJoinforparty == true)
                 {
                     loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=brok_user_level.firmnumber ");
@@ -764,7 +733,7 @@ namespace brokerage
                 }
                 if (tnEntirebranch == 0)
                 {
-                    loStringbuilder.AppendFormat("{0}", " And (brokdetail.firmnumber,case when brokdetail.branchcode=firm.branchcode then 0 else brokdetail.branchcode end) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                    loStringbuilder.AppendFormat("{0}", " And (brokdetail.firmnumber,case when brokdetail.branchcode=firm.branchcode then '0' else brokdetail.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 switch (tnAngleselection)
                 {
@@ -774,6 +743,7 @@ namespace brokerage
                     case 1044:
                         loStringbuilder.AppendFormat("{0}", " group by ");
                         loStringbuilder.AppendFormat("{0}", "brokuser.dateofbirth");
+                        loStringbuilder.AppendFormat("{0}", ", brokuser.login_id");
                         if (tnAngleselection == 1004 || tnAngleselection == 1044)
                         {
                             loStringbuilder.AppendFormat("{0}", ", drasset");
@@ -831,12 +801,12 @@ namespace brokerage
 
                 if (!string.IsNullOrWhiteSpace(tcExchangecode))
                 {
-                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode.Replace("'", "''") + ")" : "";
+                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode + ")" : "";
                 }
 
                 if (!string.IsNullOrWhiteSpace(tcBooktypecode))
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode.Replace("'", "''") + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -863,7 +833,7 @@ namespace brokerage
                     {
                         if (tdStartdate == tdEnddate)
                         {
-                            lcDatestring = " and brokdetail.brokeragedate >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')";
+                            lcDatestring = " and brokdetail.brokeragedate = To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')";
                         }
                         else
                         {
@@ -872,7 +842,7 @@ namespace brokerage
                     }
                 }
 
-                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokdetail.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokdetail.firmnumber in (" + tcFirmFilter.Replace("'", "''") + ")";
+                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokdetail.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokdetail.firmnumber in (" + tcFirmFilter + ")";
                 if (tcTransactiontype == "Both")
                 {
                     lcTransstring = " and 1=1";
@@ -987,7 +957,7 @@ namespace brokerage
 
                 if (tnEntireproduct == 0)
                 {
-                    lcProductfilter = " and brokdetail.productcode in (" + tcProductfilter.Replace("'", "''") + ") ";
+                    lcProductfilter = " and brokdetail.productcode in (" + tcProductfilter + ") ";
                 }
 
                 loStringbuilder.AppendFormat("{0}", "select ");
@@ -1035,35 +1005,38 @@ namespace brokerage
                 loStringbuilder.AppendFormat("{0}", " then brokdetail.brokeragevalue");
                 loStringbuilder.AppendFormat("{0}", " else 0 end");
                 loStringbuilder.AppendFormat("{0}", ")), 2) ");
-                loStringbuilder.AppendFormat("{0}", "as brokerage, ROUND(ABS(SUM(");
+                loStringbuilder.AppendFormat("{0}", "+ ROUND(ABS(SUM(");
                 loStringbuilder.AppendFormat("{0}", "case when brokdetail.entry_type");
                 loStringbuilder.AppendFormat("{0}", "='03'");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code like 'A%'");
                 loStringbuilder.AppendFormat("{0}", " then brokdetail.brokeragevalue");
                 loStringbuilder.AppendFormat("{0}", " else 0 end");
                 loStringbuilder.AppendFormat("{0}", ")), 2) ");
-                loStringbuilder.AppendFormat("{0}", "as brokerage03, ROUND(ABS(SUM(");
+                loStringbuilder.AppendFormat("{0}", "as brokerage, ROUND(ABS(SUM(");
                 loStringbuilder.AppendFormat("{0}", "case when brokdetail.entry_type");
                 loStringbuilder.AppendFormat("{0}", "='04'");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code not like '%A%'");
                 loStringbuilder.AppendFormat("{0}", " then brokdetail.brokeragevalue");
                 loStringbuilder.AppendFormat("{0}", " else 0 end");
                 loStringbuilder.AppendFormat("{0}", ")), 2) ");
-                loStringbuilder.AppendFormat("{0}", "as brokerage04, ROUND(ABS(SUM(");
+                loStringbuilder.AppendFormat("{0}", "+ ROUND(ABS(SUM(");
                 loStringbuilder.AppendFormat("{0}", "case when brokdetail.entry_type");
                 loStringbuilder.AppendFormat("{0}", "='04'");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.party_code like '%A%'");
                 loStringbuilder.AppendFormat("{0}", " then brokdetail.brokeragevalue");
                 loStringbuilder.AppendFormat("{0}", " else 0 end");
                 loStringbuilder.AppendFormat("{0}", ")), 2) ");
-                loStringbuilder.AppendFormat("{0}", "as brokerage04a ");
-                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : ""));
+                loStringbuilder.AppendFormat("{0}", "as brokerage04, 0 otherincome ");
+                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product");
                 loStringbuilder.AppendFormat("{0}", " where brokdetail.login_id=brokuser.login_id " + lcDatestring + lcExchangestring + lcBooktypestring + lcSettlementstring);
                 loStringbuilder.AppendFormat("{0}", lcFirmNumberstring + tcMainstring.Replace("brokmove.", "brokdetail.") + tcSubstring + lcBranchstring3);
                 loStringbuilder.AppendFormat("{0}", lcProductfilter + lcrejectionoutput + lcTransstring);
+                loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=firm.firmnumber(+) and brokdetail.branchcode=firm.branchcode(+) ");
+                loStringbuilder.AppendFormat("{0}", " and brokdetail.custodiancode=brok_custodian_level.custodiancode ");
+                loStringbuilder.AppendFormat("{0}", " and brokuser.login_id=brok_user_level.login_id ");
                 if (tnEntirebranch == 0)
                 {
-                    loStringbuilder.AppendFormat("{0}", " And (brokdetail.firmnumber,case when brokdetail.branchcode=firm.branchcode then 0 else brokdetail.branchcode end) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                    loStringbuilder.AppendFormat("{0}", " And (brokdetail.firmnumber,case when brokdetail.branchcode=firm.branchcode then '0' else brokdetail.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 if (lcJoinforparty == true)
                 {
@@ -1078,6 +1051,7 @@ namespace brokerage
                     case 1044:
                         loStringbuilder.AppendFormat("{0}", " group by ");
                         loStringbuilder.AppendFormat("{0}", "brokuser.dateofbirth");
+                        loStringbuilder.AppendFormat("{0}", ", brokuser.login_id");
                         if (tnAngleselection == 1004 || tnAngleselection == 1044)
                         {
                             loStringbuilder.AppendFormat("{0}", ", drasset");
@@ -1132,12 +1106,12 @@ namespace brokerage
                 lcrejectionoutput = string.Empty;
                 if (!string.IsNullOrWhiteSpace(tcExchangecode))
                 {
-                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode.Replace("'", "''") + ")" : "";
+                    lcExchangestring = tnEntireexchange == 0 ? " And exchange.exchangecode In (" + tcExchangecode + ")" : "";
                 }
 
                 if (!string.IsNullOrWhiteSpace(tcBooktypecode))
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode.Replace("'", "''") + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -1153,7 +1127,7 @@ namespace brokerage
                     }
                 }
 
-                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokmove.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokmove.firmnumber in (" + tcFirmFilter.Replace("'", "''") + ")";
+                lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokmove.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokmove.firmnumber in (" + tcFirmFilter + ")";
                 lcBranchstring3 = string.Empty;
                 lcPartystring = string.Empty;
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "0")
@@ -1250,11 +1224,11 @@ namespace brokerage
 
                 if (tnEntireproduct == 0)
                 {
-                    lcProductfilter = " and brokmove.productcode in (" + tcProductfilter.Replace("'", "''") + ") ";
+                    lcProductfilter = " and brokmove.productcode in (" + tcProductfilter + ") ";
                 }
 
                 loStringbuilder.AppendFormat("{0}", "select ");
-                loStringbuilder.AppendFormat("{0}", "brokdetail.firmnumber, brokdetail.branchcode, " + lcColumnlist + "");
+                loStringbuilder.AppendFormat("{0}", "brokmove.firmnumber, brokmove.branchcode, " + lcColumnlist + "");
                 if (tnAngleselection > 1000)
                 {
                     loStringbuilder.AppendFormat("{0}", "MAX(v_smart_profile.Clientname) clientName, ");
@@ -1292,6 +1266,7 @@ namespace brokerage
                 }
                 loStringbuilder.AppendFormat("{0}", "count(distinct brokuser.login_id) noofclients,");
                 loStringbuilder.AppendFormat("{0}", "ROUND(ABS(SUM(brokmove.brokeragevalue)), 2) as brokerage ");
+                loStringbuilder.AppendFormat("{0}", ", 0 brokerage04, 0 otherincome ");
                 loStringbuilder.AppendFormat("{0}", " from brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : ""));
                 loStringbuilder.AppendFormat("{0}", " where brokmove.login_id=brokuser.login_id and brokuser.signupdate >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy') ");
                 loStringbuilder.AppendFormat("{0}", " and brokuser.signupdate <= To_Date('" + tdEnddate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')");
@@ -1304,9 +1279,12 @@ namespace brokerage
                 {
                     loStringbuilder.AppendFormat("{0}", tcMainstring.Replace("brokdetail.", "brokmove.") + tcSubstring + lcBranchstring3 + lcProductfilter + lcPartystring);
                 }
+                loStringbuilder.AppendFormat("{0}", " and brokmove.firmnumber=firm.firmnumber(+) and brokmove.branchcode=firm.branchcode(+) ");
+                loStringbuilder.AppendFormat("{0}", " and brokmove.custodiancode=brok_custodian_level.custodiancode ");
+                loStringbuilder.AppendFormat("{0}", " and brokuser.login_id=brok_user_level.login_id ");
                 if (tnEntirebranch == 0)
                 {
-                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then 0 else brokmove.branchcode end) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                    loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then '0' else brokmove.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 if (lcJoinforparty == true)
                 {
@@ -1321,6 +1299,7 @@ namespace brokerage
                     case 1044:
                         loStringbuilder.AppendFormat("{0}", " group by ");
                         loStringbuilder.AppendFormat("{0}", "brokuser.dateofbirth");
+                        loStringbuilder.AppendFormat("{0}", ", brokuser.login_id");
                         if (tnAngleselection == 1004 || tnAngleselection == 1044)
                         {
                             loStringbuilder.AppendFormat("{0}", ", drasset");
@@ -1423,13 +1402,6 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", "MAX(v_smart_profile.Cod_Organization) CODORGANIZATION,");
                         loStringbuilder.AppendFormat("{0}", "max(v_smart_profile.code_dateofincorporation) codedateofincorporation, ");
                         loStringbuilder.AppendFormat("{0}", "max(v_smart_profile.code_dateofbirth) codedateofbirth, ");
-                        loStringbuilder.AppendFormat("{0}", "max(brokdata.transdate0) TRANSDATE0, ");
-                        loStringbuilder.AppendFormat("{0}", "max(brokdata.transdate0int) TRANSDATE0INT, ");
-                        loStringbuilder.AppendFormat("{0}", "max(brokdata.transdate1int) TRANSDATE1INT, ");
-                        loStringbuilder.AppendFormat("{0}", "max(brokdata.transdate0date) TRANSDATE0DATE, ");
-                        loStringbuilder.AppendFormat("{0}", "max(brokdata.transdate1date) TRANSDATE1DATE, ");
-                        loStringbuilder.AppendFormat("{0}", "max(brokdata.brok_due_to_firm) brok_due_to_firm, ");
-                        loStringbuilder.AppendFormat("{0}", "max(brokdata.brkfrmto) BRKFRMTO, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(brokuser.Dateofbirth) keydateofbirth, ");
                         loStringbuilder.AppendFormat("{0}", "trunc(max(brokuser.Birthdate)) as Birthdate1, ");
                     }
@@ -1460,11 +1432,11 @@ namespace brokerage
                     case 1004:
                     case 1005:
                     case 1044:
-                        loStringbuilder.AppendFormat("{0}", "minc= trunc(months_between(sysdate, max(brokuser.dateofbirth)) / 12), ");
-                        loStringbuilder.AppendFormat("{0}", "mday=trunc(sysdate - (add_months (max(brokuser.dateofbirth), trunc(months_between(sysdate, max(brokuser.dateofbirth)) / 12) * 12))), ");
+                        loStringbuilder.AppendFormat("{0}", "trunc(months_between(sysdate, max(brokuser.dateofbirth)) / 12) minc, ");
+                        loStringbuilder.AppendFormat("{0}", "trunc(sysdate - (add_months (max(brokuser.dateofbirth), trunc(months_between(sysdate, max(brokuser.dateofbirth)) / 12) * 12))) mday, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(otbfunc(brokuser.otb)) OTB, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(ndb) NDB, ");
-                        loStringbuilder.AppendFormat("{0}", "MAX(capital) CAPITAL, ");
+                        loStringbuilder.AppendFormat("{0}", "MAX(brokuser.capital) CAPITAL, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(nextotbreviewdate) nextotbreviewdate, ");
                         loStringbuilder.AppendFormat("{0}", "MAX(v_smart_profile.Org_Division) division,");
                         loStringbuilder.AppendFormat("{0}", "MAX(v_smart_profile.Org_Region) region,");
@@ -1663,15 +1635,15 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", " and 1=1 " + tcFinalfilter);
                         if (tnEntireZone == 0)
                         {
-                            loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter.Replace("'", "''") + ")");
+                            loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter + ")");
                         }
                         if (tnEntireregion == 0)
                         {
-                            loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter.Replace("'", "''") + ")");
+                            loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter + ")");
                         }
                         if (tnEntirebranch == 0)
                         {
-                            loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                            loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter + ")");
                         }
                         if (loLdcommon.glEnablesecurity)
                         {
@@ -1721,7 +1693,9 @@ namespace brokerage
                             loStringbuilder.AppendFormat("{0}", "max(brokuser.capital) capital, ");
                             loStringbuilder.AppendFormat("{0}", "max(brokuser.clientname) clientname ");
                             loStringbuilder.AppendFormat("{0}", " from brokdata, brokuser, brok_user_level, systemfirmbranch firm, systemfirmbranch branch ");
+                            loStringbuilder.AppendFormat("{0}", ", v_smart_profile ");
                             loStringbuilder.AppendFormat("{0}", " where brokdata.login_id = brokuser.login_id ");
+                            loStringbuilder.AppendFormat("{0}", " and brokdata.login_id = v_smart_profile.login_id(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = brok_user_level.firmnumber ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = firm.firmnumber(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.branchcode = firm.branchcode(+) ");
@@ -1731,15 +1705,15 @@ namespace brokerage
                             loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                             if (tnEntireZone == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter + ")");
                             }
                             if (tnEntireregion == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter + ")");
                             }
                             if (tnEntirebranch == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter + ")");
                             }
                             loStringbuilder.AppendFormat("{0}", " group by ");
                             loStringbuilder.AppendFormat("{0}", "brokdata.login_id, brokuser.clientname");
@@ -1785,7 +1759,9 @@ namespace brokerage
                             loStringbuilder.AppendFormat("{0}", "max(brokdata.bungalowname) bungalowname, ");
                             loStringbuilder.AppendFormat("{0}", "max(brokuser.clientname) clientname ");
                             loStringbuilder.AppendFormat("{0}", " from brokdata, brokuser, brok_user_level, systemfirmbranch firm, systemfirmbranch branch ");
+                            loStringbuilder.AppendFormat("{0}", ", v_smart_profile ");
                             loStringbuilder.AppendFormat("{0}", " where brokdata.login_id = brokuser.login_id ");
+                            loStringbuilder.AppendFormat("{0}", " and brokdata.login_id = v_smart_profile.login_id(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = brok_user_level.firmnumber ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = firm.firmnumber(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.branchcode = firm.branchcode(+) ");
@@ -1795,15 +1771,15 @@ namespace brokerage
                             loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                             if (tnEntireZone == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter + ")");
                             }
                             if (tnEntireregion == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter + ")");
                             }
                             if (tnEntirebranch == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter + ")");
                             }
                             loStringbuilder.AppendFormat("{0}", " group by ");
                             loStringbuilder.AppendFormat("{0}", "brokdata.premisesno");
@@ -1820,7 +1796,9 @@ namespace brokerage
                         else if (tnAngleselection == 3 || tnAngleselection == 2 || tnAngleselection == 1003 || tnAngleselection == 1002)
                         {
                             loStringbuilder.AppendFormat("{0}", " from brokdata, brokuser, brok_user_level, systemfirmbranch firm, systemfirmbranch branch ");
+                            loStringbuilder.AppendFormat("{0}", ", v_smart_profile ");
                             loStringbuilder.AppendFormat("{0}", " where brokdata.login_id = brokuser.login_id ");
+                            loStringbuilder.AppendFormat("{0}", " and brokdata.login_id = v_smart_profile.login_id(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = brok_user_level.firmnumber ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.firmnumber = firm.firmnumber(+) ");
                             loStringbuilder.AppendFormat("{0}", " and brokdata.branchcode = firm.branchcode(+) ");
@@ -1830,15 +1808,15 @@ namespace brokerage
                             loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                             if (tnEntireZone == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_zone in (" + tcZonefilter + ")");
                             }
                             if (tnEntireregion == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and v_smart_profile.org_region in (" + tcRegionfilter + ")");
                             }
                             if (tnEntirebranch == 0)
                             {
-                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter.Replace("'", "''") + ")");
+                                loStringbuilder.AppendFormat("{0}", " and (brokdata.firmnumber, brokdata.branchcode) in (" + tcBranchfilter + ")");
                             }
                             if (tnAngleselection == 3 || tnAngleselection == 1003)
                             {
@@ -1858,6 +1836,7 @@ namespace brokerage
                             else
                             {
                                 loStringbuilder.AppendFormat("{0}", " group by ");
+                                loStringbuilder.AppendFormat("{0}", "brokdata.login_id");
                                 loStringbuilder.AppendFormat("{0}", ", brokuser.clientname");
                                 if (tnAngleselection > 1000)
                                 {
@@ -1867,7 +1846,7 @@ namespace brokerage
                                 lcSortorder = tcSortorder.Trim();
                                 if (lcSortorder == "Date")
                                 {
-                                    loStringbuilder.AppendFormat("{0}", " keydate" + (tnAscdesc == 0 ? " desc" : ""));
+                                    loStringbuilder.AppendFormat("{0}", " Registrationdate1" + (tnAscdesc == 0 ? " desc" : ""));
                                 }
                                 else if (lcSortorder == "Brokerage")
                                 {
@@ -1883,7 +1862,7 @@ namespace brokerage
                                 }
                                 else
                                 {
-                                    loStringbuilder.AppendFormat("{0}", " keydate, brokerage desc");
+                                    loStringbuilder.AppendFormat("{0}", " Registrationdate1, brokerage desc");
                                 }
                                 if (tnAngleselection > 1000)
                                 {
