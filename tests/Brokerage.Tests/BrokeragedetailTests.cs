@@ -142,6 +142,22 @@ namespace Brokerage.Tests
         }
 
         [Fact]
+        public void CallerListsOfExchangesFirmsAndProductsReachEveryPart()
+        {
+            moDatabase.Execute("update brokmove set productcode = 'EQ'");
+            moDatabase.Execute("update brokdetail set productcode = 'EQ'");
+            Entry("brokmove", "transactiondate", 7, ONE, new DateTime(2024, 4, 11), "BUY", "03", 500m);
+            moDatabase.Execute("update brokmove set productcode = 'FO' where brokid = 7");
+
+            DataTable loTable = new brokqry().getBrokeragedetail(0, "'NSE','BSE'", 1, "", 0, 0, mdStart, mdEnd, 1, 4, 0, "", "", "", "", "Both", 1, "", 1, "", 1, "", "'F01','F02'",
+                moDatabase.Session("F09"), new LdAddon.ldclasslibrary(), 0, "'EQ','CD'", 0, "", "Brokerage", 0);
+
+            Assert.Equal(new[] { ONE, TWO, NOPROFILE }, Logins(loTable));
+            Assert.Equal(140m, Convert.ToDecimal(Row(loTable, ONE)["brokerage"]));
+            Assert.Equal(10m, Convert.ToDecimal(Row(loTable, TWO)["brokerage04"]));
+        }
+
+        [Fact]
         public void ClosedConnectionOrFailingQueryGiveNullAndTheMessage()
         {
             ldclasslibrary loLdcommon = moDatabase.Session();
