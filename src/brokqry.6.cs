@@ -331,7 +331,7 @@ inner join (select distinct closeout_clients.party_code, closeout_clients.firmna
             where trans_mob.menttable_type in ('"+lcMenttype1+"','"+lcMenttype2+"'  ) "+lcHoresult+@"
             and closeout_clients.booktype <> '"+lcBooktype1+"' and closeout_clients.booktype <> '"+lcBooktype2+"' "+lcPrdClientTransMob+@"
             "+lcExtracol2+@"
-           ) t1 on t1.party_code = a.Partycode
+           ) t1 on t1.party_code = a.Partycode and t1.firm_name = a.firmname
 left join h_citrus_heading1 b
 on a.firmname=b.firm_name and a.branchcode=b.branch_cd
 where exists (select 1 from closeout_clients

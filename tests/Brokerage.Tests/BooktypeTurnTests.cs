@@ -82,12 +82,14 @@ namespace Brokerage.Tests
         }
 
         [Fact]
-        public void FirmListReplacesTheSessionFirm()
+        public void FirmListReplacesTheSessionFirmAndKeepsEachPartyRowOnce()
         {
             Party("F01", "B01", "P1", (1, 100m, 10m, "CI"));
-            Party("F02", "B01", "P2", (2, 50m, 5m, "CI"));
+            Party("F02", "B01", "P1", (2, 50m, 5m, "CI"));
             Party("F03", "B01", "P3", (2, 30m, 5m, "CI"));
-            Assert.Equal(new[] { "P1", "P2" }, Parties(Run(moDatabase.Session("F03"), tnIgnorefirmnumber: 1, tcFirmfilter: "'F01','F02'")));
+            DataTable loTable = Run(moDatabase.Session("F03"), tnIgnorefirmnumber: 1, tcFirmfilter: "'F01','F02'");
+            Assert.Equal(new[] { "P1", "P1" }, Parties(loTable));
+            Assert.Equal(new[] { "F01", "F02" }, loTable.Rows.Cast<DataRow>().Select(loRow => (string)loRow["firmname"]).OrderBy(lcFirm => lcFirm).ToArray());
         }
 
         [Fact]
