@@ -152,7 +152,7 @@ create table opl_genrep (
   bs varchar(2), trandate oracle.date, stampduty numeric, stampfee numeric, currency varchar(5), remit_flag varchar(2),
   tnxfctr numeric, amount numeric, qty numeric, source21 varchar(20), troorderno varchar(30), st_date oracle.date, decjobnum numeric,
   swapscheme varchar(5), buyer_code varchar(20), trozone varchar(10), troregion varchar(10), itemcode varchar(20), settlmnt varchar(20),
-  qwbid varchar(5), format varchar(5), actual numeric);
+  qwbid varchar(5), format varchar(5), actual numeric, exchangecode varchar(10), booktypecode varchar(10));
 create table vw_crgenreprate_uqry (
   name varchar(20), cliretype varchar(5), pnam varchar(60), orosubbranch varchar(10), orobranch varchar(10),
   sznam varchar(60), sz varchar(10), pz varchar(10), prznam varchar(60));

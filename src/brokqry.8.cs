@@ -170,13 +170,13 @@ namespace brokerage
              
                 if (!(string.IsNullOrWhiteSpace( tcExchangecode)))
                 {
-                    lcFamilyFilter = "( " + tcExchangecode.Replace("^", "','") + "  )";
+                    lcFamilyFilter = " and tro_genrep.exchangecode in ( " + tcExchangecode.Replace("^", "','") + "  )";
                     
                 }
 
                 if (!(string.IsNullOrWhiteSpace(tcBooktypecode))) 
                 {
-                    lcSubFamilyFilter = (tnEntireexchange == 0 && tnEntirebooktype == 0) ? "( " + tcBooktypecode.Replace("^", "','") + "  )" : "";
+                    lcSubFamilyFilter = (tnEntireexchange == 0 && tnEntirebooktype == 0) ? " and tro_genrep.booktypecode in ( " + tcBooktypecode.Replace("^", "','") + "  )" : "";
                     
                 }
 

@@ -143,6 +143,18 @@ namespace Brokerage.Tests
         }
 
         [Fact]
+        public void ExchangeAndBooktypeListsSelectTheirDeals()
+        {
+            Deal("K1", "B2", new DateTime(2024, 5, 22));
+            moDatabase.Execute("update opl_genrep set settlmnt = '0', exchangecode = case troorderno when 'B1' then 'NSE' else 'BSE' end, booktypecode = case troorderno when 'B1' then 'N1' else 'C1' end");
+
+            Assert.Equal("A1 B1", Orders(new brokqry().getSubbrokerage(1, "'NSE^MCX'", 1, "", 0, 0, new DateTime(2024, 4, 1), new DateTime(2024, 6, 30), 0, 1, 0, "",
+                "", "", "A", 1, "", 1, "", 1, "", "", moDatabase.Session())));
+            Assert.Equal("A1 B2", Orders(new brokqry().getSubbrokerage(0, "", 0, "'C1'", 0, 0, new DateTime(2024, 4, 1), new DateTime(2024, 6, 30), 0, 1, 0, "",
+                "", "", "A", 1, "", 1, "", 1, "", "", moDatabase.Session())));
+        }
+
+        [Fact]
         public void BranchListKeepsTheListedBranches()
         {
             SecondBranch();
