@@ -643,6 +643,11 @@ namespace brokerage
                 SQLCMD = SQLCMD + " and tomact.firmyear = a.firmyear ";
                 SQLCMD = SQLCMD + " and tomrg.firmyear = a.firmyear ";
                 SQLCMD = SQLCMD + " and torgact.firmyear = a.firmyear ";
+                SQLCMD = SQLCMD + " and g.firmyear(+) = a.firmyear ";
+                SQLCMD = SQLCMD + " and f.firmyear(+) = a.firmyear ";
+                SQLCMD = SQLCMD + " and o.firmyear(+) = a.firmyear ";
+                SQLCMD = SQLCMD + " and r.firmyear(+) = a.firmyear ";
+                SQLCMD = SQLCMD + " and t.firmyear(+) = a.firmyear ";
 
                 SQLCMD = SQLCMD + sqlcmd2;
                 SQLCMD = SQLCMD + sqlcmd3;

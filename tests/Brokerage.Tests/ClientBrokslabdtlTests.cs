@@ -24,12 +24,8 @@ namespace Brokerage.Tests
                 "crm.zon2basrg", "crm.activity", "crm.statemaster", "crm.exchange", "contract.parameter1");
             // hierarchy: branch B1 in region RG1 of zone Z1, one state, the activities branch 2 reads
             moDatabase.Insert("crm.branch", mcKey + ",firmyear,branchcode,branchlongname,cbranchcode,fromdate,todate", "F01", "R1", "D1", "2024", "B1", "Branch One", "BRS1", mdFrom, mdTo);
-            moDatabase.Insert("crm.region", "firmnumber,dbacode,firmyear,regioncode,regionlongname,zonecode,zonelongname,fromdate,todate", "F01", "D1", "2024", "RG1", "Region One", "Z1", "Zone One", mdFrom, mdTo);
-            moDatabase.Insert("crm.zone", "firmnumber,dbacode,firmyear,zonecode,zonelongname,subzonecode,fromdate,todate", "F01", "D1", "2024", "Z1", "Zone One", "SZ1", mdFrom, mdTo);
+            Hierarchy("2024", mdFrom, mdTo);
             moDatabase.Insert("crm.subzone", "firmnumber,dbacode,zonecode,subzonecode", "F01", "D1", "Z1", "SZ1");
-            moDatabase.Insert("crm.reg2bas", "firmnumber,dbacode,firmyear,regbasecode,regioncode,retactcode,fromdate,todate", "F01", "D1", "2024", "RB1", "RG1", "RET1", mdFrom, mdTo);
-            moDatabase.Insert("crm.zon2basrg", "firmnumber,dbacode,firmyear,regbasecode,zonecode", "F01", "D1", "2024", "RB1", "Z1");
-            moDatabase.Insert("scrips.iqsource", "firmnumber,firmyear,iqbasecode,regbasecode,fromdate,todate,turnoverpremies", "F01", "2024", "IQ1", "RB1", mdFrom, mdTo, 250m);
             moDatabase.Insert("crm.statemaster", "firmnumber,dbacode,statecode,statename,actcode", "F01", "D1", "ST1", "State One", "RBS1");
             foreach (string[] laActivity in new[] { new[] { "RET1", "RETACT" }, new[] { "BRS1", "BRSTAX" }, new[] { "X", "RBSACT" } })
             {
@@ -53,6 +49,16 @@ namespace Brokerage.Tests
             moDatabase.Insert("launch.clientslabdet", mcKey + ",firmyear,branchcode,callgrp,frmcrores,tocrores,fromdate,todate", "F01", "R1", "D1", "2024", "B1", "A-C", 0m, 1000m, mdFrom, mdTo);
             Billed(101, "BUY", 500m);
             Open(201, "BUY", 300m);
+        }
+
+        // the year's rows of the tables that link a trade to its region and zone, valid from tdFrom to tdTo
+        private void Hierarchy(string tcFirmyear, DateTime tdFrom, DateTime tdTo)
+        {
+            moDatabase.Insert("crm.region", "firmnumber,dbacode,firmyear,regioncode,regionlongname,zonecode,zonelongname,fromdate,todate", "F01", "D1", tcFirmyear, "RG1", "Region One", "Z1", "Zone One", tdFrom, tdTo);
+            moDatabase.Insert("crm.zone", "firmnumber,dbacode,firmyear,zonecode,zonelongname,subzonecode,fromdate,todate", "F01", "D1", tcFirmyear, "Z1", "Zone One", "SZ1", tdFrom, tdTo);
+            moDatabase.Insert("crm.reg2bas", "firmnumber,dbacode,firmyear,regbasecode,regioncode,retactcode,fromdate,todate", "F01", "D1", tcFirmyear, "RB1", "RG1", "RET1", tdFrom, tdTo);
+            moDatabase.Insert("crm.zon2basrg", "firmnumber,dbacode,firmyear,regbasecode,zonecode", "F01", "D1", tcFirmyear, "RB1", "Z1");
+            moDatabase.Insert("scrips.iqsource", "firmnumber,firmyear,iqbasecode,regbasecode,fromdate,todate,turnoverpremies", "F01", tcFirmyear, "IQ1", "RB1", tdFrom, tdTo, 250m);
         }
 
         // a billed trade of client C1: brokerage 100 with 9 + 9 GST, its interest row carries tnAmt
@@ -141,6 +147,13 @@ namespace Brokerage.Tests
             Assert.Equal("Branch One", loOpen["branchlongname"]);
             Assert.Equal(0m, Convert.ToDecimal(loOpen["SUBBROKSLABRATE1"]));
             Assert.Null(loLdcommon.gcConn);
+        }
+
+        [Fact]
+        public void SecondYearOfTheHierarchyRepeatsNoTrade()
+        {
+            Hierarchy("2023", new DateTime(2023, 1, 1), new DateTime(2023, 12, 31));
+            Assert.Equal(new[] { "B500", "O201" }, Trades(Run(moDatabase.Session())));
         }
 
         [Fact]
