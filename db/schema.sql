@@ -20,13 +20,15 @@ create table brokmove (
   transactiondate oracle.date, transactiontype varchar(10), entry_type varchar(2),
   party_code varchar(20), party_type varchar(20), brokmove_party_type varchar(20),
   brokeragetype varchar(20), brokeragevalue numeric, brokmovedesc varchar(200),
-  custodiancode varchar(20), settlementno numeric, productcode varchar(10), brokmovecreatedby varchar(20));
+  custodiancode varchar(20), settlementno numeric, productcode varchar(10), brokmovecreatedby varchar(20),
+  exchangecode varchar(10), booktypecode varchar(10));
 create table brokdetail (
   brokid numeric, login_id varchar(15), firmnumber varchar(10), branchcode varchar(10),
   brokeragedate oracle.date, transactiontype varchar(10), entry_type varchar(2),
   party_code varchar(20), party_type varchar(20), brokmove_party_type varchar(20),
   brokeragetype varchar(20), brokeragevalue numeric, brokmovedesc varchar(200),
-  custodiancode varchar(20), settlementno numeric, productcode varchar(10), brokmovecreatedby varchar(20));
+  custodiancode varchar(20), settlementno numeric, productcode varchar(10), brokmovecreatedby varchar(20),
+  exchangecode varchar(10), booktypecode varchar(10));
 create table brokuser (
   login_id varchar(15), clientname varchar(100), firmnumber varchar(10), branchcode varchar(10),
   custodiancode varchar(20), usertype varchar(10), status varchar(2), clienttype varchar(10),

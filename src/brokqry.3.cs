@@ -54,7 +54,7 @@ namespace brokerage
 
                 if (string.IsNullOrWhiteSpace(tcBooktypecode) == false)
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And brokmove.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -121,8 +121,7 @@ namespace brokerage
                             }
                             else
                             {
-                                lcBranchstring = " INNER JOIN admininfo logincode ON brokmove.brokmovecreatedby = logincode.userid INNER JOIN brok_node_user ON logincode.branchid=brok_node_user.branchid ";
-                                lcBranchstring = lcBranchstring + " and brok_node_user.firmnumber='" + loLdcommon.gcFirmnumber + "' and brok_node_user.userid='" + loLdcommon.gcUserid + "'";
+                                lcBranchstring = " and brok_node_user.firmnumber='" + loLdcommon.gcFirmnumber + "' and brok_node_user.userid='" + loLdcommon.gcUserid + "'";
                                 lcBranchstring += " and brok_node_user.BRANCHHO=1 ";
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -343,7 +342,7 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", "as otherincome ");
                         break;
                 }
-                loStringbuilder.AppendFormat("{0}", " from brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : ""));
+                loStringbuilder.AppendFormat("{0}", " from brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : "") + (string.IsNullOrEmpty(lcBranchstring) ? "" : ", admininfo logincode, brok_node_user "));
                 loStringbuilder.AppendFormat("{0}", " where brokmove.login_id=brokuser.login_id " + lcDatestring + lcExchangestring + tcMainstring + tcSubstring);
                 loStringbuilder.AppendFormat("{0}", lcBooktypestring + lcSettlementstring + lcFirmNumberstring + lcBranchstring + lcTransstring);
                 if (tnEntirebranch == 0)
@@ -351,9 +350,11 @@ namespace brokerage
                     loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then '0' else brokmove.branchcode end) in (" + tcBranchfilter + ")");
                 }
                 loStringbuilder.AppendFormat("{0}", " and brokmove.firmnumber=firm.firmnumber(+) and brokmove.branchcode=firm.branchcode(+) ");
+                loStringbuilder.AppendFormat("{0}", " and brokmove.firmnumber=branch.firmnumber and brokmove.branchcode=branch.branchcode and brokmove.exchangecode=exchange.exchangecode and brokmove.productcode=product.productcode " + (string.IsNullOrEmpty(lcBranchstring) ? "" : " and brokmove.brokmovecreatedby=logincode.userid and logincode.branchid=brok_node_user.branchid "));
                 loStringbuilder.AppendFormat("{0}", " and brokmove.party_type<>'" + lcFirmidLabel + "'");
                 loStringbuilder.AppendFormat("{0}", " and brokmove.custodiancode=brok_custodian_level.custodiancode ");
                 loStringbuilder.AppendFormat("{0}", " and brokuser.login_id=brok_user_level.login_id ");
+                loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                 loStringbuilder.AppendFormat("{0}", " and brokmove.brokmove_party_type<>'" + lcKhareedaarnoLabel + "' ");
                 loStringbuilder.AppendFormat("{0}", " and brokmove.brokeragetype<>" + lcrecievable + "" + lcProductfilter);
                 if (lcJoinforparty == true)
@@ -436,7 +437,7 @@ namespace brokerage
 
                 if (!string.IsNullOrWhiteSpace(tcBooktypecode))
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And brokdetail.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -507,8 +508,7 @@ namespace brokerage
                             }
                             else
                             {
-                                lcBranchstring2 = " join admininfo logincode on brokdetail.brokmovecreatedby = logincode.userid join brok_node_user on logincode.branchid=brok_node_user.branchid ";
-                                lcBranchstring2 = lcBranchstring2 + " and brok_node_user.firmnumber='" + loLdcommon.gcFirmnumber + "' and brok_node_user.userid='" + loLdcommon.gcUserid + "'";
+                                lcBranchstring2 = " and brok_node_user.firmnumber='" + loLdcommon.gcFirmnumber + "' and brok_node_user.userid='" + loLdcommon.gcUserid + "'";
                                 lcBranchstring2 += " and brok_node_user.BRANCHHO=1 ";
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -716,7 +716,7 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", "as otherincome ");
                         break;
                 }
-                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product");
+                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (string.IsNullOrEmpty(lcBranchstring2) ? "" : ", admininfo logincode, brok_node_user "));
                 loStringbuilder.AppendFormat("{0}", " where brokmove.login_id=brokuser.login_id " + lcDatestring + lcExchangestring + tcMainstring.Replace("brokmove.", "brokdetail.") + tcSubstring);
                 loStringbuilder.AppendFormat("{0}", lcBooktypestring + lcSettlementstring + lcFirmNumberstring + lcBranchstring2 + lcrejectionoutput + lcTransstring);
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.party_type<>'" + lcFirmidLabel + "'");
@@ -724,8 +724,10 @@ namespace brokerage
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.brokeragetype<>" + lcrecievable + "");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.brokid = brokmove.brokid " + lcProductfilter + " ");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=firm.firmnumber(+) and brokdetail.branchcode=firm.branchcode(+) ");
+                loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=branch.firmnumber and brokdetail.branchcode=branch.branchcode and brokdetail.exchangecode=exchange.exchangecode and brokdetail.productcode=product.productcode " + (string.IsNullOrEmpty(lcBranchstring2) ? "" : " and brokdetail.brokmovecreatedby=logincode.userid and logincode.branchid=brok_node_user.branchid "));
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.custodiancode=brok_custodian_level.custodiancode ");
                 loStringbuilder.AppendFormat("{0}", " and brokuser.login_id=brok_user_level.login_id ");
+                loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                 if (lcJoinforparty == true)
                 {
                     loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=brok_user_level.firmnumber ");
@@ -806,7 +808,7 @@ namespace brokerage
 
                 if (!string.IsNullOrWhiteSpace(tcBooktypecode))
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And brokdetail.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -891,8 +893,7 @@ namespace brokerage
                             }
                             else
                             {
-                                lcBranchstring3 = " join admininfo logincode on brokdetail.brokmovecreatedby = logincode.userid join brok_node_user on logincode.branchid=brok_node_user.branchid ";
-                                lcBranchstring3 = lcBranchstring3 + " and brok_node_user.firmnumber='" + loLdcommon.gcFirmnumber + "' and brok_node_user.userid='" + loLdcommon.gcUserid + "'";
+                                lcBranchstring3 = " and brok_node_user.firmnumber='" + loLdcommon.gcFirmnumber + "' and brok_node_user.userid='" + loLdcommon.gcUserid + "'";
                                 lcBranchstring3 += " and brok_node_user.BRANCHHO=1 ";
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -1027,13 +1028,15 @@ namespace brokerage
                 loStringbuilder.AppendFormat("{0}", " else 0 end");
                 loStringbuilder.AppendFormat("{0}", ")), 2) ");
                 loStringbuilder.AppendFormat("{0}", "as brokerage04, 0 otherincome ");
-                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product");
+                loStringbuilder.AppendFormat("{0}", " from brokdetail, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (string.IsNullOrEmpty(lcBranchstring3) ? "" : ", admininfo logincode, brok_node_user "));
                 loStringbuilder.AppendFormat("{0}", " where brokdetail.login_id=brokuser.login_id " + lcDatestring + lcExchangestring + lcBooktypestring + lcSettlementstring);
                 loStringbuilder.AppendFormat("{0}", lcFirmNumberstring + tcMainstring.Replace("brokmove.", "brokdetail.") + tcSubstring + lcBranchstring3);
                 loStringbuilder.AppendFormat("{0}", lcProductfilter + lcrejectionoutput + lcTransstring);
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=firm.firmnumber(+) and brokdetail.branchcode=firm.branchcode(+) ");
+                loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=branch.firmnumber and brokdetail.branchcode=branch.branchcode and brokdetail.exchangecode=exchange.exchangecode and brokdetail.productcode=product.productcode " + (string.IsNullOrEmpty(lcBranchstring3) ? "" : " and brokdetail.brokmovecreatedby=logincode.userid and logincode.branchid=brok_node_user.branchid "));
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.custodiancode=brok_custodian_level.custodiancode ");
                 loStringbuilder.AppendFormat("{0}", " and brokuser.login_id=brok_user_level.login_id ");
+                loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                 if (tnEntirebranch == 0)
                 {
                     loStringbuilder.AppendFormat("{0}", " And (brokdetail.firmnumber,case when brokdetail.branchcode=firm.branchcode then '0' else brokdetail.branchcode end) in (" + tcBranchfilter + ")");
@@ -1111,7 +1114,7 @@ namespace brokerage
 
                 if (!string.IsNullOrWhiteSpace(tcBooktypecode))
                 {
-                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And booktype.booktypecode In (" + tcBooktypecode + ")" : "";
+                    lcBooktypestring = tnEntireexchange == 0 && tnEntirebooktype == 0 ? " And brokmove.booktypecode In (" + tcBooktypecode + ")" : "";
                 }
 
                 lcSettlementstring = "";
@@ -1158,8 +1161,7 @@ namespace brokerage
                             }
                             else
                             {
-                                lcBranchstring3 = " join admininfo logincode on brokmove.brokmovecreatedby = logincode.userid join brok_node_user on logincode.branchid=brok_node_user.branchid ";
-                                lcBranchstring3 = lcBranchstring3 + " and brok_node_user.firmnumber='" + loLdcommon.gcFirmnumber + "' and brok_node_user.userid='" + loLdcommon.gcUserid + "'";
+                                lcBranchstring3 = " and brok_node_user.firmnumber='" + loLdcommon.gcFirmnumber + "' and brok_node_user.userid='" + loLdcommon.gcUserid + "'";
                                 lcBranchstring3 += " and brok_node_user.BRANCHHO=1 ";
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -1267,7 +1269,7 @@ namespace brokerage
                 loStringbuilder.AppendFormat("{0}", "count(distinct brokuser.login_id) noofclients,");
                 loStringbuilder.AppendFormat("{0}", "ROUND(ABS(SUM(brokmove.brokeragevalue)), 2) as brokerage ");
                 loStringbuilder.AppendFormat("{0}", ", 0 brokerage04, 0 otherincome ");
-                loStringbuilder.AppendFormat("{0}", " from brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : ""));
+                loStringbuilder.AppendFormat("{0}", " from brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : "") + (string.IsNullOrEmpty(lcBranchstring3) ? "" : ", admininfo logincode, brok_node_user "));
                 loStringbuilder.AppendFormat("{0}", " where brokmove.login_id=brokuser.login_id and brokuser.signupdate >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy') ");
                 loStringbuilder.AppendFormat("{0}", " and brokuser.signupdate <= To_Date('" + tdEnddate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')");
                 loStringbuilder.AppendFormat("{0}", lcExchangestring + lcBooktypestring + lcSettlementstring + lcFirmNumberstring);
@@ -1280,8 +1282,10 @@ namespace brokerage
                     loStringbuilder.AppendFormat("{0}", tcMainstring.Replace("brokdetail.", "brokmove.") + tcSubstring + lcBranchstring3 + lcProductfilter + lcPartystring);
                 }
                 loStringbuilder.AppendFormat("{0}", " and brokmove.firmnumber=firm.firmnumber(+) and brokmove.branchcode=firm.branchcode(+) ");
+                loStringbuilder.AppendFormat("{0}", " and brokmove.firmnumber=branch.firmnumber and brokmove.branchcode=branch.branchcode and brokmove.exchangecode=exchange.exchangecode and brokmove.productcode=product.productcode " + (string.IsNullOrEmpty(lcBranchstring3) ? "" : " and brokmove.brokmovecreatedby=logincode.userid and logincode.branchid=brok_node_user.branchid "));
                 loStringbuilder.AppendFormat("{0}", " and brokmove.custodiancode=brok_custodian_level.custodiancode ");
                 loStringbuilder.AppendFormat("{0}", " and brokuser.login_id=brok_user_level.login_id ");
+                loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                 if (tnEntirebranch == 0)
                 {
                     loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then '0' else brokmove.branchcode end) in (" + tcBranchfilter + ")");
@@ -1671,11 +1675,11 @@ namespace brokerage
                         }
                         else if (lcSortorder == "Client")
                         {
-                            loStringbuilder.AppendFormat("{0}", " clientname" + (tnAscdesc == 0 ? " desc" : ""));
+                            loStringbuilder.AppendFormat("{0}", " brokuser.clientname" + (tnAscdesc == 0 ? " desc" : ""));
                         }
                         else if (lcSortorder == "Branch")
                         {
-                            loStringbuilder.AppendFormat("{0}", " branchname" + (tnAscdesc == 0 ? " desc" : ""));
+                            loStringbuilder.AppendFormat("{0}", " branch" + (tnAscdesc == 0 ? " desc" : ""));
                         }
                         else
                         {
@@ -1737,11 +1741,11 @@ namespace brokerage
                             }
                             else if (lcSortorder == "Client")
                             {
-                                loStringbuilder.AppendFormat("{0}", " clientname" + (tnAscdesc == 0 ? " desc" : ""));
+                                loStringbuilder.AppendFormat("{0}", " brokuser.clientname" + (tnAscdesc == 0 ? " desc" : ""));
                             }
                             else if (lcSortorder == "Branch")
                             {
-                                loStringbuilder.AppendFormat("{0}", " branchname" + (tnAscdesc == 0 ? " desc" : ""));
+                                loStringbuilder.AppendFormat("{0}", " branch" + (tnAscdesc == 0 ? " desc" : ""));
                             }
                             else
                             {
@@ -1858,7 +1862,7 @@ namespace brokerage
                                 }
                                 else if (lcSortorder == "Branch")
                                 {
-                                    loStringbuilder.AppendFormat("{0}", " branchname" + (tnAscdesc == 0 ? " desc" : ""));
+                                    loStringbuilder.AppendFormat("{0}", " branch" + (tnAscdesc == 0 ? " desc" : ""));
                                 }
                                 else
                                 {

@@ -10,14 +10,14 @@ namespace Brokerage.Tests
     [Collection("oracle")]
     public class BrokeragedetailTests
     {
-        private const string ONE = "000000000000001", TWO = "000000000000002", SUSPENDED = "000000000000003", NOPROFILE = "000000000000004";
+        private const string ONE = "000000000000001", TWO = "000000000000002", SUSPENDED = "000000000000003", NOPROFILE = "000000000000004", FIVE = "000000000000005";
         private static readonly DateTime mdStart = new DateTime(2024, 4, 1), mdEnd = new DateTime(2024, 4, 30);
         private readonly Database moDatabase;
 
         public BrokeragedetailTests(Database toDatabase)
         {
             moDatabase = toDatabase;
-            moDatabase.Clear("brokmove", "brokdetail", "brokuser", "brok_user_level", "brok_custodian_level", "systemfirmbranch", "exchange", "product", "susp_trade", "v_smart_profile");
+            moDatabase.Clear("brokmove", "brokdetail", "brokuser", "brok_user_level", "brok_custodian_level", "systemfirmbranch", "exchange", "product", "susp_trade", "v_smart_profile", "admininfo", "brok_node_user");
             moDatabase.Insert("systemfirmbranch", "firmnumber,branchcode,companycode,branchname", "F01", "B01", "C01", "Main");
             moDatabase.Insert("brok_custodian_level", "custodiancode", "CU1");
             moDatabase.Insert("exchange", "exchangecode", "NSE");
@@ -37,10 +37,10 @@ namespace Brokerage.Tests
             Entry("brokdetail", "brokeragedate", 4, TWO, new DateTime(2024, 4, 11), "SALE", "04", 5m);
         }
 
-        private void Client(string tcLogin, DateTime tdBirth, DateTime tdRegistration, DateTime tdIncorporation, bool tlProfile)
+        private void Client(string tcLogin, DateTime tdBirth, DateTime tdRegistration, DateTime tdIncorporation, bool tlProfile, string tcBranch = "B01")
         {
             moDatabase.Insert("brokuser", "login_id,clientname,firmnumber,branchcode,custodiancode,usertype,status,clienttype,pancard,state,dateofbirth,signupdate,registrationdate,dateofincorporation",
-                tcLogin, "Client " + tcLogin.Substring(14), "F01", "B01", "CU1", "IND", "A", "CLI", "PAN" + tcLogin, "MH", tdBirth, new DateTime(2001, 1, 1), tdRegistration, tdIncorporation);
+                tcLogin, "Client " + tcLogin.Substring(14), "F01", tcBranch, "CU1", "IND", "A", "CLI", "PAN" + tcLogin, "MH", tdBirth, new DateTime(2001, 1, 1), tdRegistration, tdIncorporation);
             moDatabase.Insert("brok_user_level", "login_id,firmnumber,custodiancode,companycode,usertype,active,start_date", tcLogin, "F01", "CU1", "C01", "IND", 1, new DateTime(2001, 1, 1));
             if (tlProfile)
             {
@@ -48,10 +48,38 @@ namespace Brokerage.Tests
             }
         }
 
-        private void Entry(string tcTable, string tcDatecolumn, int tnBrokid, string tcLogin, DateTime tdDate, string tcType, string tcEntrytype, decimal tnValue)
+        /// <summary>A movement of branch tcBranch, created by that branch's operator OP&lt;branch&gt;, in product EQ.</summary>
+        private void Entry(string tcTable, string tcDatecolumn, int tnBrokid, string tcLogin, DateTime tdDate, string tcType, string tcEntrytype, decimal tnValue,
+                           string tcBranch = "B01", string tcExchange = "NSE", string tcBooktype = "RL")
         {
-            moDatabase.Insert(tcTable, "brokid,login_id,firmnumber,branchcode," + tcDatecolumn + ",transactiontype,entry_type,party_code,party_type,brokmove_party_type,brokeragetype,brokeragevalue,custodiancode",
-                tnBrokid, tcLogin, "F01", "B01", tdDate, tcType, tcEntrytype, "P1", "Client", "Client", "Brokerage", tnValue, "CU1");
+            moDatabase.Insert(tcTable, "brokid,login_id,firmnumber,branchcode," + tcDatecolumn + ",transactiontype,entry_type,party_code,party_type,brokmove_party_type,brokeragetype,brokeragevalue,custodiancode,productcode,exchangecode,booktypecode,brokmovecreatedby",
+                tnBrokid, tcLogin, "F01", tcBranch, tdDate, tcType, tcEntrytype, "P1", "Client", "Client", "Brokerage", tnValue, "CU1", "EQ", tcExchange, tcBooktype, "OP" + tcBranch);
+        }
+
+        /// <summary>
+        /// Branch B02 with client FIVE and one movement, a second exchange and product, and the branch nodes of user U01:
+        /// B01 its own branch (branchho 0), B02 a head-office branch (branchho 1).
+        /// </summary>
+        private void SecondBranch()
+        {
+            moDatabase.Insert("systemfirmbranch", "firmnumber,branchcode,companycode,branchname", "F01", "B02", "C01", "Second");
+            moDatabase.Insert("exchange", "exchangecode", "BSE");
+            moDatabase.Insert("product", "productcode", "FO");
+            Client(FIVE, new DateTime(1985, 1, 1), new DateTime(2010, 1, 1), new DateTime(2009, 1, 1), true, "B02");
+            Entry("brokmove", "transactiondate", 9, FIVE, new DateTime(2024, 4, 10), "BUY", "03", 80m, "B02");
+            moDatabase.Insert("admininfo", "userid,branchid", "OPB01", "I01");
+            moDatabase.Insert("admininfo", "userid,branchid", "OPB02", "I02");
+            moDatabase.Insert("brok_node_user", "branchcode,branchid,firmnumber,userid,branchho", "B01", "I01", "F01", "U01", 0);
+            moDatabase.Insert("brok_node_user", "branchcode,branchid,firmnumber,userid,branchho", "B02", "I02", "F01", "U01", 1);
+        }
+
+        private ldclasslibrary BranchLogin(int tnSubho, string tcBranchcode, params string[] taSubbranchho)
+        {
+            ldclasslibrary loLdcommon = moDatabase.Session("F01", "0:002");
+            loLdcommon.gnSubho = tnSubho;
+            loLdcommon.gcBranchcode = tcBranchcode;
+            loLdcommon.gaSubbranchho = taSubbranchho.Append("").ToArray();
+            return loLdcommon;
         }
 
         private DataTable Run(ldclasslibrary toLdcommon, int tnAngle, string tcTransactiontype, DateTime tdStart, DateTime tdEnd, string tcMainstring = "", string tcFinalfilter = "", string tcSortorder = "Brokerage", int tnAscdesc = 0)
@@ -144,8 +172,7 @@ namespace Brokerage.Tests
         [Fact]
         public void CallerListsOfExchangesFirmsAndProductsReachEveryPart()
         {
-            moDatabase.Execute("update brokmove set productcode = 'EQ'");
-            moDatabase.Execute("update brokdetail set productcode = 'EQ'");
+            moDatabase.Insert("product", "productcode", "FO");
             Entry("brokmove", "transactiondate", 7, ONE, new DateTime(2024, 4, 11), "BUY", "03", 500m);
             moDatabase.Execute("update brokmove set productcode = 'FO' where brokid = 7");
 
@@ -155,6 +182,59 @@ namespace Brokerage.Tests
             Assert.Equal(new[] { ONE, TWO, NOPROFILE }, Logins(loTable));
             Assert.Equal(140m, Convert.ToDecimal(Row(loTable, ONE)["brokerage"]));
             Assert.Equal(10m, Convert.ToDecimal(Row(loTable, TWO)["brokerage04"]));
+        }
+
+        [Fact]
+        public void BranchLoginFormsKeepTheClientsOfTheirBranches()
+        {
+            SecondBranch();
+            Assert.Equal(new[] { FIVE }, Logins(Run(BranchLogin(1, "", "B02"), 4, "Both", mdStart, mdEnd)));
+            Assert.Equal(new[] { FIVE }, Logins(Run(BranchLogin(1, "", Enumerable.Repeat("B01", 80).ToArray()), 4, "Both", mdStart, mdEnd)));
+            Assert.Equal(new[] { ONE, TWO, NOPROFILE }, Logins(Run(BranchLogin(0, "B01"), 4, "Both", mdStart, mdEnd)));
+        }
+
+        [Fact]
+        public void SecondBranchExchangeProductAndAnEndedLevelRowLeaveTheTotals()
+        {
+            SecondBranch();
+            moDatabase.Insert("brok_user_level", "login_id,firmnumber,custodiancode,companycode,usertype,active,start_date,end_date", ONE, "F01", "CU1", "C01", "IND", 0, new DateTime(2001, 1, 1), new DateTime(2010, 1, 1));
+            DataTable loTable = Run(moDatabase.Session(), 4, "Both", mdStart, mdEnd);
+
+            Assert.Equal(new[] { ONE, FIVE, TWO, NOPROFILE }, Logins(loTable));
+            Assert.Equal((140m, 10m), (Convert.ToDecimal(Row(loTable, ONE)["brokerage"]), Convert.ToDecimal(Row(loTable, ONE)["brokerage04"])));
+            Assert.Equal((50m, 10m), (Convert.ToDecimal(Row(loTable, TWO)["brokerage"]), Convert.ToDecimal(Row(loTable, TWO)["brokerage04"])));
+            Assert.Equal(80m, Convert.ToDecimal(Row(loTable, FIVE)["brokerage"]));
+        }
+
+        [Fact]
+        public void ExchangeAndBooktypeListsSelectTheirMovements()
+        {
+            moDatabase.Insert("exchange", "exchangecode", "BSE");
+            Entry("brokmove", "transactiondate", 7, ONE, new DateTime(2024, 4, 11), "BUY", "03", 300m, tcExchange: "BSE");
+            Entry("brokmove", "transactiondate", 8, TWO, new DateTime(2024, 4, 11), "BUY", "03", 60m, tcBooktype: "FT");
+
+            DataTable loTable = new brokqry().getBrokeragedetail(0, "'BSE'", 1, "", 0, 0, mdStart, mdEnd, 0, 4, 0, "", "", "", "", "Both", 1, "", 1, "", 1, "", "",
+                moDatabase.Session(), new LdAddon.ldclasslibrary(), 1, "", 0, "", "Brokerage", 0);
+            Assert.Equal(new[] { ONE }, Logins(loTable));
+            Assert.Equal(300m, Convert.ToDecimal(Row(loTable, ONE)["brokerage"]));
+
+            loTable = new brokqry().getBrokeragedetail(0, "", 0, "'FT','XX'", 0, 0, mdStart, mdEnd, 0, 4, 0, "", "", "", "", "Both", 1, "", 1, "", 1, "", "",
+                moDatabase.Session(), new LdAddon.ldclasslibrary(), 1, "", 0, "", "Brokerage", 0);
+            Assert.Equal(new[] { TWO }, Logins(loTable));
+            Assert.Equal(60m, Convert.ToDecimal(Row(loTable, TWO)["brokerage"]));
+        }
+
+        [Fact]
+        public void ClientAndBranchSortsOrderTheRows()
+        {
+            SecondBranch();
+            Assert.Equal(new[] { ONE, TWO, NOPROFILE, FIVE }, Logins(Run(moDatabase.Session(), 4, "Both", mdStart, mdEnd, tcSortorder: "Client", tnAscdesc: 1)));
+            Assert.Equal(new[] { FIVE, NOPROFILE, SUSPENDED, TWO, ONE }, Logins(Run(moDatabase.Session(), 5, "Both", mdStart, mdEnd, tcSortorder: "Client", tnAscdesc: 0)));
+            foreach (int lnAngle in new[] { 4, 5, 2 })
+            {
+                Assert.Equal(FIVE, Logins(Run(moDatabase.Session(), lnAngle, "Both", mdStart, mdEnd, tcSortorder: "Branch", tnAscdesc: 1)).Last());
+                Assert.Equal(FIVE, Logins(Run(moDatabase.Session(), lnAngle, "Both", mdStart, mdEnd, tcSortorder: "Branch", tnAscdesc: 0)).First());
+            }
         }
 
         [Fact]
