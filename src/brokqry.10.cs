@@ -89,6 +89,10 @@ namespace brokerage
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcHierarchybranch += ")";
+                                    }
                                 }
 
                                 // Only one filter applies to each entry. When several flags are 1,
@@ -152,6 +156,10 @@ namespace brokerage
                                                 lcBranchcodecond += ")";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcBranchcodecond += ")";
                                         }
                                     }
                                 }

@@ -90,6 +90,10 @@ namespace brokerage
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcQuery1 += ")";
+                                    }
                                 }
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -149,6 +153,10 @@ namespace brokerage
                                                 lcDealerCode += ")";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcDealerCode += ")";
                                         }
 
                                     }

@@ -159,6 +159,13 @@ namespace brokerage
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        wfcond = wfcond + mpr.resmes(480);
+                                        wfcond2 = wfcond2 + mpr.resmes(480);
+                                        wfcond3 = wfcond3 + mpr.resmes(480);
+                                        wfcond4 = wfcond4 + mpr.resmes(480);
+                                    }
                                 }
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -211,6 +218,10 @@ namespace brokerage
                                                 lcSubhocond = lcSubhocond + mpr.resmes(480);
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcSubhocond = lcSubhocond + mpr.resmes(480);
                                         }
                                     }
                                 }

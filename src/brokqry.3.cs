@@ -117,6 +117,10 @@ namespace brokerage
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcBranchstring += ")";
+                                    }
                                 }
                             }
                             else
@@ -173,6 +177,10 @@ namespace brokerage
                                             lcPartystring += ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcPartystring += ")";
                                     }
                                 }
                             }
@@ -504,6 +512,10 @@ namespace brokerage
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcBranchstring2 += ")";
+                                    }
                                 }
                             }
                             else
@@ -560,6 +572,10 @@ namespace brokerage
                                             lcPartystring += ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcPartystring += ")";
                                     }
                                 }
                             }
@@ -889,6 +905,10 @@ namespace brokerage
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcBranchstring3 += ")";
+                                    }
                                 }
                             }
                             else
@@ -945,6 +965,10 @@ namespace brokerage
                                             lcPartystring += ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcPartystring += ")";
                                     }
                                 }
                             }
@@ -1157,6 +1181,10 @@ namespace brokerage
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcBranchstring3 += ")";
+                                    }
                                 }
                             }
                             else
@@ -1213,6 +1241,10 @@ namespace brokerage
                                             lcPartystring += ")";
                                             break;
                                         }
+                                    }
+                                    else
+                                    {
+                                        lcPartystring += ")";
                                     }
                                 }
                             }

@@ -101,6 +101,10 @@ namespace brokerage
 											break;
 										}
 									}
+									else
+									{
+										lcSubbranch = lcSubbranch + goRes.GetString("brokqry_9");
+									}
 									lnCount = lnCount + 1;
 								}
 
@@ -182,6 +186,10 @@ namespace brokerage
 												lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_9");
 												break;
 											}
+										}
+										else
+										{
+											lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_9");
 										}
 										lnCount = lnCount + 1;
 									}

@@ -74,6 +74,12 @@ Func<string,string> lfSqlvalue = lcValue => lcValue == null ? null : lcValue.Rep
 						break;
 					}
 				}
+				else
+				{
+					lcHoresult=lcHoresult+")";
+					lcHoresult_mob=lcHoresult_mob+")";
+					lcHoresult1=lcHoresult1+")";
+				}
 			}
 
 			if(loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1  ||  loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -117,6 +123,10 @@ Func<string,string> lfSqlvalue = lcValue => lcValue == null ? null : lcValue.Rep
 						{soSubho+=")";
 							break;
 						}
+					}
+					else
+					{
+						soSubho+=")";
 					}
 				}
 			}

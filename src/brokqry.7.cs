@@ -81,6 +81,11 @@ namespace brokerage
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        SQLCMD4 = SQLCMD4 + ") ";
+                                        SQLCMD22 = SQLCMD22 + ") ";
+                                    }
                                 }
 
                                 if (loLdcommon.gnFamilyfilter == Convert.ToInt32("1") || loLdcommon.gnSubFamilyfilter == Convert.ToInt32("1") || loLdcommon.gnDealerfilter == Convert.ToInt32("1") || loLdcommon.gnTeamleaderfilter == Convert.ToInt32("1") || loLdcommon.gnIntroducerfilter == Convert.ToInt32("1") || loLdcommon.gnRelationshipfilter==Convert.ToInt32("1") || loLdcommon.gnCurDealerfilter == Convert.ToInt32("1") || loLdcommon.gnCrossdealerfilter == Convert.ToInt32("1"))
@@ -135,6 +140,10 @@ namespace brokerage
                                                 break;
                                             }
 
+                                        }
+                                        else
+                                        {
+                                            sqlcmd1 += ") ";
                                         }
                                     }
                                 }

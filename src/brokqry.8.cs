@@ -78,6 +78,11 @@ namespace brokerage
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcBracfilter += " )";
+                                        lcSubrocfilterho += " )";
+                                    }
                                 }
 
 
@@ -134,6 +139,10 @@ namespace brokerage
                                                 lcSubrocfiltersbu += " )";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcSubrocfiltersbu += " )";
                                         }
                                     }
                                 }

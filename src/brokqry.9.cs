@@ -127,6 +127,10 @@ namespace brokerage
                                             break;
                                         }
                                     }
+                                    else
+                                    {
+                                        lcWherebranch = lcWherebranch + ") ";
+                                    }
                                 }
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
@@ -179,6 +183,10 @@ namespace brokerage
                                                 lcWherebranchd = lcWherebranchd + ") ";
                                                 break;
                                             }
+                                        }
+                                        else
+                                        {
+                                            lcWherebranchd = lcWherebranchd + ") ";
                                         }
                                     }
                                 }

@@ -111,6 +111,11 @@ namespace Brokerage.Tests
             loList.gaSubbranchho = new[] { "B02", "" };
             Assert.Equal(new[] { "P2" }, Parties(Run(loList)));
 
+            ldclasslibrary loNoblank = moDatabase.Session(tcBranchid: "0:002:00");
+            loNoblank.gnSubho = 1;
+            loNoblank.gaSubbranchho = new[] { "B02" };
+            Assert.Equal(new[] { "P2" }, Parties(Run(loNoblank)));
+
             ldclasslibrary loMany = moDatabase.Session(tcBranchid: "0:002:00");
             loMany.gnSubho = 1;
             loMany.gaSubbranchho = Enumerable.Range(1, 80).Select(lnBranch => "Z" + lnBranch).Append("").ToArray();

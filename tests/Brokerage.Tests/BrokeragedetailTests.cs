@@ -191,6 +191,10 @@ namespace Brokerage.Tests
             Assert.Equal(new[] { FIVE }, Logins(Run(BranchLogin(1, "", "B02"), 4, "Both", mdStart, mdEnd)));
             Assert.Equal(new[] { FIVE }, Logins(Run(BranchLogin(1, "", Enumerable.Repeat("B01", 80).ToArray()), 4, "Both", mdStart, mdEnd)));
             Assert.Equal(new[] { ONE, TWO, NOPROFILE }, Logins(Run(BranchLogin(0, "B01"), 4, "Both", mdStart, mdEnd)));
+            // a sub-branch list with no trailing blank entry is closed after its last entry
+            ldclasslibrary loLdcommon = BranchLogin(1, "");
+            loLdcommon.gaSubbranchho = new[] { "B02" };
+            Assert.Equal(new[] { FIVE }, Logins(Run(loLdcommon, 4, "Both", mdStart, mdEnd)));
         }
 
         [Fact]

@@ -192,6 +192,8 @@ namespace Brokerage.Tests
             Assert.Equal(new[] { "B500", "O201" }, Trades(Run(LSession(1, new[] { "B1", "" }))));
             // the family flag narrows the open trades only
             Assert.Equal(new[] { "B500", "B700", "O202" }, Trades(Run(LSession(1, new[] { "B1", "B2", "" }, 1, "FAM2", ""))));
+            // lists with no trailing blank entry are closed after their last entry
+            Assert.Equal(new[] { "B500", "B700", "O202" }, Trades(Run(LSession(1, new[] { "B1", "B2" }, 1, "FAM2"))));
             // over 75 sub-branches: the user's own trades (dba$userid)
             ldclasslibrary loLdcommon = LSession(1, Enumerable.Repeat("B1", 80).ToArray());
             Assert.Empty(Trades(Run(loLdcommon)));

@@ -122,6 +122,11 @@ namespace Brokerage.Tests
             loLdcommon.gnFamilyfilter = 1;
             loLdcommon.gaSubbranchcode = new[] { "FAM1", "FAM3", "" };
             Assert.Equal(new[] { "C1", "C3" }, Custnos(Run(loLdcommon)));
+
+            loLdcommon = Login(moDatabase.Session("F01", "H1"), new[] { "B1" });
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "FAM1", "FAM3" };
+            Assert.Equal(new[] { "C1", "C3" }, Custnos(Run(loLdcommon)));
         }
 
         [Fact]
@@ -147,8 +152,10 @@ namespace Brokerage.Tests
             Assert.Null(Run(loLdcommon));
             Assert.Equal("Connection is closed.", loLdcommon.gcErrormessage);
 
-            // Without the trailing blank entry the IN list is never closed: the server rejects the SQL.
-            loLdcommon = Login(moDatabase.Session("F01", "H1"), new[] { "B1" });
+            // a database without the report's tables rejects the SQL
+            loLdcommon = Login(new ldclasslibrary { gcFirmnumber = "F01", gcBranchid = "H1", gcUserid = "U01" }, new[] { "B1", "" });
+            loLdcommon.gcConn = new Oracle.ManagedDataAccess.Client.OracleConnection(moDatabase.gcConnectionstring + ";Search Path=pg_catalog");
+            loLdcommon.gcConn.Open();
             Assert.Null(Run(loLdcommon));
             Assert.StartsWith("### Error:", loLdcommon.gcErrormessage);
             Assert.Contains("getCommdelturnover", loLdcommon.gcErrormessage);

@@ -123,6 +123,7 @@ namespace Brokerage.Tests
         public void HLoginsSeeTheirSubbranchesBranchOrOwnSubbroker()
         {
             Assert.Equal(new[] { "-", "SB1" }, Uplines(Run(HSession(1, "S1", "S3", ""))));
+            Assert.Equal(new[] { "-", "SB1" }, Uplines(Run(HSession(1, "S1", "S3"))));
 
             ldclasslibrary loLdcommon = HSession(0);
             loLdcommon.gcBranchcode = "S2";
@@ -140,6 +141,11 @@ namespace Brokerage.Tests
             ldclasslibrary loLdcommon = HSession(1, "S1", "S2", "S3", "");
             loLdcommon.gnDealerfilter = 1;
             loLdcommon.gaSubbranchcode = new[] { "D2", "" };
+            Assert.Equal(new[] { "SB2" }, Uplines(Run(loLdcommon)));
+
+            loLdcommon = HSession(1, "S1", "S2", "S3");
+            loLdcommon.gnDealerfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "D2" };
             Assert.Equal(new[] { "SB2" }, Uplines(Run(loLdcommon)));
         }
 

@@ -182,6 +182,12 @@ namespace Brokerage.Tests
             loLdcommon.gaSubbranchcode = new[] { "FB", "" };
 
             Assert.Equal("A2 B2", Orders(Run(loLdcommon)));
+
+            loLdcommon = Login("U02", 1, "", "B2");
+            loLdcommon.gaSubbranchho = new[] { "B2" };
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "FB" };
+            Assert.Equal("A2 B2", Orders(Run(loLdcommon)));
         }
 
         [Fact]

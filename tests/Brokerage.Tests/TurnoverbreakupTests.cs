@@ -120,6 +120,12 @@ namespace Brokerage.Tests
             loLdcommon.gaSubbranchcode = new[] { "M2", "" };
 
             Assert.Equal(new[] { "B2/4", "B2/7" }, Rows(Run(loLdcommon, 2), "branchcode,ownbrshare"));
+
+            loLdcommon = Branchlogin("B1", "B2");
+            loLdcommon.gaSubbranchho = new[] { "B1", "B2" };
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "M2" };
+            Assert.Equal(new[] { "B2/4", "B2/7" }, Rows(Run(loLdcommon, 2), "branchcode,ownbrshare"));
         }
 
         [Fact]
