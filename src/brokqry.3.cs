@@ -432,7 +432,7 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", ", premises_committee.committeename");
                         loStringbuilder.AppendFormat("{0}", ", premises.buildingno");
                         loStringbuilder.AppendFormat("{0}", ", brokuser.login_id");
-                        loStringbuilder.AppendFormat("{0}", "brokuser.Registrationdate");
+                        loStringbuilder.AppendFormat("{0}", ", brokuser.Registrationdate");
                         loStringbuilder.AppendFormat("{0}", ", brokmove.firmnumber, brokmove.branchcode");
                         loStringbuilder.AppendFormat("{0}", " union all ");
                         break;
@@ -1124,7 +1124,7 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", ", premises_committee.committeename");
                         loStringbuilder.AppendFormat("{0}", ", premises.buildingno");
                         loStringbuilder.AppendFormat("{0}", ", brokuser.login_id");
-                        loStringbuilder.AppendFormat("{0}", "brokuser.Registrationdate");
+                        loStringbuilder.AppendFormat("{0}", ", brokuser.Registrationdate");
                         loStringbuilder.AppendFormat("{0}", ", brokdetail.firmnumber, brokdetail.branchcode");
                         break;
                 }
@@ -1142,7 +1142,7 @@ namespace brokerage
                 }
 
                 lcSettlementstring = "";
-                if (tnEntireexchange == 0 && tnEntirebooktype == 0)
+                if (tnEntireexchange == 0 && tnEntirebooktype == 0 && (tnStartsettlement != 0 || tnEndSettlement != 0))
                 {
                     if (tnStartsettlement == tnEndSettlement)
                     {

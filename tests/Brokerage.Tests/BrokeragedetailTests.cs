@@ -229,6 +229,16 @@ namespace Brokerage.Tests
         }
 
         [Fact]
+        public void SettlementsZeroLeaveEveryPartUnfiltered()
+        {
+            // client ONE signed up within the dates: part D adds all its movements (100 + 10 + 1000) to the 140 of parts A to C
+            moDatabase.Execute("update brokuser set signupdate = @p0 where login_id = @p1", new DateTime(2024, 4, 5), ONE);
+            DataTable loTable = new brokqry().getBrokeragedetail(0, "", 0, "", 0, 0, mdStart, mdEnd, 0, 4, 0, "", "", "", "", "Both", 1, "", 1, "", 1, "", "",
+                moDatabase.Session(), new LdAddon.ldclasslibrary(), 1, "", 0, "", "Brokerage", 0);
+            Assert.Equal(1250m, Convert.ToDecimal(Row(loTable, ONE)["brokerage"]));
+        }
+
+        [Fact]
         public void ClientAndBranchSortsOrderTheRows()
         {
             SecondBranch();
