@@ -228,7 +228,7 @@ namespace brokerage
 						}
 					}
 				}
-                 lcFirmfilter = (tnIgnorefirmnumber == 0) ? "AND FIRMNUMBER = " + loLdcommon.gcFirmnumber + goRes.GetString("brokqry_7") :
+                 lcFirmfilter = (tnIgnorefirmnumber == 0) ? "AND FIRMNUMBER = '" + loLdcommon.gcFirmnumber + goRes.GetString("brokqry_7") :
                  "AND TRIM(FIRMNUMBER) LIKE '" + tcFirmFilter.Replace("'", "''").Replace("*", "%") + "'";
 
 				lcTransactiontype="";
@@ -471,7 +471,7 @@ namespace brokerage
 				{
 					if (Regex.Match(ex.StackTrace, "In Source Line").Index > 0)
 					{
-						liLinenumber = Convert.ToInt32(ex.StackTrace.Substring((ex.StackTrace.IndexOf("In Source Line", 0) + 6)));
+						int.TryParse(Regex.Match(ex.StackTrace, "In Source Line\\D*(\\d+)").Groups[1].Value, out liLinenumber);
 					}
 				} 
 				loLdcommon.gcErrormessage=goRes.GetString("brokqry_39")+ex.Message +Environment.NewLine+goRes.GetString("brokqry_40") + System.Reflection.MethodBase.GetCurrentMethod().Name+ goRes.GetString("brokqry_41")+ liLinenumber.ToString();

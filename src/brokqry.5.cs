@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
@@ -61,10 +62,10 @@ namespace brokerage
                 lcSQLStatement += "    ,sum(so_amount)*-1 stotalamount ";
                 lcSQLStatement += "    from contractMsequotes ";
                 lcSQLStatement += "    where orgbrcode = :firmnumber ";
-                // Dates are inlined as text, so the month abbreviation from the current .NET
-                // culture must be one the Oracle session accepts for 'Mon'.
-                lcSQLStatement += "    and sauda_date between to_date('" + tdStartdate.ToString("dd/MMM/yyyy") + "','dd/Mon/yyyy') ";
-                lcSQLStatement += "    and  to_date('" + tdEnddate.ToString("dd/MMM/yyyy") + "','dd/Mon/yyyy')  ";
+                // Dates are inlined as text in the invariant culture: '/' separators and English
+                // month abbreviations, as 'dd/Mon/yyyy' reads them.
+                lcSQLStatement += "    and sauda_date between to_date('" + tdStartdate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/Mon/yyyy') ";
+                lcSQLStatement += "    and  to_date('" + tdEnddate.ToString("dd/MMM/yyyy", CultureInfo.InvariantCulture) + "','dd/Mon/yyyy')  ";
 
                 lcSQLStatement += "    and ( 1<2 ";
                 lcSQLStatement += "        or (t_oct<0 ) or (t_tran<0 ) or (t_oamt<0 ) or (t_tamt<0 ) or (t_ramt<0 ) or (t_mtm<0 ) ";
@@ -124,7 +125,7 @@ namespace brokerage
                 if (Regex.IsMatch(loError.StackTrace, "line \\d+"))
                 {
                     if (Regex.Match(loError.StackTrace, "line \\d+").Index > 0)
-                        lcLine = Convert.ToString(loError.StackTrace.Substring(loError.StackTrace.IndexOf("line", 0) + 6));
+                        lcLine = Regex.Match(loError.StackTrace, "line (\\d+)").Groups[1].Value;
                 }
                 loLdcommon.gcErrormessage = "Failed in retraving data due to  :  " + loError.Message + Environment.NewLine + "Error In Procedure :" + MethodBase.GetCurrentMethod().Name + " at line no. : " + lcLine;
                 loLdcommon.WriteToErrorLog(MethodBase.GetCurrentMethod().Name, loError.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "", lcSQLStatement);
