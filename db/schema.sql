@@ -108,7 +108,7 @@ create table trbranch (branchcode varchar(20), branchname varchar(100), mainbran
 create table trsubfamily (subfamilycode varchar(20), subfamilyname varchar(100), familygroupname varchar(100));
 create table familytable (familycode varchar(20), familyname varchar(100));
 create table orderdettable (firmnumber varchar(20), ordergeneralidg numeric, transactioncode varchar(4));
-create table getusrbrnchview (firmnumber varchar(20), userid varchar(20));
+create table getusrbrnchview (firmnumber varchar(20), userid varchar(20), branchcode varchar(20));
 create table ordertemplate (
   firmnumber varchar(20), ordergeneralidg numeric, transactioncode varchar(4), trroundoff varchar(1),
   fildate oracle.date, commcode varchar(20), branchcode varchar(20), family varchar(20), subfamily varchar(20),

@@ -48,11 +48,10 @@ namespace brokerage
                 string lcDealerCode = string.Empty;
                 Dictionary<string, object> loBinds = new Dictionary<string, object>();
                 loBinds["firm"] = loLdcommon.gcFirmnumber;
-                // The dates are sent as text in dd-MMM-yyyy form. The month abbreviation follows
-                // the current .NET culture, and the comparison relies on Oracle converting the
-                // text to a date under the session settings.
-                loBinds["startdate"] = tdStartdate.ToString("dd-MMM-yyyy");
-                loBinds["enddate"] = tdEnddate.ToString("dd-MMM-yyyy");
+                // The dates are bound as dates, without their time of day, so neither the .NET
+                // culture nor the session's date format comes into the comparison.
+                loBinds["startdate"] = tdStartdate.Date;
+                loBinds["enddate"] = tdEnddate.Date;
                 // Only branch ids starting with "1", other than "15", get a branch restriction.
                 // Any other id leaves lcQuery1 empty, and the query covers every branch of the
                 // firm.
@@ -168,7 +167,7 @@ namespace brokerage
                             else
                             {
                                 lcQuery1 = " AND (TO_DATE( BRANCHTODATE, 'YYYY-MM-DD') IS NOT NULL) ";
-                                lcQuery1 = lcQuery1 + " And ordertemplate.FIRMNUMBER NOT IN (Select FIRMNUMBER From GETUSRBRNCHVIEW Where FIRMNUMBER = :firm And USERID = :userid";
+                                lcQuery1 = lcQuery1 + " And ordertemplate.BRANCHCODE IN (Select BRANCHCODE From GETUSRBRNCHVIEW Where FIRMNUMBER = :firm And USERID = :userid";
                                 loBinds["userid"] = loLdcommon.gcUserid;
                                 lcQuery1 += ") AND ordertemplate.BRANCHCODE = TO_CHAR (TRBRANCH.MAINBRANCHNUMBER)";
                             }
@@ -214,7 +213,7 @@ namespace brokerage
                             loBinds["userid"] = loLdcommon.gcUserid;
                         }
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FIRMNUMBER = :firm";
-                        lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILLQTY <> 0 " + lcQuery1;
+                        lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILLQTY <> 0 " + lcQuery1 + lcDealerCode;
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILDATE >= :startdate ";
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILDATE <= :enddate ";
                         lcSqlcommand += " GROUP BY INSCODENAME, SEGMENT, BRANCHTODATE, FAMILYTODATE, COMMODITY.COMMTYPCODE";
@@ -247,11 +246,11 @@ namespace brokerage
                             loBinds["userid"] = loLdcommon.gcUserid;
                         }
                         lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FIRMNUMBER = :firm";
-                        // The branch filter was written against ORDERTEMPLATE. This Replace
-                        // retargets it at CLOSINGUP, and it is case-sensitive, so only the
-                        // lowercase "ordertemplate." prefix is rewritten. TRBRANCH and
+                        // The branch and dealer filters were written against ORDERTEMPLATE. This
+                        // Replace retargets them at CLOSINGUP, and it is case-sensitive, so only
+                        // the lowercase "ordertemplate." prefix is rewritten. TRBRANCH and
                         // GETUSRBRNCHVIEW references are left as they are.
-                        lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILLQTY <> 0 " + lcQuery1.Replace("ordertemplate.", "CLOSINGUP.");
+                        lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILLQTY <> 0 " + lcQuery1.Replace("ordertemplate.", "CLOSINGUP.") + lcDealerCode.Replace("ordertemplate.", "CLOSINGUP.");
                         lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILDATE >= :startdate ";
                         lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILDATE <= :enddate ";
                         lcSqlcommand += " GROUP BY INSCODENAME, SEGMENT, CLOSINGUP.BRANCHTODATE, CLOSINGUP.FAMILYTODATE, COMMODITY.COMMTYPCODE";
@@ -288,8 +287,6 @@ namespace brokerage
                         lcSqlcommand += " WHERE ORDERTEMPLATE.TRROUNDOFF <> 'Y' ";
                         lcSqlcommand += " AND ORDERGENERALIDG IN (SELECT ORDERDETTABLE.ORDERGENERALIDG FROM ORDERDETTABLE";
                         lcSqlcommand = lcSqlcommand + " where orderdettable.firmnumber = :firm";
-                        // The dealer, family and similar filter in lcDealerCode is appended only
-                        // in the angle 2 query. Angle 1 ignores it.
                         lcSqlcommand = lcSqlcommand + " AND orderdettable.TRANSACTIONCODE IN ('BK', 'CX', 'CO', 'BO', 'OK', 'AL', 'AF', 'AM', 'AL','BN')) " + lcDealerCode + "";
                         if (loLdcommon.gnAccessControl == 1)
                         {

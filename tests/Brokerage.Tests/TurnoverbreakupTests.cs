@@ -110,16 +110,32 @@ namespace Brokerage.Tests
             Assert.Equal(new[] { "B1", "B1" }, Rows(Run(loLdcommon, 1), "branchcode"));
 
             Assert.Equal(new[] { "B1", "B1", "B2", "B2" }, Rows(Run(moDatabase.Session("F01", "2A"), 1), "branchcode"));
+
+            // over 75 sub-branches: the main branches GETUSRBRNCHVIEW maps to the user
+            moDatabase.Clear("getusrbrnchview");
+            moDatabase.Insert("getusrbrnchview", "firmnumber,userid,branchcode", "F01", "U01", "7");
+            foreach (string lcBranch in new[] { "7", "8" })
+            {
+                moDatabase.Insert("trbranch", "branchcode,branchname,mainbranchnumber", lcBranch, "Branch " + lcBranch, decimal.Parse(lcBranch));
+                moDatabase.Insert("ordertemplate", "firmnumber,ordergeneralidg,transactioncode,trroundoff,fildate,commcode,branchcode,family,subfamily,fillqty,orderqtymultfact,branchtodate",
+                    "F01", 1, "BK", "N", new DateTime(2024, 6, 3), "C1", lcBranch, "M1", "S1", 1m, 1m, new DateTime(2024, 12, 31));
+            }
+            Assert.Equal(new[] { "7" }, Rows(Run(Branchlogin(Enumerable.Range(1, 80).Select(lnBranch => "Z" + lnBranch).ToArray()), 1), "branchcode"));
         }
 
         [Fact]
-        public void FamilyFilterLimitsBothHalvesOfTheBrokerageShare()
+        public void FamilyFilterLimitsBothHalvesOfBothAngles()
         {
             ldclasslibrary loLdcommon = Branchlogin("B1", "B2");
             loLdcommon.gnFamilyfilter = 1;
             loLdcommon.gaSubbranchcode = new[] { "M2", "" };
 
             Assert.Equal(new[] { "B2/4", "B2/7" }, Rows(Run(loLdcommon, 2), "branchcode,ownbrshare"));
+
+            loLdcommon = Branchlogin("B1", "B2");
+            loLdcommon.gnFamilyfilter = 1;
+            loLdcommon.gaSubbranchcode = new[] { "M2", "" };
+            Assert.Equal(new[] { "B2", "B2" }, Rows(Run(loLdcommon, 1), "branchcode"));
 
             loLdcommon = Branchlogin("B1", "B2");
             loLdcommon.gaSubbranchho = new[] { "B1", "B2" };
