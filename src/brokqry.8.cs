@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
+using System.Linq;
 using System.Reflection;
 using System.Data.Common;
 using System.Diagnostics;
@@ -41,6 +44,10 @@ namespace brokerage
                 
                 DataTable vDataTable = new DataTable();
                 string lcSubbranchbracValue = string.Empty;
+                // The caller's code lists ('A^B') are bound value by value as :name0, :name1, ...
+                Dictionary<string, object> loBinds = new Dictionary<string, object>();
+                Func<string, string, string> lfBindlist = (tcName, tcList) => string.Join(",", Regex.Replace(tcList.Trim(), "^'|'$", "").Split('^')
+                    .Select((lcValue, lnIndex) => { loBinds[tcName + lnIndex.ToString()] = lcValue; return ":" + tcName + lnIndex.ToString(); }));
 
 
                 lcBracfilter = "";
@@ -179,13 +186,13 @@ namespace brokerage
              
                 if (!(string.IsNullOrWhiteSpace( tcExchangecode)))
                 {
-                    lcFamilyFilter = " and tro_genrep.exchangecode in ( " + tcExchangecode.Replace("^", "','") + "  )";
+                    lcFamilyFilter = " and tro_genrep.exchangecode in ( " + lfBindlist("exchange", tcExchangecode) + "  )";
                     
                 }
 
                 if (!(string.IsNullOrWhiteSpace(tcBooktypecode))) 
                 {
-                    lcSubFamilyFilter = (tnEntireexchange == 0 && tnEntirebooktype == 0) ? " and tro_genrep.booktypecode in ( " + tcBooktypecode.Replace("^", "','") + "  )" : "";
+                    lcSubFamilyFilter = (tnEntireexchange == 0 && tnEntirebooktype == 0) ? " and tro_genrep.booktypecode in ( " + lfBindlist("booktype", tcBooktypecode) + "  )" : "";
                     
                 }
 
@@ -202,7 +209,7 @@ namespace brokerage
                     }
                 }
 
-                string lcFirmnumberfilter = (tnIgnorefirmnumber == 0) ? " and ( tro_genrep.firmnumber = '" + loLdcommon.gcFirmnumber + "' )" : " and ( tro_genrep.firmnumber in ( " + tcFirmFilter.Replace("^", "','") + " )  )";
+                string lcFirmnumberfilter = (tnIgnorefirmnumber == 0) ? " and ( tro_genrep.firmnumber = '" + loLdcommon.gcFirmnumber + "' )" : " and ( tro_genrep.firmnumber in ( " + lfBindlist("firm", tcFirmFilter) + " )  )";
 
                 lcTransactiontype = "";
                 switch (tcTransactiontype)
@@ -233,18 +240,18 @@ namespace brokerage
 
                 if (tnEntireZone == 0)
                 {
-                    lcZonefilter = " and (trozone in (" + tcZonefilter.Replace("^", "','") + ") )";
+                    lcZonefilter = " and (trozone in (" + lfBindlist("zone", tcZonefilter) + ") )";
                 }
 
                 if (tnEntireregion == 0)
                 {
                     if (tnEntireZone == 0)
                     {
-                        lcRegionfilter = " and (troregion in (" + tcRegionfilter.Replace("^", "','") + ") )";
+                        lcRegionfilter = " and (troregion in (" + lfBindlist("region", tcRegionfilter) + ") )";
                     }
                     else
                     {
-                        lcRegionfilter = " and (troregion in (" + tcRegionfilter.Replace("^", "','") + ") )";
+                        lcRegionfilter = " and (troregion in (" + lfBindlist("region", tcRegionfilter) + ") )";
                     }
                 }
 
@@ -252,8 +259,8 @@ namespace brokerage
                 if (tnEntirebranch == 0)
                 {
                     lcSubbranchbracValue  = "vw_crgenrep_uqry.orosubbranch";
-                    lcBracfilter = lcBracfilter + " and (tro_genrep.orobranch in (" + tcBranchfilter.Replace("^", "','") + ") )";
-                    lcSubrocfilterho = lcSubrocfilterho + "  and ( vw_crgenrep_uqry.orobranch in (" + tcBranchfilter.Replace("^", "','") + ") )";
+                    lcBracfilter = lcBracfilter + " and (tro_genrep.orobranch in (" + lfBindlist("branch", tcBranchfilter) + ") )";
+                    lcSubrocfilterho = lcSubrocfilterho + "  and ( vw_crgenrep_uqry.orobranch in (" + lfBindlist("branch", tcBranchfilter) + ") )";
                 }
 
                 switch (tnAngleselection)
@@ -279,8 +286,8 @@ namespace brokerage
                         lcQuery += "           where tro_genrep.firmnumber = vw_crgenrep_uqry.firmnumber  ";
                         lcQuery += "           and tro_genrep.users = vw_crgenrep_uqry.cur_code  ";
                         lcQuery += "           and " + lcSubrocfilterho;
-                        lcQuery += "           and tro_genrep.tdate between to_date( '" + tdStartdate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) ";
-                        lcQuery += "           and to_date( '" + tdEnddate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) ";
+                        lcQuery += "           and tro_genrep.tdate between to_date( '" + tdStartdate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) ";
+                        lcQuery += "           and to_date( '" + tdEnddate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) ";
                         lcQuery += "           and trotranno is not null and ( trosplitno is null or trosplitno = 0) ";
                         if(tnAngleselection == 1001){
                             lcQuery += " and case when qwbid = 'HN' or format = 'AC' then ACTUAL else (quantity *100) end >= 0";
@@ -307,8 +314,8 @@ namespace brokerage
                                                           + " where tro_genrep.ccode = vw_crgenrep_uqry.name " ;                                                         
                         lcQuery += "   and blm.name = tro_genrep.family and tro_genrep.product = blm.igproduct and blm.status='A' ";
                         lcQuery +=                      "  and tro_genrep.clireftyp = vw_crgenrep_uqry.cliretype " ; 
-                        lcQuery +=                      "          and ( tro_genrep.trandate between to_date( '" + tdStartdate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) " ;
-                        lcQuery +=                      "          and to_date( '" + tdEnddate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) " ;
+                        lcQuery +=                      "          and ( tro_genrep.trandate between to_date( '" + tdStartdate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) " ;
+                        lcQuery +=                      "          and to_date( '" + tdEnddate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) " ;
                         lcQuery +=                      " )" + lcZonefilter + lcRegionfilter + lcBracfilter + tcMainstring ;
                         lcQuery +=                      lcTransactiontype + lcSubrocfiltersbu + lcFamilyFilter + lcSubFamilyFilter + lcDealerFilter ;
                         lcQuery +=                      lcFirmnumberfilter  ;
@@ -345,8 +352,8 @@ namespace brokerage
                         lcQuery += "           where tro_genrep.firmnumber = vw_crgenrep_uqry.firmnumber  ";
                         lcQuery += "           and tro_genrep.users = vw_crgenrep_uqry.cur_code  ";
                         lcQuery += "           and " + lcSubrocfilterho;
-                        lcQuery += "           and tro_genrep.tdate between to_date( '" + tdStartdate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) ";
-                        lcQuery += "           and to_date( '" + tdEnddate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) ";
+                        lcQuery += "           and tro_genrep.tdate between to_date( '" + tdStartdate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) ";
+                        lcQuery += "           and to_date( '" + tdEnddate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) ";
                         lcQuery += "           and trotranno is not null and ( trosplitno is null or trosplitno = 0) ";
                         if(tnAngleselection == 1002){
                             lcQuery += " and case when qwbid = 'HN' or format = 'AC' then ACTUAL else (quantity *100) end >= 0";
@@ -373,8 +380,8 @@ namespace brokerage
                                                           + " where tro_genrep.ccode = vw_crgenrep_uqry.name ";                        
                         lcQuery += "   and blm.name = tro_genrep.family and tro_genrep.product = blm.igproduct and blm.status='A' ";
                         lcQuery +=                      "  and tro_genrep.clireftyp = vw_crgenrep_uqry.cliretype " ;
-                        lcQuery +=                      "          and ( tro_genrep.trandate between to_date( '" + tdStartdate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) " ;
-                        lcQuery +=                      "          and to_date( '" + tdEnddate.ToString("dd-MMM-yy") + "', 'dd-MON-yy' ) " ;
+                        lcQuery +=                      "          and ( tro_genrep.trandate between to_date( '" + tdStartdate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) " ;
+                        lcQuery +=                      "          and to_date( '" + tdEnddate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) " ;
                         lcQuery +=                      " )" + lcZonefilter + lcRegionfilter + lcBracfilter ;
                         lcQuery +=                      lcTransactiontype + lcSubrocfiltersbu + lcFamilyFilter + lcSubFamilyFilter + lcDealerFilter ;
                         lcQuery +=                      lcFirmnumberfilter  ;
@@ -395,6 +402,11 @@ namespace brokerage
 
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcQuery, loLdcommon.gcConn);
+                loLdcommon.moDataadapter.SelectCommand.BindByName = true;
+                foreach (KeyValuePair<string, object> loBind in loBinds)
+                {
+                    loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loBind.Key, loBind.Value);
+                }
                 loLdcommon.moDataadapter.Fill(vDataTable);
 
 
@@ -410,7 +422,7 @@ namespace brokerage
                 {
                     if (Regex.Match(ex.StackTrace, @"ldclassliberaryms.vb\:").Index > 0)
                     {
-                        lnErrorLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(@"ldclassliberaryms.vb:line ", 0) + 6));
+                        int.TryParse(Regex.Match(ex.StackTrace, @"ldclassliberaryms.vb:line (\d+)").Groups[1].Value, out lnErrorLine);
                     }
                 }
                 loLdcommon.gcErrormessage = "Error : " + ex.Message + Environment.NewLine + "Function : " + MethodBase.GetCurrentMethod().Name + "LINE #  " + lnErrorLine.ToString();

@@ -140,6 +140,9 @@ namespace Brokerage.Tests
 
             Assert.Equal("A1 B1", Orders(Run(moDatabase.Session())));
             Assert.Equal("A1 B1 B2", Orders(Run(moDatabase.Session(), tnIgnorefirmnumber: 1, tcFirmFilter: "'F01^F02'")));
+            // each listed firm is a value: a quote in one is no SQL
+            Deal("K1", "B4", new DateTime(2024, 5, 22), tcFirm: "F'04");
+            Assert.Equal("A1 B4", Orders(Run(moDatabase.Session(), tnIgnorefirmnumber: 1, tcFirmFilter: "'F'04^F09'")));
         }
 
         [Fact]
@@ -161,6 +164,8 @@ namespace Brokerage.Tests
 
             Assert.Equal("A2 B2", Orders(Run(moDatabase.Session(), tnEntirebranch: 0, tcBranchfilter: "'B2^B9'")));
             Assert.Equal("A2 B2", Orders(Run(Login("U02", 0, "B2"), tnEntirebranch: 0, tcBranchfilter: "'B1^B2'")));
+            Deal("K1", "B3", new DateTime(2024, 5, 22), "O'B");
+            Assert.Equal("B3", Orders(Run(moDatabase.Session(), tnEntirebranch: 0, tcBranchfilter: "'O'B^B9'")));
         }
 
         [Fact]
