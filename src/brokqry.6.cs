@@ -124,10 +124,6 @@ Func<string,string> lfSqlvalue = lcValue => lcValue == null ? null : lcValue.Rep
 							break;
 						}
 					}
-					else
-					{
-						soSubho+=")";
-					}
 				}
 			}
 			}
