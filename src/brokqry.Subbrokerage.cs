@@ -36,59 +36,59 @@ namespace brokerage
                 }
 
 
-                string lcBracfilter = string.Empty;
-                string lcFamilyFilter = string.Empty;
-                string lcSubFamilyFilter = string.Empty;
-                string lcDealerFilter = string.Empty;
+                string lcBranchfilter = string.Empty;
+                string lcExchangefilter = string.Empty;
+                string lcBooktypefilter = string.Empty;
+                string lcSettlementfilter = string.Empty;
                 string lcTransactiontype = string.Empty;
                 
-                DataTable vDataTable = new DataTable();
-                string lcSubbranchbracValue = string.Empty;
+                DataTable loDatatable = new DataTable();
+                string lcSubbranchcolumn = string.Empty;
                 // The caller's code lists ('A^B') are bound value by value as :name0, :name1, ...
                 Dictionary<string, object> loBinds = new Dictionary<string, object>();
                 Func<string, string, string> lfBindlist = (tcName, tcList) => string.Join(",", Regex.Replace(tcList.Trim(), "^'|'$", "").Split('^')
                     .Select((lcValue, lnIndex) => { loBinds[tcName + lnIndex.ToString()] = lcValue; return ":" + tcName + lnIndex.ToString(); }));
 
 
-                lcBracfilter = "";
-                string lcSubrocfilterho = "1=1";
-                string lcSubrocfiltersbu = string.Empty;
+                lcBranchfilter = "";
+                string lcViewbranchfilter = "1=1";
+                string lcPartyfilter = string.Empty;
 
                 if ( loLdcommon.gcBranchid.Substring(0,1) == "U" )
                 {
                     if (loLdcommon.gcBranchid != "UL01")
                     {
-                        lcSubbranchbracValue = "vw_crgenrep_uqry.orosubbranch";
+                        lcSubbranchcolumn = "vw_crgenrep_uqry.orosubbranch";
                         if (loLdcommon.gnSubho == 1)
                         {
                             int lnCount = 1;
                             if ((loLdcommon.gaSubbranchho.Length <= 75) || (loLdcommon.gnIndividuallogin == 1))
                             {
-                                lcBracfilter = " and ( ";
-                                lcSubrocfilterho = "( ";
+                                lcBranchfilter = " and ( ";
+                                lcViewbranchfilter = "( ";
                                 for (lnCount = 0; lnCount <= loLdcommon.gaSubbranchho.Length - 1; lnCount++)
                                 {
-                                    lcBracfilter = lcBracfilter + " tro_genrep.orobranch = '" + loLdcommon.gaSubbranchho[lnCount] + "' ";
-                                    lcSubrocfilterho = lcSubrocfilterho + " orosubbranch = '" + loLdcommon.gaSubbranchho[lnCount] + "' ";
+                                    lcBranchfilter = lcBranchfilter + " tro_genrep.orobranch = '" + loLdcommon.gaSubbranchho[lnCount] + "' ";
+                                    lcViewbranchfilter = lcViewbranchfilter + " orosubbranch = '" + loLdcommon.gaSubbranchho[lnCount] + "' ";
 
                                     if ((lnCount + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[lnCount + 1].Trim() != string.Empty)
                                         {
-                                            lcBracfilter += " OR ";
-                                            lcSubrocfilterho += " OR ";
+                                            lcBranchfilter += " OR ";
+                                            lcViewbranchfilter += " OR ";
                                         }
                                         else
                                         {
-                                            lcBracfilter += " )";
-                                            lcSubrocfilterho += " )";
+                                            lcBranchfilter += " )";
+                                            lcViewbranchfilter += " )";
                                             break;
                                         }
                                     }
                                     else
                                     {
-                                        lcBracfilter += " )";
-                                        lcSubrocfilterho += " )";
+                                        lcBranchfilter += " )";
+                                        lcViewbranchfilter += " )";
                                     }
                                 }
 
@@ -99,57 +99,57 @@ namespace brokerage
                                     (loLdcommon.gnRelationshipfilter == 1) || (loLdcommon.gnCurDealerfilter == 1) || (loLdcommon.gnCrossdealerfilter == 1))
                                 {
                                     lnCount = 0;
-                                    lcSubrocfiltersbu += " and ( ";
+                                    lcPartyfilter += " and ( ";
                                     for (lnCount = 0; lnCount <= loLdcommon.gaSubbranchcode.Length - 1; lnCount++)
                                     {
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcSubrocfiltersbu = lcSubrocfiltersbu + " tro_genrep.family = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
+                                            lcPartyfilter = lcPartyfilter + " tro_genrep.family = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcSubrocfiltersbu = lcSubrocfiltersbu + " tro_genrep.subfamily = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
+                                            lcPartyfilter = lcPartyfilter + " tro_genrep.subfamily = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcSubrocfiltersbu = lcSubrocfiltersbu + " tro_genrep.dealer = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
+                                            lcPartyfilter = lcPartyfilter + " tro_genrep.dealer = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcSubrocfiltersbu = lcSubrocfiltersbu + " tro_genrep.currdealer = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
+                                            lcPartyfilter = lcPartyfilter + " tro_genrep.currdealer = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            lcSubrocfiltersbu = lcSubrocfiltersbu + " tro_genrep.dealer = '" + loLdcommon.gaSubbranchcode[lnCount] + "' or tro_genrep.crossdealer = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
+                                            lcPartyfilter = lcPartyfilter + " tro_genrep.dealer = '" + loLdcommon.gaSubbranchcode[lnCount] + "' or tro_genrep.crossdealer = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcSubrocfiltersbu = lcSubrocfiltersbu + " tro_genrep.teamleader = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
+                                            lcPartyfilter = lcPartyfilter + " tro_genrep.teamleader = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcSubrocfiltersbu = lcSubrocfiltersbu + " tro_genrep.users = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
+                                            lcPartyfilter = lcPartyfilter + " tro_genrep.users = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
                                         }
                                         else
                                         {
-                                            lcSubrocfiltersbu = lcSubrocfiltersbu + " tro_genrep.users = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
+                                            lcPartyfilter = lcPartyfilter + " tro_genrep.users = '" + loLdcommon.gaSubbranchcode[lnCount] + "' ";
                                         }
 
                                         if ((lnCount + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
                                             if (loLdcommon.gaSubbranchcode[lnCount + 1].Trim() != string.Empty)
                                             {
-                                                lcSubrocfiltersbu += " OR ";
+                                                lcPartyfilter += " OR ";
                                             }
                                             else
                                             {
-                                                lcSubrocfiltersbu += " )";
+                                                lcPartyfilter += " )";
                                                 break;
                                             }
                                         }
                                         else
                                         {
-                                            lcSubrocfiltersbu += " )";
+                                            lcPartyfilter += " )";
                                         }
                                     }
                                 }
@@ -159,25 +159,25 @@ namespace brokerage
                             }
                             else
                             {
-                                lcBracfilter = " and ( tro_genrep.orobranch = tro_genrep.firmnumber ) ";
+                                lcBranchfilter = " and ( tro_genrep.orobranch = tro_genrep.firmnumber ) ";
 
-                                lcBracfilter = lcBracfilter + " AND (( tro_genrep.firmnumber = '" + loLdcommon.gcFirmnumber + "' and tro_genrep.users = '" + loLdcommon.gcUserid + "' ";
-                                lcBracfilter += " ) )";
+                                lcBranchfilter = lcBranchfilter + " AND (( tro_genrep.firmnumber = '" + loLdcommon.gcFirmnumber + "' and tro_genrep.users = '" + loLdcommon.gcUserid + "' ";
+                                lcBranchfilter += " ) )";
 
 
-                                lcSubrocfilterho = "( orobranch = tro_genrep.firmnumber ) ";
+                                lcViewbranchfilter = "( orobranch = tro_genrep.firmnumber ) ";
 
-                                lcSubrocfilterho = lcSubrocfilterho + " AND (( tro_genrep.firmnumber = '" + loLdcommon.gcFirmnumber + "' and tro_genrep.users = '" + loLdcommon.gcUserid + "' ";
-                                lcSubrocfilterho += " ) )";
+                                lcViewbranchfilter = lcViewbranchfilter + " AND (( tro_genrep.firmnumber = '" + loLdcommon.gcFirmnumber + "' and tro_genrep.users = '" + loLdcommon.gcUserid + "' ";
+                                lcViewbranchfilter += " ) )";
 
                             }
 
                         }
                         else
                         {
-                            lcBracfilter = " and tro_genrep.orobranch = '" + loLdcommon.gcBranchcode + "' ";
+                            lcBranchfilter = " and tro_genrep.orobranch = '" + loLdcommon.gcBranchcode + "' ";
 
-                            lcSubrocfilterho = " vw_crgenrep_uqry.orobranch = '" + loLdcommon.gcBranchcode + "' ";
+                            lcViewbranchfilter = " vw_crgenrep_uqry.orobranch = '" + loLdcommon.gcBranchcode + "' ";
                         }
                     }
                 }
@@ -186,26 +186,26 @@ namespace brokerage
              
                 if (!(string.IsNullOrWhiteSpace( tcExchangecode)))
                 {
-                    lcFamilyFilter = " and tro_genrep.exchangecode in ( " + lfBindlist("exchange", tcExchangecode) + "  )";
+                    lcExchangefilter = " and tro_genrep.exchangecode in ( " + lfBindlist("exchange", tcExchangecode) + "  )";
                     
                 }
 
                 if (!(string.IsNullOrWhiteSpace(tcBooktypecode))) 
                 {
-                    lcSubFamilyFilter = (tnEntireexchange == 0 && tnEntirebooktype == 0) ? " and tro_genrep.booktypecode in ( " + lfBindlist("booktype", tcBooktypecode) + "  )" : "";
+                    lcBooktypefilter = (tnEntireexchange == 0 && tnEntirebooktype == 0) ? " and tro_genrep.booktypecode in ( " + lfBindlist("booktype", tcBooktypecode) + "  )" : "";
                     
                 }
 
-                lcDealerFilter = "";
+                lcSettlementfilter = "";
                 if ((tnEntireexchange == 0) && (Math.Abs(tnAngleselection) != 6))
                 {
                     if (tnStartsettlement == tnEndSettlement)
                     {
-                        lcDealerFilter = " and ( tro_genrep.SETTLMNT = '" + tnStartsettlement.ToString() + "' )";
+                        lcSettlementfilter = " and ( tro_genrep.SETTLMNT = '" + tnStartsettlement.ToString() + "' )";
                     }
                     else
                     {
-                        lcDealerFilter = " and ( tro_genrep.SETTLMNT between  '" + tnStartsettlement.ToString() + "' and '" + tnEndSettlement.ToString() + "' )";
+                        lcSettlementfilter = " and ( tro_genrep.SETTLMNT between  '" + tnStartsettlement.ToString() + "' and '" + tnEndSettlement.ToString() + "' )";
                     }
                 }
 
@@ -258,9 +258,9 @@ namespace brokerage
 
                 if (tnEntirebranch == 0)
                 {
-                    lcSubbranchbracValue  = "vw_crgenrep_uqry.orosubbranch";
-                    lcBracfilter = lcBracfilter + " and (tro_genrep.orobranch in (" + lfBindlist("branch", tcBranchfilter) + ") )";
-                    lcSubrocfilterho = lcSubrocfilterho + "  and ( vw_crgenrep_uqry.orobranch in (" + lfBindlist("branch", tcBranchfilter) + ") )";
+                    lcSubbranchcolumn  = "vw_crgenrep_uqry.orosubbranch";
+                    lcBranchfilter = lcBranchfilter + " and (tro_genrep.orobranch in (" + lfBindlist("branch", tcBranchfilter) + ") )";
+                    lcViewbranchfilter = lcViewbranchfilter + "  and ( vw_crgenrep_uqry.orobranch in (" + lfBindlist("branch", tcBranchfilter) + ") )";
                 }
 
                 switch (tnAngleselection)
@@ -268,7 +268,7 @@ namespace brokerage
                     case 1:
                     case 1001:
                         lcQuery += " select  vw_crgenrep_uqry.oroname orsoname,vw_crgenrep_uqry.orCODE orscode ";
-                        lcQuery += "           ," + lcSubbranchbracValue + " orosubbranch,vw_crgenrep_uqry.orobranch ";
+                        lcQuery += "           ," + lcSubbranchcolumn + " orosubbranch,vw_crgenrep_uqry.orobranch ";
                         lcQuery += "           ,vw_crgenrep_uqry.orosubbranch orosubbranchname,vw_crgenrep_uqry.orobranch ";
                         lcQuery += "           ,vw_crgenrep_uqry.zonan zname,vw_crgenrep_uqry.zone zcode,vw_crgenrep_uqry.region regioncode,vw_crgenrep_uqry.regionan regionname,SETTLMNT ";
                         lcQuery += "           ,'" + loLdcommon.gcFirmnumber + "' firmnumber ";
@@ -285,7 +285,7 @@ namespace brokerage
                         lcQuery += "           from tro_genrep,vw_crgenrep_uqry  ";
                         lcQuery += "           where tro_genrep.firmnumber = vw_crgenrep_uqry.firmnumber  ";
                         lcQuery += "           and tro_genrep.users = vw_crgenrep_uqry.cur_code  ";
-                        lcQuery += "           and " + lcSubrocfilterho;
+                        lcQuery += "           and " + lcViewbranchfilter;
                         lcQuery += "           and tro_genrep.tdate between to_date( '" + tdStartdate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) ";
                         lcQuery += "           and to_date( '" + tdEnddate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) ";
                         lcQuery += "           and trotranno is not null and ( trosplitno is null or trosplitno = 0) ";
@@ -316,8 +316,8 @@ namespace brokerage
                         lcQuery +=                      "  and tro_genrep.clireftyp = vw_crgenrep_uqry.cliretype " ; 
                         lcQuery +=                      "          and ( tro_genrep.trandate between to_date( '" + tdStartdate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) " ;
                         lcQuery +=                      "          and to_date( '" + tdEnddate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) " ;
-                        lcQuery +=                      " )" + lcZonefilter + lcRegionfilter + lcBracfilter + tcMainstring ;
-                        lcQuery +=                      lcTransactiontype + lcSubrocfiltersbu + lcFamilyFilter + lcSubFamilyFilter + lcDealerFilter ;
+                        lcQuery +=                      " )" + lcZonefilter + lcRegionfilter + lcBranchfilter + tcMainstring ;
+                        lcQuery +=                      lcTransactiontype + lcPartyfilter + lcExchangefilter + lcBooktypefilter + lcSettlementfilter ;
                         lcQuery +=                      lcFirmnumberfilter  ;
 
                         lcQuery +=                  " and swapscheme in ('O','SM','I') ";
@@ -334,7 +334,7 @@ namespace brokerage
                     case 2:
                     case 1002:
                         lcQuery += " select  vw_crgenrep_uqry.oroname orsoname,vw_crgenrep_uqry.orCODE orscode ";
-                        lcQuery += "           ," + lcSubbranchbracValue + " orosubbranch,vw_crgenrep_uqry.orobranch ";
+                        lcQuery += "           ," + lcSubbranchcolumn + " orosubbranch,vw_crgenrep_uqry.orobranch ";
                         lcQuery += "           ,vw_crgenrep_uqry.orosubbranch orosubbranchname,vw_crgenrep_uqry.orobranch ";
                         lcQuery += "           ,vw_crgenrep_uqry.zonan zname,vw_crgenrep_uqry.zone zcode,vw_crgenrep_uqry.region regioncode,vw_crgenrep_uqry.regionan regionname,SETTLMNT ";
                         lcQuery += "           ,'" + loLdcommon.gcFirmnumber + "' firmnumber ";
@@ -351,7 +351,7 @@ namespace brokerage
                         lcQuery += "           from tro_genrep,vw_crgenrep_uqry  ";
                         lcQuery += "           where tro_genrep.firmnumber = vw_crgenrep_uqry.firmnumber  ";
                         lcQuery += "           and tro_genrep.users = vw_crgenrep_uqry.cur_code  ";
-                        lcQuery += "           and " + lcSubrocfilterho;
+                        lcQuery += "           and " + lcViewbranchfilter;
                         lcQuery += "           and tro_genrep.tdate between to_date( '" + tdStartdate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) ";
                         lcQuery += "           and to_date( '" + tdEnddate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) ";
                         lcQuery += "           and trotranno is not null and ( trosplitno is null or trosplitno = 0) ";
@@ -382,8 +382,8 @@ namespace brokerage
                         lcQuery +=                      "  and tro_genrep.clireftyp = vw_crgenrep_uqry.cliretype " ;
                         lcQuery +=                      "          and ( tro_genrep.trandate between to_date( '" + tdStartdate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) " ;
                         lcQuery +=                      "          and to_date( '" + tdEnddate.ToString("dd-MMM-yy", CultureInfo.InvariantCulture) + "', 'dd-MON-yy' ) " ;
-                        lcQuery +=                      " )" + lcZonefilter + lcRegionfilter + lcBracfilter ;
-                        lcQuery +=                      lcTransactiontype + lcSubrocfiltersbu + lcFamilyFilter + lcSubFamilyFilter + lcDealerFilter ;
+                        lcQuery +=                      " )" + lcZonefilter + lcRegionfilter + lcBranchfilter ;
+                        lcQuery +=                      lcTransactiontype + lcPartyfilter + lcExchangefilter + lcBooktypefilter + lcSettlementfilter ;
                         lcQuery +=                      lcFirmnumberfilter  ;
                         if (!String.IsNullOrEmpty(tcMainstring)) { lcQuery += " and ( " + tcMainstring.Replace("^", "','") + " ) "; }
 
@@ -407,13 +407,13 @@ namespace brokerage
                 {
                     loLdcommon.moDataadapter.SelectCommand.Parameters.Add(loBind.Key, loBind.Value);
                 }
-                loLdcommon.moDataadapter.Fill(vDataTable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
 
                 if (loLdcommon.gcConn.State == ConnectionState.Open) { loLdcommon.gcConn.Close(); }
                 lcQuery = null;
 
-                return vDataTable;
+                return loDatatable;
             }
             catch (Exception ex)
             {
