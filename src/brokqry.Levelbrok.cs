@@ -64,13 +64,13 @@ namespace brokerage
 				}
 
 				string lcSubbranch = String.Empty;
-				string lcZonefilter = String.Empty;
-				string lcTerminalfilter = String.Empty;
+				string lcExchangefilter = String.Empty;
+				string lcBooktypefilter = String.Empty;
 				string lcSettlementfilter = String.Empty;
 				string lcFirmfilter= String.Empty;
 				string lcTransactiontype = String.Empty;
 				lcSubbranch = "";
-				string lcFirmbackendcondn =string.Empty;
+				string lcPartyfilter =string.Empty;
 				if ((loLdcommon.gcBranchid.Substring(0,1)== goRes.GetString("brokqry_4")))
 				{
 					if ((loLdcommon.gcBranchid != "0" ))
@@ -112,7 +112,7 @@ namespace brokerage
 									|| loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1))
 								{
 									lnCount = 0;
-									lcFirmbackendcondn += goRes.GetString("brokqry_5");
+									lcPartyfilter += goRes.GetString("brokqry_5");
 									lnCount = 0;
 									for (;;)
 									{
@@ -120,53 +120,53 @@ namespace brokerage
 											break;
 										if ((loLdcommon.gnFamilyfilter == 1))
 										{
-											lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_10")+loLdcommon.gaSubbranchcode[lnCount] + goRes.GetString("brokqry_7");
+											lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_10")+loLdcommon.gaSubbranchcode[lnCount] + goRes.GetString("brokqry_7");
 										}
 										else
 										{
 											if ((loLdcommon.gnSubFamilyfilter == 1))
 											{
-												lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_11") +loLdcommon.gaSubbranchcode[lnCount] + 
+												lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_11") +loLdcommon.gaSubbranchcode[lnCount] + 
 													goRes.GetString("brokqry_7");
 											}
 											else
 											{
 												if ((loLdcommon.gnDealerfilter == 1))
 												{
-													lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_12") +loLdcommon.gaSubbranchcode[lnCount] + 
+													lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_12") +loLdcommon.gaSubbranchcode[lnCount] + 
 														goRes.GetString("brokqry_7");
 												}
 												else
 												{
 													if ((loLdcommon.gnCurDealerfilter == 1))
 													{
-														lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_13") +loLdcommon.gaSubbranchcode[lnCount] + 
+														lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_13") +loLdcommon.gaSubbranchcode[lnCount] + 
 															goRes.GetString("brokqry_7");
 													}
 													else
 													{
 														if ((loLdcommon.gnCrossdealerfilter == 1))
 														{
-															lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_12") +loLdcommon.gaSubbranchcode[lnCount] 
+															lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_12") +loLdcommon.gaSubbranchcode[lnCount] 
 																+ goRes.GetString("brokqry_14") + loLdcommon.gaSubbranchcode[lnCount] + goRes.GetString("brokqry_7");
 														}
 														else
 														{
 															if ((loLdcommon.gnTeamleaderfilter == 1))
 															{
-																lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_15") +loLdcommon.gaSubbranchcode[lnCount] + 
+																lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_15") +loLdcommon.gaSubbranchcode[lnCount] + 
 																	goRes.GetString("brokqry_7");
 															}
 															else
 															{
 																if ((loLdcommon.gnIntroducerfilter == 1))
 																{
-																	lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_16") +loLdcommon.gaSubbranchcode[lnCount] 
+																	lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_16") +loLdcommon.gaSubbranchcode[lnCount] 
 																		+ goRes.GetString("brokqry_7");
 																}
 																else
 																{
-																	lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_17") +loLdcommon.gaSubbranchcode[lnCount] 
+																	lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_17") +loLdcommon.gaSubbranchcode[lnCount] 
 																		+ goRes.GetString("brokqry_7");
 																}
 															}
@@ -179,17 +179,17 @@ namespace brokerage
 										{
 											if (loLdcommon.gaSubbranchcode[lnCount + 1].Trim() != string.Empty)
 											{
-												lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_8");
+												lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_8");
 											}
 											else
 											{
-												lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_9");
+												lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_9");
 												break;
 											}
 										}
 										else
 										{
-											lcFirmbackendcondn = lcFirmbackendcondn + goRes.GetString("brokqry_9");
+											lcPartyfilter = lcPartyfilter + goRes.GetString("brokqry_9");
 										}
 										lnCount = lnCount + 1;
 									}
@@ -210,10 +210,10 @@ namespace brokerage
 				}
                 if (!String.IsNullOrWhiteSpace(tcExchangecode))
                 {
-                    lcZonefilter = "AND TRIM(EXCHANGE.EXCHANGECODE) LIKE '" + tcExchangecode.Replace("'", "''").Replace("*", "%") + "'";
+                    lcExchangefilter = "AND TRIM(EXCHANGE.EXCHANGECODE) LIKE '" + tcExchangecode.Replace("'", "''").Replace("*", "%") + "'";
                 }
                 if(!String.IsNullOrWhiteSpace(tcBooktypecode)){
-                    lcTerminalfilter = tnEntireexchange == 0 && tnEntirebooktype == 0 ? "AND TRIM(TERMINAL.BOOKTYPECODE) LIKE '" + tcBooktypecode.Replace("'", "''").Replace("*", "%") + "'" : "";
+                    lcBooktypefilter = tnEntireexchange == 0 && tnEntirebooktype == 0 ? "AND TRIM(TERMINAL.BOOKTYPECODE) LIKE '" + tcBooktypecode.Replace("'", "''").Replace("*", "%") + "'" : "";
                 }
 
                 lcSettlementfilter = "";
@@ -251,12 +251,12 @@ namespace brokerage
 						break;
 				}
 
-				string lcZoneRegionfilter = "";
+				string lcZonefilter = "";
 				string lcRegionCondn = "";
 
 				if (tnEntireZone == 0)
 				{
-					lcZoneRegionfilter = " AND ( " + tcZonefilter.Replace("*", "%") + "'";
+					lcZonefilter = " AND ( " + tcZonefilter.Replace("*", "%") + "'";
 				}
 				if (tnEntireregion == 0)
 				{
@@ -285,7 +285,7 @@ namespace brokerage
 					277231, 277358, 279458, 279577, 279709, 282358, 282473, 282623, 282793, 282908,
 					283056, 283224, 283347, 283499, 283679, 283794, 283946, 284118, 284250, 284406,
 					284598, 284717, 284875, 285049, 285168, 285320, 437569, 437670, 437755);
-				cSqlstr = cSqlstr + lcFirmbackendcondn + lcSubbranch + lcZoneRegionfilter + lcRegionCondn + lcDnamefirmfilter;
+				cSqlstr = cSqlstr + lcPartyfilter + lcSubbranch + lcZonefilter + lcRegionCondn + lcDnamefirmfilter;
 
 				cSqlstr += Sqltext(437854, 437873, 437922, 437953, 438032, 438115, 438166, 438229, 438308, 438401,
 					438508, 438611, 438680);
@@ -330,12 +330,12 @@ namespace brokerage
 				cSqlstr = cSqlstr + Sqltext(453765) + tdStartdate.ToString(Sqltext(8762)) + Sqltext(8783);
 				cSqlstr = cSqlstr + Sqltext(453856) + tdEnddate.ToString(Sqltext(8762)) + Sqltext(8783);
 				cSqlstr = cSqlstr + lcFirmfilter.Replace(Sqltext(418274), Sqltext(121661)) + lcSubbranch.Replace(Sqltext(453955), Sqltext(89494));
-				cSqlstr += lcZonefilter.Replace(Sqltext(418274), Sqltext(121661));
-				cSqlstr += lcTerminalfilter.Replace(Sqltext(418274), Sqltext(121661));
+				cSqlstr += lcExchangefilter.Replace(Sqltext(418274), Sqltext(121661));
+				cSqlstr += lcBooktypefilter.Replace(Sqltext(418274), Sqltext(121661));
 				cSqlstr += lcSettlementfilter.Replace(Sqltext(418274), Sqltext(121661));
 				cSqlstr += lcTransactiontype.Replace(Sqltext(418274), Sqltext(121661));
 				cSqlstr += Sqltext(453982, 454130, 454260, 454369, 454482, 454603, 454726, 454841, 454985, 455115);
-				cSqlstr = cSqlstr + Sqltext(455277) + tcMainstring + lcZoneRegionfilter + lcRegionCondn;
+				cSqlstr = cSqlstr + Sqltext(455277) + tcMainstring + lcZonefilter + lcRegionCondn;
 				cSqlstr += Sqltext(455423);
 				if (tnAngleselection == 1001)
 				{
@@ -372,13 +372,13 @@ namespace brokerage
 				cSqlstr = cSqlstr + Sqltext(466649) + tdStartdate.ToString(Sqltext(8762)) + Sqltext(8783);
 				cSqlstr = cSqlstr + Sqltext(466754) + tdEnddate.ToString(Sqltext(8762)) + Sqltext(8783);
 				cSqlstr = cSqlstr + lcFirmfilter.Replace(Sqltext(418274), Sqltext(94900)) + lcSubbranch.Replace(Sqltext(453955), Sqltext(466859));
-				cSqlstr += lcZonefilter.Replace(Sqltext(418274), Sqltext(94900));
-				cSqlstr += lcTerminalfilter.Replace(Sqltext(418274), Sqltext(94900));
+				cSqlstr += lcExchangefilter.Replace(Sqltext(418274), Sqltext(94900));
+				cSqlstr += lcBooktypefilter.Replace(Sqltext(418274), Sqltext(94900));
 				cSqlstr += lcSettlementfilter.Replace(Sqltext(418274), Sqltext(94900));
 				cSqlstr += lcTransactiontype.Replace(Sqltext(418274), Sqltext(94900));
 				cSqlstr += Sqltext(466888, 467022, 467133, 467260, 467371, 467488, 467613, 467734, 467847, 467932,
 					468074, 468201);
-				cSqlstr = cSqlstr + Sqltext(455277) + tcMainstring.Replace(Sqltext(419941), Sqltext(468361)) + lcZoneRegionfilter + lcRegionCondn;
+				cSqlstr = cSqlstr + Sqltext(455277) + tcMainstring.Replace(Sqltext(419941), Sqltext(468361)) + lcZonefilter + lcRegionCondn;
 				cSqlstr += Sqltext(468394);
 				if (tnAngleselection == 1001)
 				{
@@ -401,11 +401,11 @@ namespace brokerage
 				cSqlstr = cSqlstr + Sqltext(470868) + tdStartdate.ToString(Sqltext(8762)) + Sqltext(8783);
 				cSqlstr = cSqlstr + Sqltext(471002) + tdEnddate.ToString(Sqltext(8762)) + Sqltext(8783);
 				cSqlstr = cSqlstr + lcFirmfilter.Replace(Sqltext(471136), Sqltext(471183)) + lcSubbranch.Replace(Sqltext(453955), Sqltext(471246));
-				cSqlstr += lcZonefilter.Replace(Sqltext(471301), Sqltext(471344));
-				cSqlstr += lcTerminalfilter.Replace(Sqltext(471403), Sqltext(471442));
+				cSqlstr += lcExchangefilter.Replace(Sqltext(471301), Sqltext(471344));
+				cSqlstr += lcBooktypefilter.Replace(Sqltext(471403), Sqltext(471442));
 				cSqlstr += lcSettlementfilter.Replace(Sqltext(471509), Sqltext(471548));
 				cSqlstr += Sqltext(471603, 471757, 471895, 472041, 467613, 467734, 467932, 468074, 468201);
-				cSqlstr = cSqlstr + Sqltext(455277) + tcMainstring.Replace(Sqltext(419941), Sqltext(419970)) + lcZoneRegionfilter + lcRegionCondn;
+				cSqlstr = cSqlstr + Sqltext(455277) + tcMainstring.Replace(Sqltext(419941), Sqltext(419970)) + lcZonefilter + lcRegionCondn;
 				cSqlstr += Sqltext(472191);
 				if (tnAngleselection == 1001)
 				{
@@ -430,11 +430,11 @@ namespace brokerage
 					476125, 476931, 477164, 477273, 477380, 477487, 475649, 475746, 475795, 477681,
 					477762, 477879, 477964, 478041, 478114, 478187, 478278, 478365);
 				cSqlstr = cSqlstr + lcFirmfilter + lcSubbranch.Replace(Sqltext(453955), Sqltext(478503));
-				cSqlstr = cSqlstr + lcZonefilter + lcTerminalfilter + lcSettlementfilter + lcTransactiontype;
+				cSqlstr = cSqlstr + lcExchangefilter + lcBooktypefilter + lcSettlementfilter + lcTransactiontype;
 				cSqlstr = cSqlstr + Sqltext(478550) + tdStartdate.ToString(Sqltext(8762)) + Sqltext(8783);
 				cSqlstr = cSqlstr + Sqltext(478665) + tdEnddate.ToString(Sqltext(8762)) + Sqltext(8783);
 				cSqlstr += Sqltext(478780, 478901, 479026, 467613, 467734, 467932, 468074, 455115);
-				cSqlstr = cSqlstr + Sqltext(455277) + tcMainstring.Replace(Sqltext(419941), Sqltext(479162)) + lcZoneRegionfilter + lcRegionCondn;
+				cSqlstr = cSqlstr + Sqltext(455277) + tcMainstring.Replace(Sqltext(419941), Sqltext(479162)) + lcZonefilter + lcRegionCondn;
 				cSqlstr += Sqltext(479205);
 				if (tnAngleselection == 1001)
 				{
