@@ -44,8 +44,8 @@ namespace brokerage
                         return null;
                     }
                 }
-                string lcQuery1 = "";
-                string lcDealerCode = string.Empty;
+                string lcBranchfilter = "";
+                string lcPartyfilter = string.Empty;
                 Dictionary<string, object> loBinds = new Dictionary<string, object>();
                 loBinds["firm"] = loLdcommon.gcFirmnumber;
                 // The dates are bound as dates, without their time of day, so neither the .NET
@@ -53,7 +53,7 @@ namespace brokerage
                 loBinds["startdate"] = tdStartdate.Date;
                 loBinds["enddate"] = tdEnddate.Date;
                 // Only branch ids starting with "1", other than "15", get a branch restriction.
-                // Any other id leaves lcQuery1 empty, and the query covers every branch of the
+                // Any other id leaves lcBranchfilter empty, and the query covers every branch of the
                 // firm.
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "1")
                 {
@@ -67,7 +67,7 @@ namespace brokerage
                             // in the else branch, keyed by firm and user id.
                             if (loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1)
                             {
-                                lcQuery1 = " and (";
+                                lcBranchfilter = " and (";
                                 // The list ends at the first blank entry, which closes the
                                 // parenthesis and stops the loop. For example, ["A","B",""] gives
                                 // " and (ordertemplate.BRANCHCODE = :br0 OR
@@ -75,30 +75,30 @@ namespace brokerage
                                 // because the break comes before index 2 is visited.
                                 for (I = 0; I <= loLdcommon.gaSubbranchho.Length - 1; I++)
                                 {
-                                    lcQuery1 = lcQuery1 + "ordertemplate.BRANCHCODE = :br" + I;
+                                    lcBranchfilter = lcBranchfilter + "ordertemplate.BRANCHCODE = :br" + I;
                                     loBinds["br" + I] = loLdcommon.gaSubbranchho[I];
                                     if (I + 1 <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[I + 1].Trim() != string.Empty)
                                         {
-                                            lcQuery1 += " OR ";
+                                            lcBranchfilter += " OR ";
                                         }
                                         else
                                         {
-                                            lcQuery1 += ")";
+                                            lcBranchfilter += ")";
                                             break;
                                         }
                                     }
                                     else
                                     {
-                                        lcQuery1 += ")";
+                                        lcBranchfilter += ")";
                                     }
                                 }
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
                                     I = 0;
-                                    lcDealerCode += " and (";
+                                    lcPartyfilter += " and (";
                                     // Only the first set flag in this else-if chain picks the
                                     // column, and every code in gaSubbranchcode is compared
                                     // against that one column. As with the branch list, the first
@@ -108,54 +108,54 @@ namespace brokerage
                                         loBinds["dl" + I] = loLdcommon.gaSubbranchcode[I];
                                         if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            lcDealerCode = lcDealerCode + "ordertemplate.FAMILY = :dl" + I;
+                                            lcPartyfilter = lcPartyfilter + "ordertemplate.FAMILY = :dl" + I;
                                         }
                                         else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            lcDealerCode = lcDealerCode + "ordertemplate.SUBFAMILY = :dl" + I;
+                                            lcPartyfilter = lcPartyfilter + "ordertemplate.SUBFAMILY = :dl" + I;
                                         }
                                         else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            lcDealerCode = lcDealerCode + "ordertemplate.ORIGINALDEALERCODE = :dl" + I;
+                                            lcPartyfilter = lcPartyfilter + "ordertemplate.ORIGINALDEALERCODE = :dl" + I;
                                         }
                                         else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            lcDealerCode = lcDealerCode + " CORIGINALDEALERCODE = :dl" + I;
+                                            lcPartyfilter = lcPartyfilter + " CORIGINALDEALERCODE = :dl" + I;
                                         }
                                         else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
                                             // Cross-dealer matches either the selling dealer or
                                             // the buying dealer, so each code contributes two
                                             // conditions that share the same :dl bind.
-                                            lcDealerCode = lcDealerCode + "ordertemplate.ORIGINALDEALERCODE = :dl" + I + " or BUYORIGINALDEALER = :dl" + I;
+                                            lcPartyfilter = lcPartyfilter + "ordertemplate.ORIGINALDEALERCODE = :dl" + I + " or BUYORIGINALDEALER = :dl" + I;
                                         }
                                         else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            lcDealerCode = lcDealerCode + "ordertemplate.TEAMLEADERCODE = :dl" + I;
+                                            lcPartyfilter = lcPartyfilter + "ordertemplate.TEAMLEADERCODE = :dl" + I;
                                         }
                                         else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            lcDealerCode = lcDealerCode + "ordertemplate.INTRODUCERCODE = :dl" + I;
+                                            lcPartyfilter = lcPartyfilter + "ordertemplate.INTRODUCERCODE = :dl" + I;
                                         }
                                         else
                                         {
-                                            lcDealerCode = lcDealerCode + "ordertemplate.RELATIONSHIPMGR = :dl" + I;
+                                            lcPartyfilter = lcPartyfilter + "ordertemplate.RELATIONSHIPMGR = :dl" + I;
                                         }
                                         if (I + 1 <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
                                             if (loLdcommon.gaSubbranchcode[I + 1].Trim() != string.Empty)
                                             {
-                                                lcDealerCode += " OR ";
+                                                lcPartyfilter += " OR ";
                                             }
                                             else
                                             {
-                                                lcDealerCode += ")";
+                                                lcPartyfilter += ")";
                                                 break;
                                             }
                                         }
                                         else
                                         {
-                                            lcDealerCode += ")";
+                                            lcPartyfilter += ")";
                                         }
 
                                     }
@@ -166,17 +166,17 @@ namespace brokerage
                             }
                             else
                             {
-                                lcQuery1 = " AND (TO_DATE( BRANCHTODATE, 'YYYY-MM-DD') IS NOT NULL) ";
-                                lcQuery1 = lcQuery1 + " And ordertemplate.BRANCHCODE IN (Select BRANCHCODE From GETUSRBRNCHVIEW Where FIRMNUMBER = :firm And USERID = :userid";
+                                lcBranchfilter = " AND (TO_DATE( BRANCHTODATE, 'YYYY-MM-DD') IS NOT NULL) ";
+                                lcBranchfilter = lcBranchfilter + " And ordertemplate.BRANCHCODE IN (Select BRANCHCODE From GETUSRBRNCHVIEW Where FIRMNUMBER = :firm And USERID = :userid";
                                 loBinds["userid"] = loLdcommon.gcUserid;
-                                lcQuery1 += ") AND ordertemplate.BRANCHCODE = TO_CHAR (TRBRANCH.MAINBRANCHNUMBER)";
+                                lcBranchfilter += ") AND ordertemplate.BRANCHCODE = TO_CHAR (TRBRANCH.MAINBRANCHNUMBER)";
                             }
                         }
                         else
                         {
                             // A branch that is not a sub-head-office is limited to its own branch
                             // code.
-                            lcQuery1 = "AND ordertemplate.BRANCHCODE = :branchcode";
+                            lcBranchfilter = "AND ordertemplate.BRANCHCODE = :branchcode";
                             loBinds["branchcode"] = loLdcommon.gcBranchcode;
                         }
                     }
@@ -213,7 +213,7 @@ namespace brokerage
                             loBinds["userid"] = loLdcommon.gcUserid;
                         }
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FIRMNUMBER = :firm";
-                        lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILLQTY <> 0 " + lcQuery1 + lcDealerCode;
+                        lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILLQTY <> 0 " + lcBranchfilter + lcPartyfilter;
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILDATE >= :startdate ";
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILDATE <= :enddate ";
                         lcSqlcommand += " GROUP BY INSCODENAME, SEGMENT, BRANCHTODATE, FAMILYTODATE, COMMODITY.COMMTYPCODE";
@@ -250,7 +250,7 @@ namespace brokerage
                         // Replace retargets them at CLOSINGUP, and it is case-sensitive, so only
                         // the lowercase "ordertemplate." prefix is rewritten. TRBRANCH and
                         // GETUSRBRNCHVIEW references are left as they are.
-                        lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILLQTY <> 0 " + lcQuery1.Replace("ordertemplate.", "CLOSINGUP.") + lcDealerCode.Replace("ordertemplate.", "CLOSINGUP.");
+                        lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILLQTY <> 0 " + lcBranchfilter.Replace("ordertemplate.", "CLOSINGUP.") + lcPartyfilter.Replace("ordertemplate.", "CLOSINGUP.");
                         lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILDATE >= :startdate ";
                         lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILDATE <= :enddate ";
                         lcSqlcommand += " GROUP BY INSCODENAME, SEGMENT, CLOSINGUP.BRANCHTODATE, CLOSINGUP.FAMILYTODATE, COMMODITY.COMMTYPCODE";
@@ -287,7 +287,7 @@ namespace brokerage
                         lcSqlcommand += " WHERE ORDERTEMPLATE.TRROUNDOFF <> 'Y' ";
                         lcSqlcommand += " AND ORDERGENERALIDG IN (SELECT ORDERDETTABLE.ORDERGENERALIDG FROM ORDERDETTABLE";
                         lcSqlcommand = lcSqlcommand + " where orderdettable.firmnumber = :firm";
-                        lcSqlcommand = lcSqlcommand + " AND orderdettable.TRANSACTIONCODE IN ('BK', 'CX', 'CO', 'BO', 'OK', 'AL', 'AF', 'AM', 'AL','BN')) " + lcDealerCode + "";
+                        lcSqlcommand = lcSqlcommand + " AND orderdettable.TRANSACTIONCODE IN ('BK', 'CX', 'CO', 'BO', 'OK', 'AL', 'AF', 'AM', 'AL','BN')) " + lcPartyfilter + "";
                         if (loLdcommon.gnAccessControl == 1)
                         {
                             lcSqlcommand += " AND GETACCESSCONTROLCODE(:firm";
@@ -297,7 +297,7 @@ namespace brokerage
                             loBinds["userid"] = loLdcommon.gcUserid;
                         }
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FIRMNUMBER = :firm";
-                        lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILLQTY <> 0 " + lcQuery1;
+                        lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILLQTY <> 0 " + lcBranchfilter;
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILDATE >= :startdate ";
                         lcSqlcommand = lcSqlcommand + " AND ORDERTEMPLATE.FILDATE <= :enddate ";
                         lcSqlcommand += " GROUP BY INSCODENAME, SEGMENT, BRANCHTODATE, FAMILYTODATE, COMMODITY.COMMTYPCODE";
@@ -325,7 +325,7 @@ namespace brokerage
                         // For closing-up rows, the subquery accepts any ORDERDETTABLE row of the
                         // firm with the same transaction code. The angle 2 ORDERTEMPLATE half uses
                         // a fixed list of codes instead.
-                        lcSqlcommand = lcSqlcommand + " AND orderdettable.TRANSACTIONCODE = CLOSINGUP.TRANSACTIONCODE) " + lcDealerCode.Replace("ordertemplate.", "CLOSINGUP.") + "";
+                        lcSqlcommand = lcSqlcommand + " AND orderdettable.TRANSACTIONCODE = CLOSINGUP.TRANSACTIONCODE) " + lcPartyfilter.Replace("ordertemplate.", "CLOSINGUP.") + "";
                         if (loLdcommon.gnAccessControl == 1)
                         {
                             lcSqlcommand += " AND GETACCESSCONTROLCODE(:firm";
@@ -335,7 +335,7 @@ namespace brokerage
                             loBinds["userid"] = loLdcommon.gcUserid;
                         }
                         lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FIRMNUMBER = :firm";
-                        lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILLQTY <> 0 " + lcQuery1.Replace("ordertemplate.", "CLOSINGUP.");
+                        lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILLQTY <> 0 " + lcBranchfilter.Replace("ordertemplate.", "CLOSINGUP.");
                         lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILDATE >= :startdate ";
                         lcSqlcommand = lcSqlcommand + " AND CLOSINGUP.FILDATE <= :enddate ";
                         lcSqlcommand += " GROUP BY INSCODENAME, SEGMENT, CLOSINGUP.BRANCHTODATE, CLOSINGUP.FAMILYTODATE, COMMODITY.COMMTYPCODE";
@@ -351,7 +351,7 @@ namespace brokerage
                         lcSqlcommand += ", SEGMENT";
                         break;
                 }
-                System.Data.DataTable moDatatable = new System.Data.DataTable();
+                System.Data.DataTable loDatatable = new System.Data.DataTable();
 
                 Oracle.ManagedDataAccess.Client.OracleCommand loCommand = new Oracle.ManagedDataAccess.Client.OracleCommand(lcSqlcommand, loLdcommon.gcConn);
                 // The SQL uses :firm, and often :userid, more than once. Binding by name lets each
@@ -373,13 +373,13 @@ namespace brokerage
 
                 // Fill opens and closes the connection itself only when it was closed. Here it is
                 // already open, so the connection is closed explicitly afterwards.
-                loLdcommon.moDataadapter.Fill(moDatatable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loLdcommon.gcConn.State == ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
                 lcSqlcommand = null;
-                return moDatatable;
+                return loDatatable;
             }
             catch (Exception loException)
             {
