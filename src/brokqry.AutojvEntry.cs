@@ -100,7 +100,7 @@ namespace brokerage
 
                 DataTable loDataTable = new DataTable();
 
-                int liRecordFound = loLdcommon.moDataadapter.Fill(loDataTable);
+                loLdcommon.moDataadapter.Fill(loDataTable);
                 // No rows gives null rather than an empty table, and gcErrormessage tells this
                 // case apart from a failure.
                 if (loDataTable.Rows.Count == 0)

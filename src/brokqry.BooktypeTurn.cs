@@ -16,12 +16,12 @@ Func<string,string> lfSqlvalue = lcValue => lcValue == null ? null : lcValue.Rep
 			{
 				if(loLdcommon.gcConn.State!=System.Data.ConnectionState.Open)
 				{
-					loLdcommon.gcErrormessage=Convert.ToString(CommonInfo.ErrConn);
+					loLdcommon.gcErrormessage=CommonInfo.ErrConn;
 					return null;
 				}
 				if (Environment.Is64BitOperatingSystem && !Environment.Is64BitProcess)
 				{
-					loLdcommon.gcErrormessage=Convert.ToString(CommonInfo.ErrConn64Bit);
+					loLdcommon.gcErrormessage=CommonInfo.ErrConn64Bit;
 					if(loLdcommon.gcConn.State==System.Data.ConnectionState.Open)
 						loLdcommon.gcConn.Close();
 
@@ -350,7 +350,7 @@ order by PRODUCT,TRDATE,BRANCHCODE,EXCHANGE,BOOKTYPE,PARTYCODE
 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlcmd, loLdcommon.gcConn);
 
 loTable = new System.Data.DataTable();
-int lnResult = loLdcommon.moDataadapter.Fill(loTable);
+loLdcommon.moDataadapter.Fill(loTable);
 
 lcSqlcmd=null;
 

@@ -28,7 +28,7 @@ namespace brokerage
                 Ldcommon.ldclasslibrary loLdcommon, int tnAngleselection)
         {
             string lcSqlstr = string.Empty;            
-            DataTable tbCust;
+            DataTable loDatatable;
 
             try
             {
@@ -107,7 +107,6 @@ namespace brokerage
                                         loLdcommon.gnCurDealerfilter == 1 ||
                                         loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    lnI = 0;
                                     lcBranchcodecond += " and (";
                                     lnI = 0;
                                     for (; lnI <= loLdcommon.gaSubbranchcode.Length - 1; lnI++)
@@ -295,7 +294,7 @@ namespace brokerage
                 lcSqlstr = lcSqlstr + " and a.firmnumber = \'" + lfQuote(loLdcommon.gcFirmnumber) + "\'";
                 // Transfers are narrowed only by the family, dealer or team filter condition, not
                 // by the hierarchy branch list the other two queries use.
-                lcSqlstr = lcSqlstr + " " + lcBranchcodecond + "";
+                lcSqlstr = lcSqlstr + " " + lcBranchcodecond;
                 lcSqlstr += " and d.dealercode is not null";
                 lcSqlstr = lcSqlstr + " and d.firmnumber = \'" + lfQuote(loLdcommon.gcFirmnumber) + "\'";
                 lcSqlstr += " and a.env is not null";
@@ -308,17 +307,17 @@ namespace brokerage
                 lcSqlstr += " order by firmnumber asc, env asc";
 
 
-                tbCust = new DataTable();
+                loDatatable = new DataTable();
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcSqlstr, loLdcommon.gcConn);
                 // The connection is already open, so the adapter leaves it open after Fill. It is
                 // closed explicitly just below.
-                int lnCountrow = loLdcommon.moDataadapter.Fill(tbCust);
+                loLdcommon.moDataadapter.Fill(loDatatable);
 
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 { loLdcommon.gcConn.Close(); }
                 lcSqlstr = null;
 
-                return tbCust;
+                return loDatatable;
             }
             catch (Exception ex)
             {
