@@ -14,11 +14,11 @@ namespace brokerage
         {
             string lcLogremarks = string.Empty;
             string lcExchangestring, lcBooktypestring, lcSettlementstring, lcFirmNumberstring, lcDatestring, lcColumnlist, lcFirmidLabel, lcKhareedaarnoLabel;
-            bool lcJoinforparty;
-            string lcBranchstring, lcPartystring, lcProductfilter, lcrecievable, lcTranstype, lcTranstype2, lcTransstring, lcrejectionoutput;
+            bool llJoinforparty;
+            string lcBranchstring, lcPartystring, lcProductfilter, lcExcludedbrokeragetype, lcTranstype, lcTranstype2, lcTransstring, lcrejectionoutput;
             StringBuilder loStringbuilder;
             string lcBranchstring2, lcBranchstring3;
-            DataTable loData, loGetgridview;
+            DataTable loData;
 
             try
             {
@@ -45,7 +45,7 @@ namespace brokerage
                 lcColumnlist = string.Empty;
                 lcFirmidLabel = "Firmid";
                 lcKhareedaarnoLabel = "Khareedaarno";
-                lcJoinforparty = false;
+                llJoinforparty = false;
 
                 if (string.IsNullOrWhiteSpace(tcExchangecode) == false)
                 {
@@ -130,7 +130,7 @@ namespace brokerage
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                lcJoinforparty = true;
+                                llJoinforparty = true;
                                 lcPartystring += " and (";
                                 for (var lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchcode.Length - 1; lnIndex++)
                                 {
@@ -198,7 +198,7 @@ namespace brokerage
                     lcProductfilter = " and brokmove.productcode in (" + tcProductfilter + ") ";
                 }
 
-                lcrecievable = "'Receivable'";
+                lcExcludedbrokeragetype = "'Receivable'";
                 lcTranstype = string.Empty;
                 lcTranstype2 = string.Empty;
                 lcTransstring = string.Empty;
@@ -350,7 +350,7 @@ namespace brokerage
                         loStringbuilder.AppendFormat("{0}", "as otherincome ");
                         break;
                 }
-                loStringbuilder.AppendFormat("{0}", " from brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : "") + (string.IsNullOrEmpty(lcBranchstring) ? "" : ", admininfo logincode, brok_node_user "));
+                loStringbuilder.AppendFormat("{0}", " from brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (llJoinforparty ? ", brokdetail " : "") + (string.IsNullOrEmpty(lcBranchstring) ? "" : ", admininfo logincode, brok_node_user "));
                 loStringbuilder.AppendFormat("{0}", " where brokmove.login_id=brokuser.login_id " + lcDatestring + lcExchangestring + tcMainstring + tcSubstring);
                 loStringbuilder.AppendFormat("{0}", lcBooktypestring + lcSettlementstring + lcFirmNumberstring + lcBranchstring + lcTransstring);
                 if (tnEntirebranch == 0)
@@ -364,8 +364,8 @@ namespace brokerage
                 loStringbuilder.AppendFormat("{0}", " and brokuser.login_id=brok_user_level.login_id ");
                 loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
                 loStringbuilder.AppendFormat("{0}", " and brokmove.brokmove_party_type<>'" + lcKhareedaarnoLabel + "' ");
-                loStringbuilder.AppendFormat("{0}", " and brokmove.brokeragetype<>" + lcrecievable + "" + lcProductfilter);
-                if (lcJoinforparty == true)
+                loStringbuilder.AppendFormat("{0}", " and brokmove.brokeragetype<>" + lcExcludedbrokeragetype + lcProductfilter);
+                if (llJoinforparty)
                 {
                     loStringbuilder.AppendFormat("{0}", " and brokmove.brokid = brokdetail.brokid ");
                     loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=brok_user_level.firmnumber " + lcPartystring);
@@ -485,7 +485,7 @@ namespace brokerage
                 }
 
                 lcFirmNumberstring = tnIgnorefirmnumber == 0 ? " and brokdetail.firmnumber='" + loLdcommon.gcFirmnumber + "'" : " and brokdetail.firmnumber in (" + tcFirmFilter + ")";
-                lcrecievable = "'Payable'";
+                lcExcludedbrokeragetype = "'Payable'";
                 lcBranchstring2 = "";
                 lcPartystring = string.Empty;
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "0")
@@ -525,7 +525,7 @@ namespace brokerage
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                lcJoinforparty = true;
+                                llJoinforparty = true;
                                 lcPartystring += " and (";
                                 for (var lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchcode.Length - 1; lnIndex++)
                                 {
@@ -737,14 +737,14 @@ namespace brokerage
                 loStringbuilder.AppendFormat("{0}", lcBooktypestring + lcSettlementstring + lcFirmNumberstring + lcBranchstring2 + lcrejectionoutput + lcTransstring);
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.party_type<>'" + lcFirmidLabel + "'");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.brokmove_party_type<>'" + lcKhareedaarnoLabel + "'");
-                loStringbuilder.AppendFormat("{0}", " and brokdetail.brokeragetype<>" + lcrecievable + "");
+                loStringbuilder.AppendFormat("{0}", " and brokdetail.brokeragetype<>" + lcExcludedbrokeragetype);
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.brokid = brokmove.brokid " + lcProductfilter + " ");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=firm.firmnumber(+) and brokdetail.branchcode=firm.branchcode(+) ");
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=branch.firmnumber and brokdetail.branchcode=branch.branchcode and brokdetail.exchangecode=exchange.exchangecode and brokdetail.productcode=product.productcode " + (string.IsNullOrEmpty(lcBranchstring2) ? "" : " and brokdetail.brokmovecreatedby=logincode.userid and logincode.branchid=brok_node_user.branchid "));
                 loStringbuilder.AppendFormat("{0}", " and brokdetail.custodiancode=brok_custodian_level.custodiancode ");
                 loStringbuilder.AppendFormat("{0}", " and brokuser.login_id=brok_user_level.login_id ");
                 loStringbuilder.AppendFormat("{0}", " and brok_user_level.active = 1 ");
-                if (lcJoinforparty == true)
+                if (llJoinforparty)
                 {
                     loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=brok_user_level.firmnumber ");
                     loStringbuilder.AppendFormat("{0}", " and brokdetail.custodiancode=brok_user_level.custodiancode " + lcPartystring);
@@ -918,7 +918,7 @@ namespace brokerage
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                lcJoinforparty = true;
+                                llJoinforparty = true;
                                 lcPartystring += " and (";
                                 for (var lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchcode.Length - 1; lnIndex++)
                                 {
@@ -1065,7 +1065,7 @@ namespace brokerage
                 {
                     loStringbuilder.AppendFormat("{0}", " And (brokdetail.firmnumber,case when brokdetail.branchcode=firm.branchcode then '0' else brokdetail.branchcode end) in (" + tcBranchfilter + ")");
                 }
-                if (lcJoinforparty == true)
+                if (llJoinforparty)
                 {
                     loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=brok_user_level.firmnumber ");
                     loStringbuilder.AppendFormat("{0}", " and brokdetail.custodiancode=brok_user_level.custodiancode " + lcPartystring);
@@ -1194,7 +1194,7 @@ namespace brokerage
                             }
                             if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                             {
-                                lcJoinforparty = true;
+                                llJoinforparty = true;
                                 lcPartystring += " and (";
                                 for (var lnIndex = 0; lnIndex <= loLdcommon.gaSubbranchcode.Length - 1; lnIndex++)
                                 {
@@ -1301,7 +1301,7 @@ namespace brokerage
                 loStringbuilder.AppendFormat("{0}", "count(distinct brokuser.login_id) noofclients,");
                 loStringbuilder.AppendFormat("{0}", "ROUND(ABS(SUM(brokmove.brokeragevalue)), 2) as brokerage ");
                 loStringbuilder.AppendFormat("{0}", ", 0 brokerage04, 0 otherincome ");
-                loStringbuilder.AppendFormat("{0}", " from brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (lcJoinforparty ? ", brokdetail " : "") + (string.IsNullOrEmpty(lcBranchstring3) ? "" : ", admininfo logincode, brok_node_user "));
+                loStringbuilder.AppendFormat("{0}", " from brokmove, brokuser, brok_user_level, brok_custodian_level, systemfirmbranch firm, systemfirmbranch branch, exchange, product" + (llJoinforparty ? ", brokdetail " : "") + (string.IsNullOrEmpty(lcBranchstring3) ? "" : ", admininfo logincode, brok_node_user "));
                 loStringbuilder.AppendFormat("{0}", " where brokmove.login_id=brokuser.login_id and brokuser.signupdate >= To_Date('" + tdStartdate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy') ");
                 loStringbuilder.AppendFormat("{0}", " and brokuser.signupdate <= To_Date('" + tdEnddate.ToString("dd/MM/yyyy") + "','dd/mm/yyyy')");
                 loStringbuilder.AppendFormat("{0}", lcExchangestring + lcBooktypestring + lcSettlementstring + lcFirmNumberstring);
@@ -1322,7 +1322,7 @@ namespace brokerage
                 {
                     loStringbuilder.AppendFormat("{0}", " And (brokmove.firmnumber,case when brokmove.branchcode=firm.branchcode then '0' else brokmove.branchcode end) in (" + tcBranchfilter + ")");
                 }
-                if (lcJoinforparty == true)
+                if (llJoinforparty)
                 {
                     loStringbuilder.AppendFormat("{0}", " and brokmove.brokid = brokdetail.brokid ");
                     loStringbuilder.AppendFormat("{0}", " and brokdetail.firmnumber=brok_user_level.firmnumber ");
@@ -1919,8 +1919,7 @@ namespace brokerage
                 }
                 loStringbuilder.Clear();
                 loStringbuilder = null;
-                loGetgridview = loData;
-                return loGetgridview;
+                return loData;
             }
             catch (Exception ex)
             {
