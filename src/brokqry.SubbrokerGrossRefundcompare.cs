@@ -50,8 +50,8 @@ namespace brokerage
                 string lcWherefirm = string.Empty;
                 System.Data.DataTable loDatatable = new System.Data.DataTable();
 
-                string lcbranchname = "t.subbranchname";
-                bool lcUplineFilter = false;
+                string lcBranchcolumn = "t.subbranchname";
+                bool llUplineFilter = false;
                 string lcWhereproduct;
 
                 if (!string.IsNullOrWhiteSpace(tcExchangecode))
@@ -114,7 +114,7 @@ namespace brokerage
                                 lcWherebranch = " and (";
                                 for (int ln = 0; ln <= loLdcommon.gaSubbranchho.Length - 1; ln++)
                                 {
-                                    lcWherebranch = lcWherebranch + lcbranchname + " = '" + loLdcommon.gaSubbranchho[ln] + "'";
+                                    lcWherebranch = lcWherebranch + lcBranchcolumn + " = '" + loLdcommon.gaSubbranchho[ln] + "'";
                                     if ((ln + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[ln + 1].Trim() != string.Empty)
@@ -135,7 +135,7 @@ namespace brokerage
 
                                 if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter == 1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    lcUplineFilter = true;
+                                    llUplineFilter = true;
                                     lcWherebranchd += " (";
                                     for (int ln = 0; ln <= loLdcommon.gaSubbranchcode.Length - 1; ln++)
                                     {
@@ -199,7 +199,7 @@ namespace brokerage
                         }
                         else
                         {
-                            lcWherebranch = " and (" + lcbranchname + " = '" + loLdcommon.gcBranchcode + "') ";
+                            lcWherebranch = " and (" + lcBranchcolumn + " = '" + loLdcommon.gcBranchcode + "') ";
                         }
                     }
                 }
@@ -208,7 +208,7 @@ namespace brokerage
                 lcWhereproduct = string.Empty;
                 if (tnEntireproduct == 0)
                 {
-                    lcWhereproduct = "and t.product in (" + tcProductfilter.Replace("','", "','") + ") ";
+                    lcWhereproduct = "and t.product in (" + tcProductfilter + ") ";
                 }
 
                 //reports variable
@@ -254,10 +254,10 @@ namespace brokerage
                 lcSql = lcSql + lcWherebooktype + lcWheresettle + lcWherefirm + lcWherebranch + lcRepWhere;
                 if (tnEntirebranch == 0)
                 {
-                    lcSql = lcSql + " and (" + lcbranchname + "=" + tcBranchfilter.Replace("','", "' or " + lcbranchname + "='") + ") ";
+                    lcSql = lcSql + " and (" + lcBranchcolumn + "=" + tcBranchfilter.Replace("','", "' or " + lcBranchcolumn + "='") + ") ";
                 }
                 lcSql += " " + lcWhereproduct;
-                if (lcUplineFilter)
+                if (llUplineFilter)
                 {
                     lcSql = lcSql + " and" + lcWherebranchd;
                 }
