@@ -36,106 +36,106 @@ namespace brokerage
                     }
                 }
 
-                string sqlstring1 = string.IsNullOrEmpty(tcFirmFilter) ? " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' " : " and a.firmnumber in (" + tcFirmFilter + ") ";
+                string lcFirmfilter = string.IsNullOrEmpty(tcFirmFilter) ? " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' " : " and a.firmnumber in (" + tcFirmFilter + ") ";
 
-                string hostqlcmd1 = string.Empty;
+                string lcProductfilter = string.Empty;
                 if (tnEntireproduct == 0)
                 {
-                    hostqlcmd1 = hostqlcmd1 + " and b.product in ('" + tcProductfilter.Replace("'", "''") + "')    ";
+                    lcProductfilter = lcProductfilter + " and b.product in ('" + tcProductfilter.Replace("'", "''") + "')    ";
                 }
 
-                string SQLCMD4 = "";
-                string SQLCMD22 = "";
-                string sqlcmd1 = string.Empty;
+                string lcLoginbranchfilter = "";
+                string lcLoginattbranchfilter = "";
+                string lcPartyfilter = string.Empty;
                 if (loLdcommon.gcBranchid.Substring(0, 1) == "L")
                 {
                     if (loLdcommon.gcBranchid!= "L_B_HO")
                     {
-                        if (loLdcommon.gnSubho == Convert.ToInt32("1"))
+                        if (loLdcommon.gnSubho == 1)
                         {
                             int lnCounter1 = 1;
-                            if ((loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == Convert.ToInt32("1")))
+                            if ((loLdcommon.gaSubbranchho.Length <= 75 || loLdcommon.gnIndividuallogin == 1))
                             {
-                                SQLCMD4 = " and (";
-                                SQLCMD22 = " and (";
-                                lnCounter1 = Convert.ToInt32("0");
+                                lcLoginbranchfilter = " and (";
+                                lcLoginattbranchfilter = " and (";
+                                lnCounter1 = 0;
 
 
-                                for (lnCounter1 = Convert.ToInt32("0"); lnCounter1 <= loLdcommon.gaSubbranchho.Length - 1; lnCounter1 += Convert.ToInt32("1"))
+                                for (lnCounter1 = 0; lnCounter1 <= loLdcommon.gaSubbranchho.Length - 1; lnCounter1 += 1)
                                 {
-                                    SQLCMD4 = SQLCMD4 + " a.branchcode in ('" + loLdcommon.gaSubbranchho[lnCounter1] + "') ";
-                                    SQLCMD22 = SQLCMD22 + " a.attbranchcode in ('" + loLdcommon.gaSubbranchho[lnCounter1] + "') ";
+                                    lcLoginbranchfilter = lcLoginbranchfilter + " a.branchcode in ('" + loLdcommon.gaSubbranchho[lnCounter1] + "') ";
+                                    lcLoginattbranchfilter = lcLoginattbranchfilter + " a.attbranchcode in ('" + loLdcommon.gaSubbranchho[lnCounter1] + "') ";
 
                                     if ((lnCounter1 + 1) <= loLdcommon.gaSubbranchho.Length - 1)
                                     {
                                         if (loLdcommon.gaSubbranchho[lnCounter1 + 1].Trim() != string.Empty)
                                         {
-                                            SQLCMD4 = SQLCMD4 + " or ";
-                                            SQLCMD22 = SQLCMD22 + " or ";
+                                            lcLoginbranchfilter = lcLoginbranchfilter + " or ";
+                                            lcLoginattbranchfilter = lcLoginattbranchfilter + " or ";
                                         }
                                         else
                                         {
-                                            SQLCMD4 = SQLCMD4 + ") ";
-                                            SQLCMD22 = SQLCMD22 + ") ";
+                                            lcLoginbranchfilter = lcLoginbranchfilter + ") ";
+                                            lcLoginattbranchfilter = lcLoginattbranchfilter + ") ";
 
                                             break;
                                         }
                                     }
                                     else
                                     {
-                                        SQLCMD4 = SQLCMD4 + ") ";
-                                        SQLCMD22 = SQLCMD22 + ") ";
+                                        lcLoginbranchfilter = lcLoginbranchfilter + ") ";
+                                        lcLoginattbranchfilter = lcLoginattbranchfilter + ") ";
                                     }
                                 }
 
-                                if (loLdcommon.gnFamilyfilter == Convert.ToInt32("1") || loLdcommon.gnSubFamilyfilter == Convert.ToInt32("1") || loLdcommon.gnDealerfilter == Convert.ToInt32("1") || loLdcommon.gnTeamleaderfilter == Convert.ToInt32("1") || loLdcommon.gnIntroducerfilter == Convert.ToInt32("1") || loLdcommon.gnRelationshipfilter==Convert.ToInt32("1") || loLdcommon.gnCurDealerfilter == Convert.ToInt32("1") || loLdcommon.gnCrossdealerfilter == Convert.ToInt32("1"))
+                                if (loLdcommon.gnFamilyfilter == 1 || loLdcommon.gnSubFamilyfilter == 1 || loLdcommon.gnDealerfilter == 1 || loLdcommon.gnTeamleaderfilter == 1 || loLdcommon.gnIntroducerfilter == 1 || loLdcommon.gnRelationshipfilter==1 || loLdcommon.gnCurDealerfilter == 1 || loLdcommon.gnCrossdealerfilter == 1)
                                 {
-                                    lnCounter1 = Convert.ToInt32("0");
-                                    sqlcmd1 += " and (";
-                                    for (lnCounter1 = Convert.ToInt32("0"); lnCounter1 <= loLdcommon.gaSubbranchcode.Length - 1; lnCounter1 += Convert.ToInt32("1"))
+                                    lnCounter1 = 0;
+                                    lcPartyfilter += " and (";
+                                    for (lnCounter1 = 0; lnCounter1 <= loLdcommon.gaSubbranchcode.Length - 1; lnCounter1 += 1)
                                     {
-                                        if (loLdcommon.gnFamilyfilter == Convert.ToInt32("1"))
+                                        if (loLdcommon.gnFamilyfilter == 1)
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.familycode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
+                                            lcPartyfilter = lcPartyfilter + " a.familycode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
-                                        else if (loLdcommon.gnSubFamilyfilter == Convert.ToInt32("1"))
+                                        else if (loLdcommon.gnSubFamilyfilter == 1)
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.subFamilycode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
+                                            lcPartyfilter = lcPartyfilter + " a.subFamilycode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
-                                        else if (loLdcommon.gnDealerfilter == Convert.ToInt32("1"))
+                                        else if (loLdcommon.gnDealerfilter == 1)
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.branchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
+                                            lcPartyfilter = lcPartyfilter + " a.branchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
-                                        else if (loLdcommon.gnCurDealerfilter == Convert.ToInt32("1"))
+                                        else if (loLdcommon.gnCurDealerfilter == 1)
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.curbranchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
+                                            lcPartyfilter = lcPartyfilter + " a.curbranchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
-                                        else if (loLdcommon.gnCrossdealerfilter == Convert.ToInt32("1"))
+                                        else if (loLdcommon.gnCrossdealerfilter == 1)
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.branchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') or a.curbranchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
+                                            lcPartyfilter = lcPartyfilter + " a.branchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') or a.curbranchcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
-                                        else if (loLdcommon.gnTeamleaderfilter == Convert.ToInt32("1"))
+                                        else if (loLdcommon.gnTeamleaderfilter == 1)
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.TeamLeadercode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
+                                            lcPartyfilter = lcPartyfilter + " a.TeamLeadercode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
-                                        else if (loLdcommon.gnIntroducerfilter == Convert.ToInt32("1"))
+                                        else if (loLdcommon.gnIntroducerfilter == 1)
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.Introdcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
+                                            lcPartyfilter = lcPartyfilter + " a.Introdcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
                                         else
                                         {
-                                            sqlcmd1 = sqlcmd1 + " a.empcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
+                                            lcPartyfilter = lcPartyfilter + " a.empcode in ('" + loLdcommon.gaSubbranchcode[lnCounter1] + "') ";
                                         }
 
                                         if ((lnCounter1 + 1) <= loLdcommon.gaSubbranchcode.Length - 1)
                                         {
                                             if (loLdcommon.gaSubbranchcode[lnCounter1 + 1].Trim() != string.Empty)
                                             {
-                                                sqlcmd1 = sqlcmd1 + " or ";
+                                                lcPartyfilter = lcPartyfilter + " or ";
                                             }
                                             else
                                             {
-                                                sqlcmd1 += ") ";
+                                                lcPartyfilter += ") ";
 
                                                 break;
                                             }
@@ -143,48 +143,48 @@ namespace brokerage
                                         }
                                         else
                                         {
-                                            sqlcmd1 += ") ";
+                                            lcPartyfilter += ") ";
                                         }
                                     }
                                 }
                             }
                             else
                             {
-                                SQLCMD4 = " and a.branchcode is not null ";
-                                SQLCMD4 = SQLCMD4 + " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' and a.dba||'$'||a.userid='" + loLdcommon.gcUserid + "' ";
-                                SQLCMD4 += " and 1=1 ";
+                                lcLoginbranchfilter = " and a.branchcode is not null ";
+                                lcLoginbranchfilter = lcLoginbranchfilter + " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' and a.dba||'$'||a.userid='" + loLdcommon.gcUserid + "' ";
+                                lcLoginbranchfilter += " and 1=1 ";
 
 
-                                SQLCMD22 = " and a.attbranchcode is not null ";
-                                SQLCMD22 = SQLCMD22 + " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' and a.dba||'$'||a.userid='" + loLdcommon.gcUserid + "' ";
-                                SQLCMD22 += " and 1=1 ";
+                                lcLoginattbranchfilter = " and a.attbranchcode is not null ";
+                                lcLoginattbranchfilter = lcLoginattbranchfilter + " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' and a.dba||'$'||a.userid='" + loLdcommon.gcUserid + "' ";
+                                lcLoginattbranchfilter += " and 1=1 ";
 
                             }
                         }
                         else
                         {
-                            SQLCMD4 = " and a.branchcode='" + loLdcommon.gcBranchcode + "' ";
-                            SQLCMD22 = " and a.attbranchcode='" + loLdcommon.gcBranchcode + "' ";
+                            lcLoginbranchfilter = " and a.branchcode='" + loLdcommon.gcBranchcode + "' ";
+                            lcLoginattbranchfilter = " and a.attbranchcode='" + loLdcommon.gcBranchcode + "' ";
                         }
                     }
                 }
-                string sqlcmd2 = string.Empty;
-                string sqlcmd3 = string.Empty;
-                string sqlcmd10 = string.Empty;
-                string sqlcmd8 = string.Empty;
+                string lcZonefilter = string.Empty;
+                string lcRegionfilter = string.Empty;
+                string lcAttbranchfilter = string.Empty;
+                string lcBranchfilter = string.Empty;
                 if (tnEntireZone == 0)
                 {
-                    sqlcmd2 = "and g.zonecode in ('" + tcZonefilter.Replace("'", "''") + "') ";
+                    lcZonefilter = "and g.zonecode in ('" + tcZonefilter.Replace("'", "''") + "') ";
                 }
 
                 if (tnEntireregion == 0)
                 {
-                    sqlcmd3 = "and g.regioncode in ('" + tcRegionfilter.Replace("'", "''") + "') ";
+                    lcRegionfilter = "and g.regioncode in ('" + tcRegionfilter.Replace("'", "''") + "') ";
                 }
                 if (tnEntirebranch == 0)
                 {
-                    sqlcmd10 = sqlcmd10 + "and a.attbranchcode in ('" + tcBranchfilter.Replace("'", "''") + "') ";
-                    sqlcmd8 = sqlcmd8 + "and a.branchcode in ('" + tcBranchfilter.Replace("'", "''") + "') ";
+                    lcAttbranchfilter = lcAttbranchfilter + "and a.attbranchcode in ('" + tcBranchfilter.Replace("'", "''") + "') ";
+                    lcBranchfilter = lcBranchfilter + "and a.branchcode in ('" + tcBranchfilter.Replace("'", "''") + "') ";
                 }
 
                 SQLCMD = SQLCMD + " select productfilterbase.*,rownum rnum,'opentrades' medium, ";
@@ -426,9 +426,9 @@ namespace brokerage
                     SQLCMD = SQLCMD + "and C.BOOKTYPECODE in ('" + tcBooktypecode.Replace("'", "''") + "') ";
                 }
 
-                SQLCMD = SQLCMD + " and a.tradedate between n.effectdate and  n.effectdateold" + hostqlcmd1;
-                SQLCMD = SQLCMD + " and s.marginrefno=a.marginrefno" + sqlstring1;
-                SQLCMD = SQLCMD + " and a.details = 'Cash HeadWise'" + SQLCMD22 + sqlcmd10;
+                SQLCMD = SQLCMD + " and a.tradedate between n.effectdate and  n.effectdateold" + lcProductfilter;
+                SQLCMD = SQLCMD + " and s.marginrefno=a.marginrefno" + lcFirmfilter;
+                SQLCMD = SQLCMD + " and a.details = 'Cash HeadWise'" + lcLoginattbranchfilter + lcAttbranchfilter;
                 SQLCMD = SQLCMD + " and B.productgrp=W.productgrp";
                 SQLCMD = SQLCMD + " and a.tradedate>='" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
                 SQLCMD = SQLCMD + " and a.tradedate<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' ";
@@ -454,9 +454,9 @@ namespace brokerage
                 SQLCMD = SQLCMD + " and w.financialyear=a.firmyear ";
                 SQLCMD = SQLCMD + " and t.firmyear=a.firmyear ";
 
-                SQLCMD = SQLCMD + sqlcmd2;
-                SQLCMD = SQLCMD + sqlcmd3;
-                SQLCMD = SQLCMD + sqlcmd10;
+                SQLCMD = SQLCMD + lcZonefilter;
+                SQLCMD = SQLCMD + lcRegionfilter;
+                SQLCMD = SQLCMD + lcAttbranchfilter;
 
                 SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between f.fromdate(+) and f.todate(+) ";
                 SQLCMD = SQLCMD + " and '" + tdEnddate.ToString("dd-MMM-yyyy") + "' between g.fromdate(+) and g.todate(+) ";
@@ -619,16 +619,16 @@ namespace brokerage
                 SQLCMD = SQLCMD + " and '3'=p3.sno(+) ";
                 SQLCMD = SQLCMD + " and nvl(a.premium,0)>=";
 
-                sqlstring1 = string.IsNullOrEmpty(tcFirmFilter) ? " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' " : " and a.firmnumber in (" + tcFirmFilter + ") ";
-                hostqlcmd1 = string.Empty;
+                lcFirmfilter = string.IsNullOrEmpty(tcFirmFilter) ? " and a.firmnumber='" + loLdcommon.gcFirmnumber + "' " : " and a.firmnumber in (" + tcFirmFilter + ") ";
+                lcProductfilter = string.Empty;
                 if (tnEntireproduct == 0)
                 {
-                    hostqlcmd1 = hostqlcmd1 + " and a.product in ('" + tcProductfilter.Replace("'", "''") + "')    ";
+                    lcProductfilter = lcProductfilter + " and a.product in ('" + tcProductfilter.Replace("'", "''") + "')    ";
                 }
 
-                SQLCMD = SQLCMD + "0" + hostqlcmd1;
-                SQLCMD = SQLCMD + " and a.expirydateorginal is not null " + sqlstring1;
-                SQLCMD = SQLCMD + " and n.brokerageperiod='ONE TIME' " + SQLCMD4 + sqlcmd1;
+                SQLCMD = SQLCMD + "0" + lcProductfilter;
+                SQLCMD = SQLCMD + " and a.expirydateorginal is not null " + lcFirmfilter;
+                SQLCMD = SQLCMD + " and n.brokerageperiod='ONE TIME' " + lcLoginbranchfilter + lcPartyfilter;
                 SQLCMD = SQLCMD + " and nvl(splitentry,'N') != 'Y' ";
                 SQLCMD = SQLCMD + " and a.tradedate>='" + tdStartdate.ToString("dd-MMM-yyyy") + "' ";
                 SQLCMD = SQLCMD + " and a.tradedate<='" + tdEnddate.ToString("dd-MMM-yyyy") + "' ";
@@ -658,9 +658,9 @@ namespace brokerage
                 SQLCMD = SQLCMD + " and r.firmyear(+) = a.firmyear ";
                 SQLCMD = SQLCMD + " and t.firmyear(+) = a.firmyear ";
 
-                SQLCMD = SQLCMD + sqlcmd2;
-                SQLCMD = SQLCMD + sqlcmd3;
-                SQLCMD = SQLCMD + sqlcmd8;
+                SQLCMD = SQLCMD + lcZonefilter;
+                SQLCMD = SQLCMD + lcRegionfilter;
+                SQLCMD = SQLCMD + lcBranchfilter;
 
                 SQLCMD = SQLCMD + " and a.firmnumber=p4.firmnumber(+) ";
                 SQLCMD = SQLCMD + " and a.regcode=p4.regcode(+) ";
@@ -738,35 +738,35 @@ namespace brokerage
 
                 SQLCMD = SQLCMD + ") productfilterbase";
 
-                DataTable sroutable;
+                DataTable loDatatable;
 
                 loLdcommon.moDataadapter = new OracleDataAdapter(SQLCMD, loLdcommon.gcConn);
 
-                sroutable = new DataTable();
+                loDatatable = new DataTable();
 
-                loLdcommon.moDataadapter.Fill(sroutable);
+                loLdcommon.moDataadapter.Fill(loDatatable);
                 if (loLdcommon.gcConn.State==System.Data.ConnectionState.Open)
                 {
                     loLdcommon.gcConn.Close();
                 }
 
                 SQLCMD = null;
-                return sroutable;
+                return loDatatable;
             }
             catch (Exception e)
             {
-                int lnStartposition = 0;
+                int lnLinenumber = 0;
                 if (Regex.IsMatch(e.StackTrace, "[.][0-9:]{1,20}[)][8]"))
                 {
-                    if (Convert.ToInt32(Regex.Match(e.StackTrace, "[.][0-9:]{1,20}[)][8]").Index) > 0)
+                    if (Regex.Match(e.StackTrace, "[.][0-9:]{1,20}[)][8]").Index > 0)
                     {
-                        lnStartposition = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(".", 0) + 6));
+                        lnLinenumber = Convert.ToInt32(e.StackTrace.Substring(e.StackTrace.IndexOf(".", 0) + 6));
                     }
                 }
 
                 loLdcommon.gcErrormessage = "ldclasslibrary-Software Support."
                     + e.Message + Environment.NewLine + "*** Following parameters are used in fn -->"
-                    + System.Reflection.MethodBase.GetCurrentMethod().Name + " Stack trace No. -->" + lnStartposition.ToString();
+                    + System.Reflection.MethodBase.GetCurrentMethod().Name + " Stack trace No. -->" + lnLinenumber.ToString();
 
                 loLdcommon.WriteToErrorLog("143968", e.StackTrace, loLdcommon.gcErrormessage, loLdcommon.gcFirmnumber, "0", SQLCMD);
 
