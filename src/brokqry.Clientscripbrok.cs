@@ -26,7 +26,7 @@ namespace brokerage
                 string lcFrombook, lcFrombook2, lcFrombook3, lcFrombook4;
                 string lcFromdate, lcFromdate1, lcFromdate2, lcFromdate3;
                 string lcFromsett, lcFromsett1, lcFromsett2, lcFromsett3;
-                string lcFrombranch, lcFrombranchall, lcBranchcondition, lcBranchonly, lcZone, lcRegion;
+                string lcFromfirm, lcFromfirm2, lcFromfirm3, lcFromfirm4, lcZone, lcRegion;
                 string lcFromsauda, lcFromsauda2;
 
                 lcFromexch = (tnEntireexchange == 0) ? mpr.resmes(85089) + tcExchangecode.Replace(mpr.resmes(1712), mpr.resmes(143698)) + mpr.resmes(1770) : "";
@@ -81,10 +81,10 @@ namespace brokerage
                     lcFromsett3 = mpr.resmes(145208) + tnStartsettlement.ToString() + mpr.resmes(2976) + tnEndsettlement.ToString();
                 }
 
-                lcFrombranch = (tnIgnorefirmnumber == 0) ? mpr.resmes(85468) + loLdcommon.gcFirmnumber + mpr.resmes(344) : mpr.resmes(85372) + tcFirmFilter.Replace(mpr.resmes(1712), mpr.resmes(85421)) + mpr.resmes(1770);
-                lcFrombranchall = (tnIgnorefirmnumber == 0) ? mpr.resmes(91037) + loLdcommon.gcFirmnumber + mpr.resmes(344) : mpr.resmes(90933) + tcFirmFilter.Replace(mpr.resmes(1712), mpr.resmes(90986)) + mpr.resmes(1770);
-                lcBranchcondition = (tnIgnorefirmnumber == 0) ? mpr.resmes(145405) + loLdcommon.gcFirmnumber + mpr.resmes(344) : mpr.resmes(145281) + tcFirmFilter.Replace(mpr.resmes(1712), mpr.resmes(145344)) + mpr.resmes(1770);
-                lcBranchonly = (tnIgnorefirmnumber == 0) ? mpr.resmes(3613) + loLdcommon.gcFirmnumber + mpr.resmes(344) : mpr.resmes(3457) + tcFirmFilter.Replace(mpr.resmes(1712), mpr.resmes(3536)) + mpr.resmes(1770);
+                lcFromfirm = (tnIgnorefirmnumber == 0) ? mpr.resmes(85468) + loLdcommon.gcFirmnumber + mpr.resmes(344) : mpr.resmes(85372) + tcFirmFilter.Replace(mpr.resmes(1712), mpr.resmes(85421)) + mpr.resmes(1770);
+                lcFromfirm2 = (tnIgnorefirmnumber == 0) ? mpr.resmes(91037) + loLdcommon.gcFirmnumber + mpr.resmes(344) : mpr.resmes(90933) + tcFirmFilter.Replace(mpr.resmes(1712), mpr.resmes(90986)) + mpr.resmes(1770);
+                lcFromfirm3 = (tnIgnorefirmnumber == 0) ? mpr.resmes(145405) + loLdcommon.gcFirmnumber + mpr.resmes(344) : mpr.resmes(145281) + tcFirmFilter.Replace(mpr.resmes(1712), mpr.resmes(145344)) + mpr.resmes(1770);
+                lcFromfirm4 = (tnIgnorefirmnumber == 0) ? mpr.resmes(3613) + loLdcommon.gcFirmnumber + mpr.resmes(344) : mpr.resmes(3457) + tcFirmFilter.Replace(mpr.resmes(1712), mpr.resmes(3536)) + mpr.resmes(1770);
                 lcFromsauda = mpr.resmes(145466);
                 lcFromsauda2 = mpr.resmes(91088);
 
@@ -240,7 +240,7 @@ namespace brokerage
                     }
                 }
 
-                string lcBranctcond = string.Empty;
+                string lcBranchfilter = string.Empty;
                 string lcBrokcond = string.Empty;
 
                 lcZone = string.Empty;
@@ -257,7 +257,7 @@ namespace brokerage
 
                 if (tnEntirebranch == 0)
                 {
-                    lcBranctcond = lcBranctcond + mpr.resmes(146569) + tcBranchfilter.Replace(mpr.resmes(1712), mpr.resmes(89578)) + mpr.resmes(1770);
+                    lcBranchfilter = mpr.resmes(146569) + tcBranchfilter.Replace(mpr.resmes(1712), mpr.resmes(89578)) + mpr.resmes(1770);
                 }
 
                 string brokslabConCatStr;
@@ -314,11 +314,11 @@ namespace brokerage
                 lcStr = lcStr + mpr.resmes(149107);
                 lcStr = lcStr + mpr.resmes(149162);
                 lcStr = lcStr + mpr.resmes(149197) + lcFromdate + lcFromexch + lccond;
-                lcStr = lcStr + lcFrombook + lcFromsett + lcFrombranch + wfcond;
+                lcStr = lcStr + lcFrombook + lcFromsett + lcFromfirm + wfcond;
                 lcStr = lcStr + brokslabConCatStr + mpr.resmes(149220);
                 lcStr = lcStr + mpr.resmes(149315) + lcBrokcond;
                 lcStr = lcStr + mpr.resmes(149410);
-                lcStr = lcStr + mpr.resmes(149479) + lcFromsauda + mpr.resmes(2530) + lcBranctcond;
+                lcStr = lcStr + mpr.resmes(149479) + lcFromsauda + mpr.resmes(2530) + lcBranchfilter;
                 lcStr = lcStr + mpr.resmes(116645);
                 lcStr = lcStr + mpr.resmes(121721);
                 lcStr = lcStr + mpr.resmes(121674);
@@ -330,7 +330,7 @@ namespace brokerage
                 lcStr = lcStr + mpr.resmes(118083);
                 if (tnEntirebranch == 0)
                 {
-                    lcBranctcond = mpr.resmes(149612) + tcBranchfilter.Replace(mpr.resmes(1712), mpr.resmes(95475)) + mpr.resmes(1770);
+                    lcBranchfilter = mpr.resmes(149612) + tcBranchfilter.Replace(mpr.resmes(1712), mpr.resmes(95475)) + mpr.resmes(1770);
                 }
                 lcStr = lcStr + mpr.resmes(149655);
                 lcStr = lcStr + mpr.resmes(149712);
@@ -427,10 +427,10 @@ namespace brokerage
                 lcStr = lcStr + mpr.resmes(149107);
                 lcStr = lcStr + mpr.resmes(94667);
                 lcStr = lcStr + mpr.resmes(153099) + lcFromdate1 + lcFromexch2 + lccond2;
-                lcStr = lcStr + lcFrombook2 + lcFromsett1 + lcFrombranchall + wfcond2;
+                lcStr = lcStr + lcFrombook2 + lcFromsett1 + lcFromfirm2 + wfcond2;
                 lcStr = lcStr + mpr.resmes(153114);
                 lcStr = lcStr + mpr.resmes(153225);
-                lcStr = lcStr + mpr.resmes(153330) + lcFromsauda2 + mpr.resmes(2530) + lcBranctcond;
+                lcStr = lcStr + mpr.resmes(153330) + lcFromsauda2 + mpr.resmes(2530) + lcBranchfilter;
                 lcStr = lcStr + mpr.resmes(153395);
                 lcStr = lcStr + mpr.resmes(95518);
                 lcStr = lcStr + mpr.resmes(153470);
@@ -443,7 +443,7 @@ namespace brokerage
                 lcStr = lcStr + mpr.resmes(118083);
                 if (tnEntirebranch == 0)
                 {
-                    lcBranctcond = mpr.resmes(153570) + tcBranchfilter.Replace(mpr.resmes(1712), mpr.resmes(153631)) + mpr.resmes(1770);
+                    lcBranchfilter = mpr.resmes(153570) + tcBranchfilter.Replace(mpr.resmes(1712), mpr.resmes(153631)) + mpr.resmes(1770);
                 }
                 lcStr = lcStr + mpr.resmes(122366);
                 lcStr = lcStr + mpr.resmes(153692);
@@ -462,8 +462,8 @@ namespace brokerage
                 lcStr = lcStr + mpr.resmes(154287);
                 lcStr = lcStr + mpr.resmes(154382);
                 lcStr = lcStr + mpr.resmes(149197) + lcFromdate2 + lcFromexch3 + lccond3;
-                lcStr = lcStr + lcFrombook3 + lcFromsett2 + lcBranchcondition + wfcond3;
-                lcStr = lcStr + mpr.resmes(154445) + lcBranctcond;
+                lcStr = lcStr + lcFrombook3 + lcFromsett2 + lcFromfirm3 + wfcond3;
+                lcStr = lcStr + mpr.resmes(154445) + lcBranchfilter;
                 lcStr = lcStr + mpr.resmes(116645);
                 lcStr = lcStr + mpr.resmes(154462);
                 lcStr = lcStr + mpr.resmes(154527);
@@ -475,7 +475,7 @@ namespace brokerage
                 lcStr = lcStr + mpr.resmes(118083);
                 if (tnEntirebranch == 0)
                 {
-                    lcBranctcond = mpr.resmes(154700) + tcBranchfilter.Replace(mpr.resmes(1712), mpr.resmes(4005)) + mpr.resmes(1770);
+                    lcBranchfilter = mpr.resmes(154700) + tcBranchfilter.Replace(mpr.resmes(1712), mpr.resmes(4005)) + mpr.resmes(1770);
                 }
                 lcStr = lcStr + mpr.resmes(122366);
                 lcStr = lcStr + mpr.resmes(154769);
@@ -494,8 +494,8 @@ namespace brokerage
                 lcStr = lcStr + mpr.resmes(155314);
                 lcStr = lcStr + mpr.resmes(155355);
                 lcStr = lcStr + mpr.resmes(149197) + lcFromdate3 + lcFromexch4 + lccond4;
-                lcStr = lcStr + lcFrombook4 + lcFromsett3 + lcBranchonly + wfcond4;
-                lcStr = lcStr + mpr.resmes(154445) + lcBranctcond;
+                lcStr = lcStr + lcFrombook4 + lcFromsett3 + lcFromfirm4 + wfcond4;
+                lcStr = lcStr + mpr.resmes(154445) + lcBranchfilter;
                 lcStr = lcStr + mpr.resmes(116645);
                 lcStr = lcStr + mpr.resmes(155446);
                 lcStr = lcStr + mpr.resmes(155527);
@@ -629,13 +629,13 @@ namespace brokerage
                 lcStr = lcStr + mpr.resmes(164493);
 
                 loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(lcStr, loLdcommon.gcConn);
-                DataTable gctbl = new DataTable();
-                int lcnRecordscopy = loLdcommon.moDataadapter.Fill(gctbl);
-                loLdcommon.gcErrormessage = mpr.resmes(143586) + gctbl.Rows.Count.ToString();
+                DataTable loDatatable = new DataTable();
+                loLdcommon.moDataadapter.Fill(loDatatable);
+                loLdcommon.gcErrormessage = mpr.resmes(143586) + loDatatable.Rows.Count.ToString();
                 if (loLdcommon.gcConn.State == System.Data.ConnectionState.Open)
                 { loLdcommon.gcConn.Close(); }
                 lcStr = null;
-                return gctbl;
+                return loDatatable;
             }
             catch (Exception exc)
             {
